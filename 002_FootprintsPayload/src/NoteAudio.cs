@@ -1,0 +1,10 @@
+namespace Footprints.Payload
+{
+    /// <summary>
+    /// Audio attachment; adds no fields to NoteAttachment.
+    /// </summary>
+    public class NoteAudio : NoteAttachment
+    {
+
+    }
+}

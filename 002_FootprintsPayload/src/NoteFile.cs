@@ -1,0 +1,10 @@
+namespace Footprints.Payload
+{
+    /// <summary>
+    /// File attachment; adds no fields to NoteAttachment.
+    /// </summary>
+    public class NoteFile : NoteAttachment
+    {
+
+    }
+}

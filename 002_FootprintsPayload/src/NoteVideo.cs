@@ -1,0 +1,10 @@
+namespace Footprints.Payload
+{
+    /// <summary>
+    /// Video attachment; adds no fields to NoteAttachment.
+    /// </summary>
+    public class NoteVideo : NoteAttachment
+    {
+
+    }
+}
