@@ -42,7 +42,7 @@ namespace Footprints.Core
             this.ExceptionObject = e;
         }
 
-        public string Message { get; private set; }
+        public string Message { get; protected set; }
 
         /// <summary>
         /// Defaults to false. Only SetTrue, True or this setter make a result true.

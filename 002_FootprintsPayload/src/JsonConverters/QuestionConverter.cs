@@ -20,7 +20,7 @@ namespace Footprints.Payload.JsonConverters
         protected override JsonConverter ResolveContractConverter(Type objectType)
         {
             //Here tell to the deserealizer to NOT call explicitly to this converter when it's a class that derive from Question
-            return typeof (Question).GetTypeInfo().IsAssignableFrom(objectType.GetTypeInfo()) &&
+            return typeof (REST.Question).GetTypeInfo().IsAssignableFrom(objectType.GetTypeInfo()) &&
                    !objectType.GetTypeInfo().IsAbstract
                 ? null
                 : base.ResolveContractConverter(objectType);
@@ -43,7 +43,7 @@ namespace Footprints.Payload.JsonConverters
         {
             // Only properties declared as Question are dispatched here; concrete question types
             // deserialize directly.
-            return (objectType == typeof (Question));
+            return (objectType == typeof (REST.Question));
         }
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue,

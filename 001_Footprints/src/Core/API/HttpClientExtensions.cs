@@ -65,6 +65,22 @@ namespace Footprints.Core.API
 			return JsonConvert.DeserializeObject<V>(await response.Content.ReadAsStringAsync(), Settings);
 		}
 
+		/// <summary>
+		/// Posts the payload as JSON and hands back the response itself, for callers that only
+		/// check its status.
+		/// </summary>
+		public static async Task<HttpResponseMessage> PostJsonForResponseAsync( this HttpClient self, string url, object payload)
+		{
+			var content = new StringContent(JsonConvert.SerializeObject(payload, Settings), Encoding.UTF8, "application/json");
+			var response = await self.PostAsync(url, content);
+			if((int)response.StatusCode == 401)
+			{
+				throw new UnauthorizedAccessException();
+			}
+
+			return response;
+		}
+
 		public static async Task<V> GetJsonAsync<V>( this HttpClient self, string url )
 		{
 			var response = await self.GetAsync(url);

@@ -97,7 +97,7 @@ namespace Footprints.Core.Notes
             IEnumerable<Note> items;
             switch (type)
             {
-                case NoteType.Note:
+                case NoteType.Text:
                     items = collection.Notes.Where (c => !string.IsNullOrWhiteSpace (c.Body)).ToList ();
                     break;
                 case NoteType.Image:

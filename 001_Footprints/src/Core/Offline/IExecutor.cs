@@ -1,5 +1,3 @@
-using Footprints.Core.Exceptions;
-using Footprints.Core.Model;
 using Footprints.Core.Offline;
 using System;
 using System.Threading.Tasks;

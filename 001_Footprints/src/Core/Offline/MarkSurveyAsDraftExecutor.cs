@@ -2,6 +2,7 @@ using Footprints.Core.API;
 using Footprints.Core.Surveys;
 using Footprints.Payload;
 using Footprints.Payload.REST;
+using SurveyPayload = Footprints.Payload.REST.SurveyPayload;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;

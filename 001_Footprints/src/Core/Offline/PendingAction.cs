@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using Newtonsoft.Json;
-using Footprints.Core.Offline.Executors;
 using Footprints.Core.Surveys;
 using Akavache;
 using Footprints.Core.Projects;

@@ -2,6 +2,8 @@ using Footprints.Core.API;
 using Footprints.Core.Surveys;
 using Footprints.Payload;
 using Footprints.Payload.REST;
+using SurveyPayload = Footprints.Payload.REST.SurveyPayload;
+using Survey = Footprints.Payload.REST.Survey;
 using Newtonsoft.Json;
 using System;
 using System.Linq;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Akavache;
 using Footprints.Core.Services.ViewModel;
-using MigrantFootprints.Payload;
+using Footprints.Payload;
 using Formatting = Newtonsoft.Json.Formatting;
 
 namespace Footprints.Core.Surveys

@@ -6,6 +6,9 @@ using System.Linq;
 using Footprints.Core.Surveys;
 using Footprints.Payload;
 using Footprints.Payload.REST;
+using Question = Footprints.Payload.Question;
+using QuestionHeadline = Footprints.Payload.QuestionHeadline;
+using Survey = Footprints.Payload.Survey;
 
 namespace Footprints.Core.Surveys
 {
@@ -341,7 +344,7 @@ namespace Footprints.Core.Surveys
                         }
 
                         //detect if it is a gps collection
-                        if(segment!=null && parent.QuestionTypeId == (int)QuestionTypes.Location)
+                        if(segment!=null && parent.QuestionTypeId == (int)QuestionType.Location)
                         {
                             return parent;
                         }
@@ -469,7 +472,7 @@ namespace Footprints.Core.Surveys
 
             if(question.ConditionalNavigations.Any() && answer !=null)
             {
-                var isBoolean = question.QuestionTypeId == (int)QuestionTypes.Boolean;
+                var isBoolean = question.QuestionTypeId == (int)QuestionType.Boolean;
 
                 //solve conditions
                 //detect numerical types
@@ -479,7 +482,7 @@ namespace Footprints.Core.Surveys
                     {
                         switch(cond.Operator.Value)
                         {
-                            case ConditionBinaryOperator.Equals:
+                            case ConditionBinaryOperator.Equal:
                                 if(answer.IntValue.Value == cond.NumericalValue.Value )
                                 {
                                     solveCondition = cond;

@@ -41,12 +41,12 @@ namespace Footprints.Core.ViewModels
         /// <summary>
         /// Command to accept the agreement
         /// </summary>
-        public ReactiveCommand<Unit> ApproveAsync { get; set; }
+        public ReactiveCommand<object, Unit> ApproveAsync { get; set; }
 
         /// <summary>
         /// Command to decline the agreement
         /// </summary>
-        public ReactiveCommand<object> Decline { get; set; }
+        public ReactiveCommand<object, object> Decline { get; set; }
 
         /// <summary>
         /// Create this instance of the view model
@@ -61,7 +61,7 @@ namespace Footprints.Core.ViewModels
             // Completes only after the consent condition has been stored, so anything chained on
             // this command's output sees consent already set. If Set throws, the command faults
             // and consent is not recorded.
-            ApproveAsync = ReactiveCommand.CreateAsyncTask(
+            ApproveAsync = ReactiveCommand.CreateFromTask<object, Unit>(
                 async _ =>
                 {
                     await consentCondition.Set(true);
@@ -70,7 +70,7 @@ namespace Footprints.Core.ViewModels
             );
             // Plain command with no handler here; whatever declining means is decided by the
             // subscribers, and declining never touches the consent condition.
-            Decline = ReactiveCommand.Create();
+            Decline = ReactiveCommand.Create<object, object>(p => p);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using Footprints.Core.Services;
 using Footprints.Core.Services.ViewModel;
 using Footprints.Core.Surveys;
 using Footprints.Payload.REST;
-using PCLStorage;
 using Realms;
 using ReactiveUI;
 
@@ -29,7 +28,7 @@ namespace Footprints.Core.ViewModels
         private Realm _realm;
         public ReactiveList<MenaCountry> Countries { get; set; }
 
-        public ReactiveCommand<Unit> RefreshAsync { get; set; }
+        public ReactiveCommand<object, Unit> RefreshAsync { get; set; }
 
         #region Observable event
         private readonly Subject<bool> _onNoConnection;
@@ -55,7 +54,7 @@ namespace Footprints.Core.ViewModels
         {
             Countries = new ReactiveList<MenaCountry>();
 
-            RefreshAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+            RefreshAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ =>
             {
                 await RefreshDataAsync();
                 return Unit.Default;

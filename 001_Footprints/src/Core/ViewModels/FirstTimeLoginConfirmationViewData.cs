@@ -64,7 +64,7 @@ namespace Footprints.Core.ViewModels
         /// <summary>
         /// Command to accomplish "continue"
         /// </summary>
-        public ReactiveCommand<object> Continue { get; set; }
+        public ReactiveCommand<object, object> Continue { get; set; }
 
         /// <summary>
         /// May be null; UpdateUserAccountAsync then does nothing.
@@ -81,7 +81,7 @@ namespace Footprints.Core.ViewModels
             _currentUser = currentUser;
             // No handler; subscribers decide what continuing does, including whether to call
             // UpdateUserAccountAsync.
-            Continue = ReactiveCommand.Create();
+            Continue = ReactiveCommand.Create<object, object>(p => p);
         }
 
         /// <summary>

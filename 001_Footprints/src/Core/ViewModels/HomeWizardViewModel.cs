@@ -115,47 +115,47 @@ namespace Footprints.Core.ViewModels
         /// <summary>
         /// The command initiated to create a project
         /// </summary>
-        public ReactiveCommand<object> CreateAProject { get; set; }
+        public ReactiveCommand<object, object> CreateAProject { get; set; }
 
         /// <summary>
         /// The command initiated to view public data
         /// </summary>
-        public ReactiveCommand<object> ViewPublicData { get; set; }
+        public ReactiveCommand<object, object> ViewPublicData { get; set; }
 
         /// <summary>
         /// The command initiated to open tasks
         /// </summary>
-        public ReactiveCommand<object> OpenTasks { get; set; }
+        public ReactiveCommand<object, object> OpenTasks { get; set; }
 
         /// <summary>
         /// The command initiated to download the locations
         /// </summary>
-        public ReactiveCommand<object> DownloadLocations { get; set; }
+        public ReactiveCommand<object, object> DownloadLocations { get; set; }
 
         /// <summary>
         /// The command initialized to going to the view research community page
         /// </summary>
-        public ReactiveCommand<object> ViewResearchCommunity { get; set; }
+        public ReactiveCommand<object, object> ViewResearchCommunity { get; set; }
 
         /// <summary>
         /// The command initialized to go to the input data section
         /// </summary>
-        public ReactiveCommand<object> InputData { get; set; }
+        public ReactiveCommand<object, object> InputData { get; set; }
 
         /// <summary>
         /// The command initialized to go to the create a note section
         /// </summary>
-        public ReactiveCommand<object> CreateNote { get; set; }
+        public ReactiveCommand<object, object> CreateNote { get; set; }
 
         /// <summary>
         /// The command initialized to going to the display survey result page
         /// </summary>
-        public ReactiveCommand<object> DisplaySurveys { get; set; }
+        public ReactiveCommand<object, object> DisplaySurveys { get; set; }
 
         /// <summary>
         /// The command initialized to change the country
         /// </summary>
-        public ReactiveCommand<object> ChangeCountry { get; set; }
+        public ReactiveCommand<object, object> ChangeCountry { get; set; }
 
         /// <summary>
         /// Create this instance of the view model
@@ -169,15 +169,15 @@ namespace Footprints.Core.ViewModels
             this.WhenAnyValue(x => x.IsFirstTimeUser).Subscribe(x => { ShowWizard = x; });
             // All navigation commands are plain commands with no handler or can-execute condition;
             // the view subscribes to them to move to each section.
-            CreateAProject = ReactiveCommand.Create();
-            ViewPublicData = ReactiveCommand.Create();
-            OpenTasks = ReactiveCommand.Create();
-            DownloadLocations = ReactiveCommand.Create();
-            ViewResearchCommunity = ReactiveCommand.Create();
-            InputData = ReactiveCommand.Create();
-            CreateNote = ReactiveCommand.Create();
-            DisplaySurveys = ReactiveCommand.Create();
-            ChangeCountry = ReactiveCommand.Create();
+            CreateAProject = ReactiveCommand.Create<object, object>(p => p);
+            ViewPublicData = ReactiveCommand.Create<object, object>(p => p);
+            OpenTasks = ReactiveCommand.Create<object, object>(p => p);
+            DownloadLocations = ReactiveCommand.Create<object, object>(p => p);
+            ViewResearchCommunity = ReactiveCommand.Create<object, object>(p => p);
+            InputData = ReactiveCommand.Create<object, object>(p => p);
+            CreateNote = ReactiveCommand.Create<object, object>(p => p);
+            DisplaySurveys = ReactiveCommand.Create<object, object>(p => p);
+            ChangeCountry = ReactiveCommand.Create<object, object>(p => p);
         }
 
         /// <summary>

@@ -26,7 +26,7 @@ namespace Footprints.Core.ViewModels
         /// <summary>
         /// Command to log in using the pin
         /// </summary>
-        public ReactiveCommand<Unit> LoginAsync { get; set; }
+        public ReactiveCommand<object, Unit> LoginAsync { get; set; }
 
         /// <summary>
         /// Action on login attempt
@@ -36,7 +36,7 @@ namespace Footprints.Core.ViewModels
         /// <summary>
         /// Command for forgotten pin
         /// </summary>
-        public ReactiveCommand<object> ForgotPin { get; set; }
+        public ReactiveCommand<object, object> ForgotPin { get; set; }
 
         /// <summary>
         /// Action when the user is authenticated using this wizard
@@ -51,8 +51,8 @@ namespace Footprints.Core.ViewModels
         /// <param name="registry"></param>
         public LocalPasswordLoginViewModel(LocalPassword localPassword, UserRegistry registry)
         {
-            ForgotPin = ReactiveCommand.Create();
-            LoginAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+            ForgotPin = ReactiveCommand.Create<object, object>(p => p);
+            LoginAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ =>
             {
                 // Pin may still be null or empty if nothing was entered; the check is passed
                 // through as is.

@@ -50,9 +50,9 @@ namespace Footprints.Core.ViewModels
             set { this.RaiseAndSetIfChanged(ref _confirmedPin, value); }
         }
 
-        public ReactiveCommand<Unit> NormalLoginAsync { get; set; }
-        public ReactiveCommand<object> RequestAnAccount { get; set; }
-        public ReactiveCommand<object> ContinueWithoutLogin { get; set; }
+        public ReactiveCommand<object, Unit> NormalLoginAsync { get; set; }
+        public ReactiveCommand<object, object> RequestAnAccount { get; set; }
+        public ReactiveCommand<object, object> ContinueWithoutLogin { get; set; }
         public Action<User,string> OnUserRemoteAuthenticated { get; set; }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace Footprints.Core.ViewModels
 			LocalPassword localPassword) 
 		{
 
-			NormalLoginAsync = ReactiveCommand.CreateAsyncTask(async _ => {
+			NormalLoginAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ => {
 
 				bool result = false;
 				var login = new Login
@@ -110,15 +110,15 @@ namespace Footprints.Core.ViewModels
 								result = false;
 							}
 							break;
-						case AuthenticationResult.UserNotRegistered:
+						case AuthenticationResult.AccountNotFound:
 							OnLoginMessage = MessageTable[MSG_CANNOT_FIND_ACCOUNT];
 							result = false;
 							break;
-						case AuthenticationResult.UserDisabled:
+						case AuthenticationResult.AccountDisabled:
 							OnLoginMessage = MessageTable[MSG_ACCOUNT_DISABLED];
 							result = false;
 							break;
-						case AuthenticationResult.UserTemporarilyDisabled:
+						case AuthenticationResult.TooManyFailedLogin:
 							OnLoginMessage = MessageTable[MSG_TOO_MANY_FAILED_LOGIN];
 							result = false;
 							break;
@@ -145,8 +145,8 @@ namespace Footprints.Core.ViewModels
 				return Unit.Default;
 			});
 
-			RequestAnAccount = ReactiveCommand.Create();
-            ContinueWithoutLogin = ReactiveCommand.Create();
+			RequestAnAccount = ReactiveCommand.Create<object, object>(p => p);
+            ContinueWithoutLogin = ReactiveCommand.Create<object, object>(p => p);
 
             _identityAPI = new IdentityAPI();
             _localPassword = localPassword;

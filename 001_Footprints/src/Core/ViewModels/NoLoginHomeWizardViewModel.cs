@@ -8,13 +8,13 @@ namespace Footprints.Core.ViewModels
     /// </summary>
     public class NoLoginHomeWizardViewModel : ReactiveObject
     {    
-        public ReactiveCommand<object> ExplorePublicData { get; set; }
-        public ReactiveCommand<object> RequestAnAccount { get; set; }
+        public ReactiveCommand<object, object> ExplorePublicData { get; set; }
+        public ReactiveCommand<object, object> RequestAnAccount { get; set; }
 
         public NoLoginHomeWizardViewModel()
         {
-            ExplorePublicData = ReactiveCommand.Create();
-            RequestAnAccount = ReactiveCommand.Create();
+            ExplorePublicData = ReactiveCommand.Create<object, object>(p => p);
+            RequestAnAccount = ReactiveCommand.Create<object, object>(p => p);
         }
     }
 }

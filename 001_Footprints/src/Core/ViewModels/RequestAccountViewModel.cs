@@ -16,7 +16,7 @@ namespace Footprints.Core.ViewModels
 		private string _registrationMessage;
 		private IdentityAPI _identityAPI;
 
-		public ReactiveCommand<Unit> RequestAccountAsync { get; set; }
+		public ReactiveCommand<object, Unit> RequestAccountAsync { get; set; }
 
 		public bool OnRequestAccountDone
 		{
@@ -46,7 +46,7 @@ namespace Footprints.Core.ViewModels
 
 		public RequestAccountViewModel()
 		{
-			RequestAccountAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+			RequestAccountAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ =>
 			{
 
 				// Built from the current property values before the call; ConfirmPassword is not

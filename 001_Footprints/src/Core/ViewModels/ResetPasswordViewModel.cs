@@ -35,14 +35,14 @@ namespace Footprints.Core.ViewModels
         /// <summary>
         /// Command to reset the password of the user
         /// </summary>
-        public ReactiveCommand<Unit> ResetPasswordAsync { get; set; }
+        public ReactiveCommand<object, Unit> ResetPasswordAsync { get; set; }
 
         /// <summary>
         /// Create this instance of the view model
         /// </summary>
         public ResetPasswordViewModel()
         {
-            ResetPasswordAsync = ReactiveCommand.CreateAsyncTask(
+            ResetPasswordAsync = ReactiveCommand.CreateFromTask<object, Unit>(
                 async _ =>
                 {
                     // Email is sent as entered, with no format or empty check on this side.
@@ -64,9 +64,9 @@ namespace Footprints.Core.ViewModels
                             OnResetPasswordDone = false;
                             return Unit.Default;
                         }
-                        else if (result.Status == PasswordResetResult.Success)
+                        else if (result.Status == PasswordResetResult.OK)
                             OnResetPasswordDone = true;
-                        else if (result.Status == PasswordResetResult.WrongEmail)
+                        else if (result.Status == PasswordResetResult.AccountNotFound)
                         {
                             OnResetPasswordMessage = MessageTable[MSG_CANNOT_FIND_ACCOUNT];
                             OnResetPasswordDone = false;

@@ -184,7 +184,7 @@ namespace Footprints.Core.ViewModels
 			{
 				var reply = await api.UpdateSurveyAnswerLocationsAsync(interview, _currentUser.User.SessionId);
 
-				if (reply.Status == SurveyAnswerLocations.LocationsStatus.Ok)
+				if (reply.Status == Payload.REST.SurveyAnswerLocations.LocationsStatus.OK)
 				{
 					// Recorded locally so the next load without a forced refresh leaves it out.
 					// The visible list is not rebuilt here.

@@ -37,14 +37,14 @@ namespace Footprints.Core.ViewModels
         }
 
         public ReactiveList<string> FeaturesHighlights { get; set; }
-        public ReactiveCommand<object> NavigateToMainScreen { get; set; }
-        public ReactiveCommand<object> NavigateToMigrantFootprintsAboutPage { get; set; }
+        public ReactiveCommand<object, object> NavigateToMainScreen { get; set; }
+        public ReactiveCommand<object, object> NavigateToMigrantFootprintsAboutPage { get; set; }
 
         public SplashViewModel()
         {
             FeaturesHighlights = new ReactiveList<string>();
-            NavigateToMainScreen = ReactiveCommand.Create();
-            NavigateToMigrantFootprintsAboutPage = ReactiveCommand.Create();
+            NavigateToMainScreen = ReactiveCommand.Create<object, object>(p => p);
+            NavigateToMigrantFootprintsAboutPage = ReactiveCommand.Create<object, object>(p => p);
         }
 
         /// <summary>

@@ -14,8 +14,8 @@ namespace Footprints.Core.Notes.ViewModels
     /// </summary>
     public class NoteFormViewModel : ReactiveObject
     {
-        public ReactiveCommand<Unit> SaveAsync { get; set;}
-        public ReactiveCommand<Unit> DeleteAsync { get; set; }
+        public ReactiveCommand<object, Unit> SaveAsync { get; set;}
+        public ReactiveCommand<object, Unit> DeleteAsync { get; set; }
 
         private Note _note;
         public Note Note 
@@ -42,7 +42,7 @@ namespace Footprints.Core.Notes.ViewModels
             _registry = registry;
             // The subjects are assigned further down in the constructor, so the commands must not
             // run before construction finishes.
-            SaveAsync = ReactiveCommand.CreateAsyncTask(async _ => 
+            SaveAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ => 
             {
                 var res = await _registry.SaveNewOrUpdateAsync (this.Note);
                 if (res.IsTrue) {
@@ -56,7 +56,7 @@ namespace Footprints.Core.Notes.ViewModels
                 }                
                 return Unit.Default;
             });
-            DeleteAsync = ReactiveCommand.CreateAsyncTask(async _ => 
+            DeleteAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ => 
             {
                 var res = await _registry.DeleteAsync (this.Note.Id);
                 if (res.IsTrue) {

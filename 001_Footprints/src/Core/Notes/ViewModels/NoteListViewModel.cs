@@ -14,13 +14,13 @@ namespace Footprints.Core.Notes.ViewModels
     public class NoteListViewModel : ReactiveObject
     {
         public ReactiveList<NoteSummaryViewModel> Notes { get; set;}
-        public ReactiveCommand<object> NewNote { get; set; }
+        public ReactiveCommand<object, object> NewNote { get; set; }
 
         NoteRegistry _registry;
 
         public NoteListViewModel (NoteRegistry registry)
         {
-            this.NewNote = ReactiveCommand.Create();
+            this.NewNote = ReactiveCommand.Create<object, object>(p => p);
 
             Notes = new ReactiveList<NoteSummaryViewModel>();
             _registry = registry;

@@ -28,7 +28,7 @@ namespace Footprints.Core.Projects.ViewModels
 
         public Guid ProjectId { get; set; }
 
-        public ReactiveCommand<System.Reactive.Unit> SynchronizeAsync { get; set; }
+        public ReactiveCommand<object, System.Reactive.Unit> SynchronizeAsync { get; set; }
 
         Subject<bool> _onSaveDone;
         public IObservable<bool> OnSaveDone => _onSaveDone;
@@ -40,7 +40,7 @@ namespace Footprints.Core.Projects.ViewModels
             _registry = registry;
             _onSaveDone = new Subject<bool>();
             // Only queues sync actions and does not save locally; Save does the local write.
-            SynchronizeAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+            SynchronizeAsync = ReactiveCommand.CreateFromTask<object, System.Reactive.Unit>(async _ =>
             {
                 var projectAction = new PendingAction
                                               {

@@ -24,7 +24,7 @@ namespace Footprints.Core.Projects.ViewModels
                                     PendingActionExecutor executor,
                                     UserInfo currentUser)
         {
-            CreateAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+            CreateAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ =>
             {
                 var project = new Project();
                 project.Name = Form.Name;
@@ -98,7 +98,7 @@ namespace Footprints.Core.Projects.ViewModels
             set { this.RaiseAndSetIfChanged(ref _projectCreated, value); }
         }
 
-        public ReactiveCommand<Unit> CreateAsync { get; set; }
+        public ReactiveCommand<object, Unit> CreateAsync { get; set; }
 
 
     }

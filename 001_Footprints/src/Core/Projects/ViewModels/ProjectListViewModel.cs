@@ -38,8 +38,8 @@ namespace Footprints.Core.Projects.ViewModels
         Subject<bool> _onUnauthorized;
 
         public ReactiveList<ProjectSummaryViewModel> Projects { get; set; }
-        public ReactiveCommand<object> NewProject { get; set; }
-        public ReactiveCommand<Unit> RefreshAsync { get; set; }
+        public ReactiveCommand<object, object> NewProject { get; set; }
+        public ReactiveCommand<object, Unit> RefreshAsync { get; set; }
         public ReactiveList<TaskInfo> Tasks { get; set; }
 
         public IObservable<bool> OnNoConnection => _onNoConnection;
@@ -53,10 +53,10 @@ namespace Footprints.Core.Projects.ViewModels
             Projects = new ReactiveList<ProjectSummaryViewModel>();
             Tasks = new ReactiveList<TaskInfo>();
 
-            NewProject = ReactiveCommand.Create();
+            NewProject = ReactiveCommand.Create<object, object>(p => p);
             // RefreshDataAsync catches every exception inside its body and reports it on
             // OnRefreshMessage, so this command completes normally.
-            RefreshAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+            RefreshAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ =>
             {
                 await RefreshDataAsync();
                 return Unit.Default;
@@ -86,7 +86,7 @@ namespace Footprints.Core.Projects.ViewModels
         {
             try
             {
-                Result<ConnectivityInfo> connectivity = await _sensors.GetConnectivityAsync();
+                SensorData<ConnectivitySensorData> connectivity = await _sensors.GetConnectivityAsync();
                 if (!connectivity.Value.IsOK)
                 {
                     _onNoConnection.OnNext(true);
@@ -116,14 +116,14 @@ namespace Footprints.Core.Projects.ViewModels
 
                 // A non-Ok status or a null Projects list only sends a message, and OnRefreshDone
                 // is not raised on this path.
-                if (result.Status == ProjectItem.UpdateProjectResult.Ok && result.Projects != null)
+                if (result.Status == ProjectItem.UpdateProjectResult.OK && result.Projects != null)
                 {
                     List<Project> projectList = new List<Project>();
                     SurveyVersionKeyRegistry surveyRegisty = await _surveyResitry.GetRegistryAsync();
 
                     foreach (ProjectItem proj in result.Projects)
                     {
-                        Project project = proj.ToInternal();
+                        Project project = proj.ToInternal(null);
                         // Local survey versions for this project, flattened across every survey
                         // key. For example, two keys each holding one version of this project give
                         // two metas.

@@ -62,7 +62,7 @@ namespace Footprints.Core.Projects.ViewModels
 		{
 			try
 			{
-				Result<ConnectivityInfo> connectivity = await _sensors.GetConnectivityAsync();
+				SensorData<ConnectivitySensorData> connectivity = await _sensors.GetConnectivityAsync();
 				if (!connectivity.Value.IsOK)
 				{
 					_onNoConnection.OnNext(true);
@@ -74,7 +74,7 @@ namespace Footprints.Core.Projects.ViewModels
 				// exception is caught and sent as a message.
 				TaskItem.Reply result = await taskAPI.GetTaskWithMediaAsync(_currentUser.User.SessionId, _task.Id);
 
-				if (result.Status == TaskItem.UpdateTaskResult.Ok)
+				if (result.Status == TaskItem.UpdateTaskResult.OK)
 				{
 					RefreshedTask = result.Task;
 

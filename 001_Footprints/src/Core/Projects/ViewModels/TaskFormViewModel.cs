@@ -23,7 +23,7 @@ namespace Footprints.Core.Projects.ViewModels
 
         public TaskInfo Task { get { return _task; } set { this.RaiseAndSetIfChanged(ref _task, value, "Task"); } }
         public ReactiveList<Member> ProjectMembers { get; set; }
-        public ReactiveCommand<Unit> SaveAsync { get; set; }
+        public ReactiveCommand<object, Unit> SaveAsync { get; set; }
 
         public IObservable<bool> OnTaskSaved => _onTaskSaved;
         public bool Loaded { get; set; }
@@ -35,7 +35,7 @@ namespace Footprints.Core.Projects.ViewModels
 
             // The lambda reads _onTaskSaved when it runs, and the constructor assigns it below
             // before any execution.
-            SaveAsync = ReactiveCommand.CreateAsyncTask(async _ =>
+            SaveAsync = ReactiveCommand.CreateFromTask<object, Unit>(async _ =>
             {                
                 Result<TaskInfo> result = await _registry.SaveNewOrUpdateAsync(Task);
                 if (result.IsTrue)

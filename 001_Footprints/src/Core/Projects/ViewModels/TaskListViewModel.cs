@@ -28,11 +28,11 @@ namespace Footprints.Core.Projects.ViewModels
 
 		public ProjectMeta Project { get { return _project; } set { this.RaiseAndSetIfChanged(ref _project, value, "Project"); } }
 		public ReactiveList<TaskInfoViewModel> Tasks { get; set; }
-		public ReactiveCommand<object> OpenTask { get; set; }
-		public ReactiveCommand<TaskInfo> AddTaskAsync { get; set; }
-		public ReactiveCommand<object> DeleteTask { get; set; }
-		public ReactiveCommand<UpdateTaskStatusCommand> ChangeTaskStatusAsync { get; set; }
-		public ReactiveCommand<Unit> RefreshTasksAsync { get; set; }
+		public ReactiveCommand<object, object> OpenTask { get; set; }
+		public ReactiveCommand<object, TaskInfo> AddTaskAsync { get; set; }
+		public ReactiveCommand<object, object> DeleteTask { get; set; }
+		public ReactiveCommand<object, UpdateTaskStatusCommand> ChangeTaskStatusAsync { get; set; }
+		public ReactiveCommand<object, Unit> RefreshTasksAsync { get; set; }
 
 		public IObservable<bool> OnNoConnection => _onNoConnection;
 		public IObservable<bool> OnRefreshDone => _onRefreshDone;
@@ -45,9 +45,9 @@ namespace Footprints.Core.Projects.ViewModels
 			// list.
 			Tasks = new ReactiveList<TaskInfoViewModel> { ChangeTrackingEnabled = true };
 
-			OpenTask = ReactiveCommand.Create();
+			OpenTask = ReactiveCommand.Create<object, object>(p => p);
 
-			AddTaskAsync = ReactiveCommand.CreateAsyncTask(async x =>
+			AddTaskAsync = ReactiveCommand.CreateFromTask<object, TaskInfo>(async x =>
 			{
 				TaskInfo task = x as TaskInfo;
 				// The task is tied to the current project before it is serialised, so the queued
@@ -70,9 +70,9 @@ namespace Footprints.Core.Projects.ViewModels
 				return task;
 			});
 
-			DeleteTask = ReactiveCommand.Create();
+			DeleteTask = ReactiveCommand.Create<object, object>(p => p);
 
-			ChangeTaskStatusAsync = ReactiveCommand.CreateAsyncTask(async x =>
+			ChangeTaskStatusAsync = ReactiveCommand.CreateFromTask<object, UpdateTaskStatusCommand>(async x =>
 			{
 				UpdateTaskStatusCommand taskChange = x as UpdateTaskStatusCommand;
 				if (taskChange != null)
@@ -108,11 +108,11 @@ namespace Footprints.Core.Projects.ViewModels
 
 			TaskAPI taskAPI = new TaskAPI();
 
-			RefreshTasksAsync = ReactiveCommand.CreateAsyncTask(async x =>
+			RefreshTasksAsync = ReactiveCommand.CreateFromTask<object, Unit>(async x =>
 			{
 				try
 				{
-					Result<ConnectivityInfo> connectivity = await sensors.GetConnectivityAsync();
+					SensorData<ConnectivitySensorData> connectivity = await sensors.GetConnectivityAsync();
 					if (!connectivity.Value.IsOK)
 					{
 						_onNoConnection.OnNext(true);
@@ -138,7 +138,7 @@ namespace Footprints.Core.Projects.ViewModels
 						return Unit.Default;
 					}
 
-					if (tasksAPIResult.Status == Payload.REST.TaskItem.ListTaskResult.Ok && tasksAPIResult.Tasks != null)
+					if (tasksAPIResult.Status == Payload.REST.TaskItem.ListTaskResult.OK && tasksAPIResult.Tasks != null)
 					{
 						List<TaskInfo> tasks = new List<TaskInfo>();
 

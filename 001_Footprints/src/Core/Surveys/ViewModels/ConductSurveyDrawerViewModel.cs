@@ -1,4 +1,3 @@
-using Footprints.Core.Models;
 using Footprints.Core.Services;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Payload;

@@ -1,4 +1,3 @@
-using Footprints.Core.Models;
 using Footprints.Core.Services;
 using ReactiveUI;
 using System;
@@ -37,8 +36,8 @@ namespace Footprints.Core.Surveys.ViewModels
 
             // Both commands carry no logic of their own; their subscriptions below only stamp and
             // save the answers, so every step forward or back persists progress.
-            Next = ReactiveCommand.Create();
-            Previous = ReactiveCommand.Create();
+            Next = ReactiveCommand.Create<object, object>(p => p);
+            Previous = ReactiveCommand.Create<object, object>(p => p);
 
             CurrentQuestion = null;
             // A fresh answer set is created up front so the properties below always have something
@@ -545,8 +544,8 @@ namespace Footprints.Core.Surveys.ViewModels
         public Guid SurveyId { get; set; }
         public Guid SurveyVersionId { get; set; }
         public Payload.SurveyAnswers SurveyAnswers { get; set; }
-        public ReactiveCommand<object> Next { get; set; }
-        public ReactiveCommand<object> Previous { get; set; }
+        public ReactiveCommand<object, object> Next { get; set; }
+        public ReactiveCommand<object, object> Previous { get; set; }
         public SurveyManager SurveyManager { get; set; }
         public Payload.Survey Survey { get; set; }
         public List<Payload.Section> Sections { get; set; }

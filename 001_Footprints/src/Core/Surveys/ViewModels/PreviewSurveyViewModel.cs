@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Akavache;
 using Footprints.Core.Offline;
 using Footprints.Payload;
-using Footprints.Payload.Events;
 using Footprints.Payload.REST;
 using Newtonsoft.Json;
 using ReactiveUI;

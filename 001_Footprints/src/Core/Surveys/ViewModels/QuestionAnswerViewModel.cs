@@ -5,8 +5,9 @@ using System.Reactive.Threading.Tasks;
 using Akavache;
 using Footprints.Core.Offline;
 using Footprints.Payload;
-using Footprints.Payload.Events;
 using Footprints.Payload.REST;
+using Question = Footprints.Payload.Question;
+using QuestionHeadline = Footprints.Payload.QuestionHeadline;
 using Newtonsoft.Json;
 using ReactiveUI;
 

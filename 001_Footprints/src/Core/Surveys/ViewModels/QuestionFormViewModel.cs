@@ -39,9 +39,9 @@ namespace Footprints.Core.Surveys.ViewModels
 
         public QuestionViewModel Form { get; set; }
 
-        public ReactiveCommand<object> AddSubQuestion { get; set; }
-        public ReactiveCommand<object> SaveQuestion { get; set; }
-        public ReactiveCommand<object> SaveQuestionAndGoToNext { get; set; }
+        public ReactiveCommand<object, object> AddSubQuestion { get; set; }
+        public ReactiveCommand<object, object> SaveQuestion { get; set; }
+        public ReactiveCommand<object, object> SaveQuestionAndGoToNext { get; set; }
 
         Guid _parentQuestionId;
         public Guid ParentQuestionId
@@ -78,9 +78,9 @@ namespace Footprints.Core.Surveys.ViewModels
 
             Form = new QuestionViewModel();
 
-            AddSubQuestion = ReactiveCommand.Create();
-            SaveQuestion = ReactiveCommand.Create();
-            SaveQuestionAndGoToNext = ReactiveCommand.Create();
+            AddSubQuestion = ReactiveCommand.Create<object, object>(p => p);
+            SaveQuestion = ReactiveCommand.Create<object, object>(p => p);
+            SaveQuestionAndGoToNext = ReactiveCommand.Create<object, object>(p => p);
             
             // The three commands run the same SaveAsync and differ only in which subject reports
             // the result. The subject gets false on failure as well as true on success, so

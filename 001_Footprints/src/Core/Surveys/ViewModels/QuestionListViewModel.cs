@@ -31,9 +31,9 @@ namespace Footprints.Core.Surveys.ViewModels
         Subject<string> _refreshMessage;
         Subject<bool> _onUnauthorized;
         public ReactiveList<QuestionSummaryViewModel> Questions { get; set; }
-        public ReactiveCommand<object> ClickQuestionItem { get; set; }
-        public ReactiveCommand<object> NewQuestion { get; set; }
-        public ReactiveCommand<Unit> RefreshAsync { get; set; }
+        public ReactiveCommand<object, object> ClickQuestionItem { get; set; }
+        public ReactiveCommand<object, object> NewQuestion { get; set; }
+        public ReactiveCommand<object, Unit> RefreshAsync { get; set; }
         public IObservable<bool> OnNoConnection
         {
             get
@@ -64,12 +64,12 @@ namespace Footprints.Core.Surveys.ViewModels
         }
         public QuestionListViewModel(SurveyRegistry registry, QuestionBankRegistry bankRegistry, Sensors sensors, UserService userService)
         {
-            ClickQuestionItem = ReactiveCommand.Create();
-            NewQuestion = ReactiveCommand.Create();
+            ClickQuestionItem = ReactiveCommand.Create<object, object>(p => p);
+            NewQuestion = ReactiveCommand.Create<object, object>(p => p);
             Questions = new ReactiveList<QuestionSummaryViewModel>();
             // The command awaits the full refresh, so its IsExecuting stays true until the bank is
             // saved and reloaded or an error is reported.
-            RefreshAsync = ReactiveCommand.CreateAsyncTask(
+            RefreshAsync = ReactiveCommand.CreateFromTask<object, Unit>(
 async _ =>
 {
     await RefreshDataAsync();
@@ -212,7 +212,7 @@ async _ =>
                     _refreshMessage.OnNext("Unknown error occurred, Please try again later.");
                     return;
                 }
-                else if (reply.Status == Footprints.Payload.REST.QuestionBankResult.Success && reply.Questions != null)
+                else if (reply.Status == Footprints.Payload.REST.QuestionBankResult.Ok && reply.Questions != null)
                 {
                     List<Question> result = new List<Question>();
                     foreach(var item in reply.Questions)

@@ -29,10 +29,10 @@ namespace Footprints.Core.Surveys.ViewModels
         public Guid SurveyVersionId { get; set; }
 
         public ReactiveList<SectionViewModel> Sections { get; set; }
-        public ReactiveCommand<object> OpenSection { get; set; }
-        public ReactiveCommand<object> AddSection { get; set; }
-        public ReactiveCommand<object> EditSection { get; set; }
-        public ReactiveCommand<object> DeleteSection { get; set; }
+        public ReactiveCommand<object, object> OpenSection { get; set; }
+        public ReactiveCommand<object, object> AddSection { get; set; }
+        public ReactiveCommand<object, object> EditSection { get; set; }
+        public ReactiveCommand<object, object> DeleteSection { get; set; }
         public SectionListViewModel()
         {
             // ChangeTrackingEnabled makes the list re-raise property changes of its items, such as
@@ -41,10 +41,10 @@ namespace Footprints.Core.Surveys.ViewModels
             {
                 ChangeTrackingEnabled = true
             };
-            OpenSection = ReactiveCommand.Create();
-            AddSection = ReactiveCommand.Create();
-            EditSection = ReactiveCommand.Create();
-            DeleteSection = ReactiveCommand.Create();
+            OpenSection = ReactiveCommand.Create<object, object>(p => p);
+            AddSection = ReactiveCommand.Create<object, object>(p => p);
+            EditSection = ReactiveCommand.Create<object, object>(p => p);
+            DeleteSection = ReactiveCommand.Create<object, object>(p => p);
 
 
             AddSection.Subscribe(x =>

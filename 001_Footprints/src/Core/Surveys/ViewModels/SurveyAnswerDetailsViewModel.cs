@@ -9,8 +9,9 @@ using System.Threading.Tasks;
 using Akavache;
 using Footprints.Core.Offline;
 using Footprints.Payload;
-using Footprints.Payload.Events;
 using Footprints.Payload.REST;
+using Question = Footprints.Payload.Question;
+using QuestionHeadline = Footprints.Payload.QuestionHeadline;
 using Newtonsoft.Json;
 using ReactiveUI;
 
@@ -216,7 +217,7 @@ namespace Footprints.Core.Surveys.ViewModels
 	    private IEnumerable<QuestionAnswerViewModel> GetQuestions(Question question, QuestionHeadline headline = null, Segment segment = null)
 	    {
 	        var outputList = new List<QuestionAnswerViewModel>();
-	        if (question.QuestionTypeId == QuestionType.Grid)
+	        if (question.QuestionTypeId == (int)QuestionType.Grid)
 	        {
 	            // Only the first headline row shows the question header; every later row sets
 	            // SkipQuestionHeader.
@@ -248,7 +249,7 @@ namespace Footprints.Core.Surveys.ViewModels
 	            }
 
 	        }
-	        else if (question.QuestionTypeId == QuestionType.Segment)
+	        else if (question.QuestionTypeId == (int)QuestionType.Segment)
 	        {
 	            var allAnswers = SurveyAnswers.Answers
 	                .Where(c => c.QuestionId == question.Id && c.SegmentNumber >= 0)

@@ -190,7 +190,7 @@ namespace Footprints.Core.Surveys.ViewModels
                     _onRefreshMessage.OnNext("Unknown error occurred, Please try again later.");
                     return;
                 }
-                else if (reply.Status == SurveyAnswer.ConductSurveyResult.Success && reply.SurveyAnswers != null)
+                else if (reply.Status == SurveyAnswer.ConductSurveyResult.OK && reply.SurveyAnswers != null)
                 {
                     //update the answers 
                     List<SurveyAnswers> answers = new List<SurveyAnswers>();

@@ -25,7 +25,7 @@ namespace Footprints.Core.Surveys.ViewModels
 			set { this.RaiseAndSetIfChanged(ref _categories, value); }
 		}
 
-		public ReactiveCommand<Object> Search { get; set; }
+		public ReactiveCommand<object, Object> Search { get; set; }
 
 		public bool OnSearchCompleted
 		{
@@ -35,7 +35,7 @@ namespace Footprints.Core.Surveys.ViewModels
 
 		public SurveyBankListViewModel (SurveyRegistry registry) 
 		{
-			Search = ReactiveCommand.Create ();
+			Search = ReactiveCommand.Create<object, object>(p => p);
 			Surveys = new ReactiveList<SurveySummaryViewModel> ();
 			SurveyCategories = new List<Guid> ();
 

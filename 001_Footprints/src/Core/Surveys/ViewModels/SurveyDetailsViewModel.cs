@@ -26,12 +26,12 @@ namespace Footprints.Core.Surveys.ViewModels
 		AnswerRegistry _answerRegistry;
 		ProjectRegistry _projectRegistry;
 
-		public ReactiveCommand<Object> Edit { get; set; }
-		public ReactiveCommand<Object> Delete { get; set; }
-		public ReactiveCommand<Object> MarkAsDraft { get; set; }
-		public ReactiveCommand<Object> Finalize { get; set; }
-		public ReactiveCommand<Object> Test { get; set; }
-		public ReactiveCommand<Object> Conduct{ get; set; }
+		public ReactiveCommand<object, Object> Edit { get; set; }
+		public ReactiveCommand<object, Object> Delete { get; set; }
+		public ReactiveCommand<object, Object> MarkAsDraft { get; set; }
+		public ReactiveCommand<object, Object> Finalize { get; set; }
+		public ReactiveCommand<object, Object> Test { get; set; }
+		public ReactiveCommand<object, Object> Conduct{ get; set; }
 
 
 		public IObservable<bool> OnDelete {
@@ -65,12 +65,12 @@ namespace Footprints.Core.Surveys.ViewModels
 			_onDelete = new Subject<bool>();
 			_onFinalize = new Subject<bool>();
 			_onDraft = new Subject<bool>();
-			Edit = ReactiveCommand.Create ();
-			Delete = ReactiveCommand.Create ();
-			MarkAsDraft = ReactiveCommand.Create ();
-			Finalize = ReactiveCommand.Create ();
-			Test = ReactiveCommand.Create ();
-			Conduct= ReactiveCommand.Create ();
+			Edit = ReactiveCommand.Create<object, object>(p => p);
+			Delete = ReactiveCommand.Create<object, object>(p => p);
+			MarkAsDraft = ReactiveCommand.Create<object, object>(p => p);
+			Finalize = ReactiveCommand.Create<object, object>(p => p);
+			Test = ReactiveCommand.Create<object, object>(p => p);
+			Conduct= ReactiveCommand.Create<object, object>(p => p);
 
 			// OnDelete completes after a successful delete, so later deletes on this instance
 			// produce no further notifications; a failure emits false and keeps the stream open.

@@ -10,6 +10,9 @@ using Footprints.Core.Services;
 using Footprints.Core.Projects;
 using Footprints.Payload.REST;
 using Survey = Footprints.Payload.Survey;
+using Section = Footprints.Payload.Section;
+using Question = Footprints.Payload.Question;
+using QuestionChoice = Footprints.Payload.QuestionChoice;
 
 namespace Footprints.Core.Surveys.ViewModels
 {
@@ -25,7 +28,7 @@ namespace Footprints.Core.Surveys.ViewModels
 		/// </summary>
 		public List<Footprints.Core.Services.ViewModel.Location> MatchedLocations;
 		public SurveyViewModel Form { get; set; }
-		public ReactiveCommand<Object> Create { get; set; }
+		public ReactiveCommand<object, Object> Create { get; set; }
 		public Survey Survey { get; set; }
 
 		SurveyRegistry _registry { get; set; }
@@ -44,7 +47,7 @@ namespace Footprints.Core.Surveys.ViewModels
 			_locationService = locationService;
 			_realm = realm;
 
-			Create = ReactiveCommand.Create ();
+			Create = ReactiveCommand.Create<object, object>(p => p);
 			Form = new SurveyViewModel ();
 
 			Create.Subscribe(async x =>

@@ -24,9 +24,9 @@ namespace Footprints.Core.Surveys.ViewModels {
 
 		public ReactiveList<SurveySummaryViewModel> Surveys { get; set; }
 
-		public ReactiveCommand<object> ClickSurveyItem{ get; set; }
-		public ReactiveCommand<object> NewSurvey{ get; set; }
-		public ReactiveCommand<Unit> RefreshSurveysAsync { get; set; }
+		public ReactiveCommand<object, object> ClickSurveyItem{ get; set; }
+		public ReactiveCommand<object, object> NewSurvey{ get; set; }
+		public ReactiveCommand<object, Unit> RefreshSurveysAsync { get; set; }
 
 
 		Subject<bool> _onNoConnection = new Subject<bool> ();
@@ -45,15 +45,15 @@ namespace Footprints.Core.Surveys.ViewModels {
 
 
 		public SurveyListViewModel (SurveyRegistry registry, ProjectRegistry projectRegistry, Sensors sensors, UserInfo currentUser) {
-			ClickSurveyItem = ReactiveCommand.Create ();
-			NewSurvey = ReactiveCommand.Create ();
+			ClickSurveyItem = ReactiveCommand.Create<object, object>(p => p);
+			NewSurvey = ReactiveCommand.Create<object, object>(p => p);
 			Surveys = new ReactiveList<SurveySummaryViewModel> ();
 
 			var surveyAPI = new Footprints.Core.API.SurveyAPI ();
 
 			// Every outcome returns Unit.Default so the command never faults; failures are
 			// reported only through the subjects below.
-			RefreshSurveysAsync = ReactiveCommand.CreateAsyncTask (async x => {
+			RefreshSurveysAsync = ReactiveCommand.CreateFromTask<object, Unit>(async x => {
 				try {
 					var conn = await sensors.GetConnectivityAsync();
 					// With no connection nothing is fetched and the existing list stays as it is.
@@ -81,7 +81,7 @@ namespace Footprints.Core.Surveys.ViewModels {
 						_onRefreshMessage.OnNext("Unknown error occurred, Please try again later.");
 						return Unit.Default;
 					}
-	                if(result.Status == Footprints.Payload.REST.SurveyPayload.ListSurveyResult.Success && result.Surveys != null) {
+	                if(result.Status == Footprints.Payload.REST.SurveyPayload.ListSurveyResult.Ok && result.Surveys != null) {
 						var surveyList = new List<Survey>();
 						var projects = await projectRegistry.GetCollectionAsync();
 

@@ -1,0 +1,15 @@
+using Footprints.ChatServer.ServerClient.Entities;
+
+namespace Footprints.ChatServer.Client.Models
+{
+    /// <summary>
+    /// A contact of the signed-in user, by the user's id on the backend.
+    /// </summary>
+    public class Friend
+    {
+        public long FriendId { get; set; }
+        public string Name { get; set; }
+        public string Email { get; set; }
+        public AvatarType AvatarType { get; set; }
+    }
+}

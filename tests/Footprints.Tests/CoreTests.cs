@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Akavache;
+using Footprints.Core;
+using Footprints.Core.Offline;
+using Footprints.Core.Services;
+using Footprints.Core.Surveys;
+using Footprints.Payload;
+using Footprints.Payload.REST;
+using Xunit;
+using Question = Footprints.Payload.Question;
+using Survey = Footprints.Payload.Survey;
+using ChoiceAnswer = Footprints.Payload.ChoiceAnswer;
+
+namespace Footprints.Tests
+{
+    public class CoreTests
+    {
+        static CacheConfig Config(string key, TimeSpan expiration) => new CacheConfig { Key = key + Guid.NewGuid(), Expiration = expiration };
+
+        [Fact]
+        public async Task Registry_keeps_the_user_until_it_expires()
+        {
+            var kept = new UserRegistry(BlobCache.Secure, Config("user", TimeSpan.FromDays(1)));
+            await kept.StoreCurrentUserAsync(new User { Id = 7, Email = "a@b.c", SessionId = "s1" });
+            Assert.Equal("s1", (await kept.GetCurrentUserAsync()).Item.SessionId);
+
+            var brief = new UserRegistry(BlobCache.Secure, Config("user", TimeSpan.FromMilliseconds(200)));
+            await brief.StoreCurrentUserAsync(new User { Id = 7 });
+            await Task.Delay(400);
+            Assert.Null((await brief.GetCurrentUserAsync()).Item);
+        }
+
+        [Fact]
+        public async Task Local_password_matches_only_the_stored_pin_until_erased()
+        {
+            var pin = new LocalPassword(BlobCache.Secure, Config("pin", TimeSpan.FromDays(30)));
+            Assert.False(await pin.ExistsAsync());
+            await pin.StoreAsync("1234");
+            Assert.True(await pin.IsMatchAsync("1234"));
+            Assert.False(await pin.IsMatchAsync("4321"));
+            await pin.EraseAsync();
+            Assert.False(await pin.ExistsAsync());
+            Assert.False(await pin.IsMatchAsync("1234"));
+        }
+
+        [Fact]
+        public async Task Consent_and_login_conditions()
+        {
+            var consent = new ConditionHasSignedConsent(BlobCache.Secure, Config("consent", TimeSpan.FromDays(1)));
+            Assert.False(await consent.Determine());
+            await consent.Set(true);
+            Assert.True(await consent.Determine());
+
+            var offline = new ConnectivitySensorData { IsConnected = false };
+            Assert.False(await new ConditionCanProceedToLogin(offline, false).Determine());
+            Assert.True(await new ConditionCanProceedToLogin(offline, true).Determine());
+        }
+
+        [Fact]
+        public async Task Pending_queue_replaces_by_payload_id_runs_and_keeps_failures()
+        {
+            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
+            var executor = new PendingActionExecutor(registry);
+            executor.AppendExecutors(new TestCall2Executor(), new TestFailCall4Executor());
+            await registry.DeleteAllAsync();
+
+            var mediaId = Guid.NewGuid().ToString();
+            await executor.AppendAsync(new PendingAction { Type = PendingActionType.UploadAnswerMedia, Payload = "{\"Id\":\"" + mediaId + "\",\"v\":1}" }, mediaId);
+            await executor.AppendAsync(new PendingAction { Type = PendingActionType.UploadAnswerMedia, Payload = "{\"Id\":\"" + mediaId + "\",\"v\":2}" }, mediaId);
+            var media = (await executor.GetPendingActionsAsync()).Single();
+            Assert.Contains("\"v\":2", media.Payload);
+            await registry.RemoveAsync(media.Id);
+
+            await executor.AppendAsync(new PendingAction { Type = PendingActionType.TestCall2 });
+            var failing = new PendingAction { Type = PendingActionType.TestCall4 };
+            await executor.AppendAsync(failing);
+
+            var counts = await executor.ExecuteAsync("session");
+            Assert.Equal(Tuple.Create(1, 1, 0), counts);
+            Assert.Equal(failing.Id, (await executor.GetPendingActionsAsync()).Single().Id);
+        }
+
+        [Fact]
+        public void Survey_manager_follows_the_condition_else_the_order()
+        {
+            var yes = Guid.NewGuid();
+            var q1 = new Question("Choose", new Guid[0], (int)QuestionTypeEnum.DropDownList) { Id = Guid.NewGuid(), QuestionNumber = 1 };
+            var q2 = new Question("Second", new Guid[0], (int)QuestionTypeEnum.ShortText) { Id = Guid.NewGuid(), QuestionNumber = 2 };
+            var q3 = new Question("Third", new Guid[0], (int)QuestionTypeEnum.Integer) { Id = Guid.NewGuid(), QuestionNumber = 3 };
+            var jump = new QuestionConditionalNavigation { ChoiceId = yes, Choices = null };
+            jump.Navigation.Add(q3.Id);
+            q1.ConditionalNavigations = new[] { jump };
+            var manager = new SurveyManager(new Survey("S") { Questions = new[] { q1, q2, q3 } });
+
+            Assert.Same(q2, manager.Next(q1, new Answer { ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = Guid.NewGuid() } } }));
+            Assert.Same(q3, manager.Next(q1, new Answer { ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = yes } } }));
+            Assert.Equal(new[] { q3.Id }, manager.GetConditionPathQuestions(q1, new Answer { ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = yes } } }));
+        }
+    }
+}
