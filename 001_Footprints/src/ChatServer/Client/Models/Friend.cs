@@ -1,4 +1,5 @@
 using Footprints.ChatServer.ServerClient.Entities;
+using SQLite;
 
 namespace Footprints.ChatServer.Client.Models
 {
@@ -7,6 +8,7 @@ namespace Footprints.ChatServer.Client.Models
     /// </summary>
     public class Friend
     {
+        [PrimaryKey]
         public long FriendId { get; set; }
         public string Name { get; set; }
         public string Email { get; set; }
