@@ -47,6 +47,8 @@ namespace Footprints.Android
 			// Akavache uses this name to place its cache files, so changing it orphans existing
 			// cached data.
 			BlobCache.ApplicationName = "Footprints";
+			// The backend's address is a setting given at start.
+			Core.API.ApiConfig.BaseUrl = System.Environment.GetEnvironmentVariable ("FOOTPRINTS_API_URL") ?? Core.API.ApiConfig.BaseUrl;
 
 			//register service
 			ServiceContainer.Register<IUIThreadDispacher> (() => new Messaging.Infrastructure.UIThreadDispacher ());
