@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using System.Collections.Generic;
-using ReactiveUI.Android;
 using ReactiveUI.AndroidSupport;
 using Footprints.Core.ViewModels;
 using Splat;
@@ -15,28 +14,15 @@ using Android.Support.V7.Widget;
 using Android.Content.Res;
 using Android.Graphics.Drawables;
 using Android.Graphics;
-using Android.Views.InputMethods;
 using Android.Util;
 using Footprints.Core.Surveys;
 using Footprints.Core.Services;
-using Footprints.Core.Storage;
-using Footprints.Core.Services.Rest;
 using System.Linq;
 using ReactiveUI;
 using Android.Content;
-using Footprints.Core.Repositories;
-using Digit.Lib.Collections;
-using Footprints.Core.Compress;
-using Footprints.Core.Repositories.Source;
-using Footprints.Payload.Core;
-using Footprints.Payload.Api;
-using Footprints.Core.Services.Models;
 using Footprints.Core.Services.ViewModel;
-using Footprints.Lib.Shared.Reporters;
 using Newtonsoft.Json;
 using Realms;
-using Digit.Lib.Extensions;
-using Footprints.Core.Standards;
 
 
 namespace Footprints.Android
@@ -200,7 +186,7 @@ namespace Footprints.Android
                 _dialog?.ShowLoading(GetString(Resource.String.TitleLoading));
                 // No await here. The OnRefreshDone, OnRefreshMessage or OnNoConnection
                 // subscription hides the loading dialog.
-                this.ViewModel.RefreshAsync.ExecuteAsyncTask(null);
+                this.ViewModel.RefreshAsync.Execute(null).Subscribe();
             }
             else if(item.ItemId == Resource.Id.action_delete)
             {

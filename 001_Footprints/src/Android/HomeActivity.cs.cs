@@ -23,7 +23,6 @@ using ModernHttpClient;
 using Footprints.Android.Navigations;
 using Footprints.Android.Messaging;
 using Footprints.Core.ViewModels;
-using Footprints.Android.Geocoder;
 using Footprints.Core;
 using Footprints.Android.Fragments;
 

@@ -9,7 +9,6 @@ using Plugin.CurrentActivity;
 
 using Footprints.Payload.REST;
 using Footprints.Core;
-using Footprints.Android.Infrastructures;
 
 using ChatApp = Footprints.ChatServer.Client.ChatApp;
 using ServiceContainer = Footprints.ChatServer.Client.Helpers.ServiceContainer;

@@ -95,7 +95,7 @@ namespace Footprints.Android
                 // and sends no request.
                 if ((await _sensors.GetConnectivityAsync()).Value.IsOK)
                 {
-                    await ViewModel.ResetPasswordAsync.ExecuteAsyncTask();
+                    await ViewModel.ResetPasswordAsync.Execute();
                 }
                 else
                 {

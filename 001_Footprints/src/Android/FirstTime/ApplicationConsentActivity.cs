@@ -74,12 +74,12 @@ namespace Footprints.Android.FirstTime
 
             Accept.Click += async (src, ev) =>
             {
-                await ViewModel.ApproveAsync.ExecuteAsyncTask();
+                await ViewModel.ApproveAsync.Execute();
             };
 
             Decline.Click += (src, ev) =>
             {
-                ViewModel.Decline.Execute(null);
+                ViewModel.Decline.Execute(null).Subscribe();
             };      
         }
 

@@ -58,7 +58,7 @@ namespace Footprints.Android.FirstTime
                 ViewModel.Continue.Execute(new FirstTimeLoginConfirmationViewData.AskPreference()
                 {
                     IsJoinPartOfResearchCommunity = true
-                });
+                }).Subscribe();
             };
         }
 

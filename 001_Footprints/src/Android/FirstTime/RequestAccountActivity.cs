@@ -10,14 +10,12 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Footprints.Core;
-using Footprints.Core.Infrastructure;
 using Footprints.Core.Services;
 using Footprints.Core.ViewModels;
 using Acr.UserDialogs;
 using Android.Support.V7.Widget;
 using ReactiveUI.AndroidSupport;
 using Splat;
-using Footprints.Core.Services.AppNotification;
 using System.Reactive.Linq;
 using Android.Net;
 
@@ -112,7 +110,7 @@ namespace Footprints.Android.FirstTime
                 var canAccessServer = connectivityResult.Value.IsOK;
                 if (canAccessServer)
                 {
-                    await ViewModel.RequestAccountAsync.ExecuteAsyncTask();
+                    await ViewModel.RequestAccountAsync.Execute();
                 }
                 else
                 {

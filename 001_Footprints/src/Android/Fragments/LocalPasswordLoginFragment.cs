@@ -70,9 +70,9 @@ namespace Footprints.Android.Fragments
             {
                 this.Bind(this.ViewModel, x => x.Pin, x => x.Pin.Text);
                 this.Login.Click += async (src, ev) =>
-                    await this.ViewModel.LoginAsync.ExecuteAsyncTask();
+                    await this.ViewModel.LoginAsync.Execute();
                 this.ForgotPin.Click += (src, ev) =>
-                    this.ViewModel.ForgotPin.Execute(null);
+                    this.ViewModel.ForgotPin.Execute(null).Subscribe();
                 _isLoaded = true;
             }
         }

@@ -256,12 +256,12 @@ namespace Footprints.Android.Fragments
                     countryDialog.Show();
                 });
 
-            OpenTasks.Click += (ev, src) => ViewModel.OpenTasks.Execute(null);
-            DownloadLocations.Click += (ev, src) => ViewModel.DownloadLocations.Execute(null);
-            ViewResearchCommunity.Click += (ev, src) => ViewModel.ViewResearchCommunity.Execute(null);
-            AddNote.Click += (ev, src) => ViewModel.CreateNote.Execute(null);
-            RefreshSurveys.Click += (ev, src) => ViewModel.DisplaySurveys.Execute(null);
-            ChangeCurrentCountry.Click += (ev, src) => ViewModel.ChangeCountry.Execute(null);
+            OpenTasks.Click += (ev, src) => ViewModel.OpenTasks.Execute(null).Subscribe();
+            DownloadLocations.Click += (ev, src) => ViewModel.DownloadLocations.Execute(null).Subscribe();
+            ViewResearchCommunity.Click += (ev, src) => ViewModel.ViewResearchCommunity.Execute(null).Subscribe();
+            AddNote.Click += (ev, src) => ViewModel.CreateNote.Execute(null).Subscribe();
+            RefreshSurveys.Click += (ev, src) => ViewModel.DisplaySurveys.Execute(null).Subscribe();
+            ChangeCurrentCountry.Click += (ev, src) => ViewModel.ChangeCountry.Execute(null).Subscribe();
             // Not awaited: the view is returned while the stored user loads, and the label fills
             // in later.
             ShowCurrentCountry();

@@ -9,7 +9,7 @@ using Android.Widget;
 using Footprints.Core.ViewModels;
 using ReactiveUI;
 using Footprints.Android.Fragments;
-using Footprints.Core.Config;
+using static Footprints.Core.Config;
 using Android.Net;
 using Footprints.Android.FirstTime;
 
@@ -56,9 +56,9 @@ namespace Footprints.Android.Fragments
             var view = inflater.Inflate(Resource.Layout.NoLoginHomeWizardFragment, container, false);
             this.WireUpControls(view);
             this.RequestAnAccount.Click += (src, ev) =>
-                this.ViewModel.RequestAnAccount.Execute(null);
+                this.ViewModel.RequestAnAccount.Execute(null).Subscribe();
             this.ExplorePublicData.Click += (src, ev) =>
-                this.ViewModel.ExplorePublicData.Execute(null);
+                this.ViewModel.ExplorePublicData.Execute(null).Subscribe();
 
             return view;
         }

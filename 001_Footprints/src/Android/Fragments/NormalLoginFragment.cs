@@ -7,9 +7,7 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Android.Support.V4.App;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 
@@ -118,8 +116,8 @@ namespace Footprints.Android.Fragments
         this.Bind(ViewModel, x => x.Pin, x => x.Pin.Text);
         this.Bind(ViewModel, x => x.ConfirmedPin, x => x.ConfirmedPin.Text);
 
-        ContinueWithoutLogin.Click += (src, ev) => { ViewModel.ContinueWithoutLogin.Execute(null); };
-        RequestAnAccount.Click += (src, ev) => { ViewModel.RequestAnAccount.Execute(null); };
+        ContinueWithoutLogin.Click += (src, ev) => { ViewModel.ContinueWithoutLogin.Execute(null).Subscribe(); };
+        RequestAnAccount.Click += (src, ev) => { ViewModel.RequestAnAccount.Execute(null).Subscribe(); };
 
         // The handler is async void, so the loading dialog must be hidden on every exit path;
         // success relies on the OnLoginDone subscription to hide it.
@@ -136,7 +134,7 @@ namespace Footprints.Android.Fragments
           var connectivity = await _sensors.GetConnectivityAsync();
           if (connectivity.Value.IsOK)
           {
-            await ViewModel.NormalLoginAsync.ExecuteAsyncTask();
+            await ViewModel.NormalLoginAsync.Execute();
           }
           else
           {

@@ -11,7 +11,7 @@ using Footprints.Android.Adapters;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Core.ViewModels;
 using Footprints.Payload;
-using Footprints.Core.Config;
+using static Footprints.Core.Config;
 using Footprints.Android.Surveys.Adapters;
 using Footprints.Core.Surveys;
 using Footprints.Android.Messaging;

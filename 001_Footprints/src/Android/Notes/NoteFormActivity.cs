@@ -17,7 +17,6 @@ using Footprints.Payload;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;
 using Acr.UserDialogs;
-using Android.Support.V4.App;
 using Plugin.Media;
 using Splat;
 
@@ -97,7 +96,7 @@ namespace Footprints.Android.Notes
                 _dialog?.ShowLoading(GetString(Resource.String.validation_saving_message));
                 if (_validation.IsValid())
                 {
-                    await ViewModel.SaveAsync.ExecuteAsyncTask();
+                    await ViewModel.SaveAsync.Execute();
                 }
                 else
                 {
@@ -228,7 +227,7 @@ namespace Footprints.Android.Notes
                         {
                             // Execute is not awaited. The navigation away is driven by
                             // OnNoteDeleted, not by this call returning.
-                            ViewModel.DeleteAsync.Execute(null);
+                            ViewModel.DeleteAsync.Execute(null).Subscribe();
                         }
                     }
                 };
@@ -365,7 +364,7 @@ namespace Footprints.Android.Notes
                                 // next successful save. The success toast is shown either way.
                                 if (_validation.IsValid())
                                 {
-                                    await ViewModel.SaveAsync.ExecuteAsyncTask();
+                                    await ViewModel.SaveAsync.Execute();
                                 }
 
                                 // show toast message
@@ -394,7 +393,7 @@ namespace Footprints.Android.Notes
 
                                 if (_validation.IsValid())
                                 {
-                                    await ViewModel.SaveAsync.ExecuteAsyncTask();
+                                    await ViewModel.SaveAsync.Execute();
                                 }
 
                                 // show toast message
@@ -423,7 +422,7 @@ namespace Footprints.Android.Notes
 
                                 if (_validation.IsValid())
                                 {
-                                    await ViewModel.SaveAsync.ExecuteAsyncTask();
+                                    await ViewModel.SaveAsync.Execute();
                                 }
 
                                 // show toast message
@@ -452,7 +451,7 @@ namespace Footprints.Android.Notes
 
                                 if (_validation.IsValid())
                                 {
-                                    await ViewModel.SaveAsync.ExecuteAsyncTask();
+                                    await ViewModel.SaveAsync.Execute();
                                 }
 
                                 // show toast message
@@ -523,9 +522,7 @@ namespace Footprints.Android.Notes
 
                             if (_validation.IsValid())
                             {
-                                // Uses ExecuteAsync, while the other attachment paths use
-                                // ExecuteAsyncTask.
-                                await ViewModel.SaveAsync.ExecuteAsync();
+                                await ViewModel.SaveAsync.Execute();
                             }
 
                             // show toast message

@@ -143,7 +143,7 @@ namespace Footprints.Android.Notes
             // The refresh menu item starts a new note rather than reloading the list.
             if (item.ItemId == Resource.Id.menuRefresh) 
             {
-                ViewModel.NewNote.Execute(null);
+                ViewModel.NewNote.Execute(null).Subscribe();
             }
             else if (item.ItemId == 16908332) // home/up button pressed
             {

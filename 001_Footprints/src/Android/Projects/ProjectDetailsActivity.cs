@@ -22,7 +22,6 @@ using Footprints.Android.Members.Adapters;
 using System.Threading.Tasks;
 using Plugin.Media;
 using Footprints.Payload.REST;
-using Android.Support.V4.View;
 using Newtonsoft.Json;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -130,7 +129,7 @@ namespace Footprints.Android.Projects
 			{
 				_dialog.ShowLoading(GetString(Resource.String.saving_label));
 
-				await ViewModel.SynchronizeAsync.ExecuteAsyncTask();
+				await ViewModel.SynchronizeAsync.Execute();
 			};
 
 			AddSurvey.Visibility = global::Android.Views.ViewStates.Invisible;

@@ -6,7 +6,6 @@ using Android.Widget;
 using Footprints.Core.Projects.ViewModels;
 using ReactiveUI.AndroidSupport;
 using ReactiveUI;
-using Footprints.Core.Slices.ViewModels;
 using Android.Content;
 using Android.Support.V7.Widget;
 using Acr.UserDialogs;
@@ -65,7 +64,7 @@ namespace Footprints.Android.Projects
                 // Create runs only when both name and description pass the required checks.
                 if (_validation.IsValid())
                 {
-                    await ViewModel.CreateAsync.ExecuteAsyncTask();
+                    await ViewModel.CreateAsync.Execute();
                 }
             };
 

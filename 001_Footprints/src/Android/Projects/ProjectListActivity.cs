@@ -217,14 +217,14 @@ namespace Footprints.Android.Projects
         {
             if (item.ItemId == Resource.Id.menu_add)
             {
-                ViewModel.NewProject.Execute(null);
+                ViewModel.NewProject.Execute(null).Subscribe();
             }
             else if (item.ItemId == Resource.Id.menu_refresh)
             {
                 // The loading dialog shown here is hidden by the refresh-done, message or
                 // no-connection subscriptions.
                 _dialog?.ShowLoading(GetString(Resource.String.refreshing));
-                ViewModel.RefreshAsync.ExecuteAsyncTask();
+                ViewModel.RefreshAsync.Execute().Subscribe();
             }
             else if (item.ItemId == global::Android.Resource.Id.Home)
             {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
 using ReactiveUI;
+using ReactiveUI.AndroidSupport;
 
 using Android.App;
 using Android.Content.PM;
@@ -317,7 +318,7 @@ namespace Footprints.Android.Surveys
                 _dialog?.ShowLoading(GetString(Resource.String.refreshing));
                 // The spinner shown above is hidden by OnRefreshDone, OnRefreshMessage or
                 // OnNoConnection.
-                QuestionList.ViewModel.RefreshAsync.Execute(null);
+                QuestionList.ViewModel.RefreshAsync.Execute(null).Subscribe();
             }
             else if (item.ItemId == global::Android.Resource.Id.Home)
                 Finish();

@@ -15,7 +15,6 @@ using Android.Support.V7.Widget;
 using Android.Graphics.Drawables;
 using Android.Graphics;
 using Android.Net;
-using Android.Preferences;
 using Android.Provider;
 
 using Acr.UserDialogs;
@@ -28,6 +27,8 @@ using Footprints.Core.Surveys;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Payload;
 using Footprints.Payload.REST;
+using Question = Footprints.Payload.Question;
+using QuestionType = Footprints.Core.Surveys.QuestionType;
 
 namespace Footprints.Android.Surveys
 {
@@ -341,7 +342,7 @@ namespace Footprints.Android.Surveys
             currentAnswer.Update(update);
             ViewModel.SurveyAnswers.AddOrUpdateAnswer(currentAnswer);
 
-            ViewModel.Previous.Execute(null);
+            ViewModel.Previous.Execute(null).Subscribe();
         }
 
         void Next_Click(object sender, EventArgs e)
@@ -398,7 +399,7 @@ namespace Footprints.Android.Surveys
                         ViewModel.SurveyAnswers.DeleteAnswers(pathQuestions, ViewModel.CurrentHeadline?.Id, ViewModel.CurrentSegment?.Number);
                        
                         // move to the next one
-                        ViewModel.Next.Execute(null);
+                        ViewModel.Next.Execute(null).Subscribe();
                     }
                 };
 
@@ -413,7 +414,7 @@ namespace Footprints.Android.Surveys
                 existingAnswer.Update(newAnswer); // this doesn't actually save it yet!
                 ViewModel.SurveyAnswers.AddOrUpdateAnswer(existingAnswer);
 
-                ViewModel.Next.Execute(null);
+                ViewModel.Next.Execute(null).Subscribe();
             }
         }
 

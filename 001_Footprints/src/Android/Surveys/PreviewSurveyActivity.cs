@@ -18,6 +18,8 @@ using Footprints.Core.Surveys;
 using Acr.UserDialogs;
 using Footprints.Core.Services;
 using Footprints.Payload.REST;
+using Question = Footprints.Payload.Question;
+using QuestionHeadline = Footprints.Payload.QuestionHeadline;
 
 namespace Footprints.Android.Surveys
 {

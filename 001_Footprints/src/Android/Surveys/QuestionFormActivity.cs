@@ -16,6 +16,8 @@ using Footprints.Core.Surveys;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Payload;
 using Footprints.Payload.REST;
+using QuestionType = Footprints.Payload.REST.QuestionType;
+using QuestionTypeType = Footprints.Core.Surveys.QuestionType;
 using ReactiveUI;
 using System;
 using System.Collections.Generic;
@@ -189,14 +191,14 @@ namespace Footprints.Android.Surveys
 				// be stale.
 				UpdateSelectedCategories();
 				if (_validation.IsValid())
-					ViewModel.SaveQuestion.Execute(null);
+					ViewModel.SaveQuestion.Execute(null).Subscribe();
 			};
 
 			Next.Click += (src, ev) =>
 			{
 				UpdateSelectedCategories();
                 if (_validation.IsValid())
-					ViewModel.SaveQuestionAndGoToNext.Execute(null);
+					ViewModel.SaveQuestionAndGoToNext.Execute(null).Subscribe();
 			};
 
 			Previous.Click += async (src, ev) =>
@@ -217,7 +219,7 @@ namespace Footprints.Android.Surveys
 			{
 				UpdateSelectedCategories();
                 if (_validation.IsValid())
-					ViewModel.AddSubQuestion.Execute(null);
+					ViewModel.AddSubQuestion.Execute(null).Subscribe();
 			};
 
 			QuestionBank.Click += (src, ev) =>
@@ -627,7 +629,7 @@ namespace Footprints.Android.Surveys
 					var question = await ViewModel.LoadQuestionFromQuestionBankAsync(new Guid(id));
 					if (question)
 					{
-						ViewModel.SaveQuestion.Execute(null);
+						ViewModel.SaveQuestion.Execute(null).Subscribe();
 					}
 				}
 				if (requestCode == SURVEY_QUESTIONS_CODE)

@@ -112,7 +112,7 @@ namespace Footprints.Android.Surveys
             {
                 // The menu item runs the same command the fragment exposes, so the subscription
                 // above handles both triggers.
-                QuestionList.ViewModel.NewQuestion.Execute(null);
+                QuestionList.ViewModel.NewQuestion.Execute(null).Subscribe();
             }
             else if(item.ItemId == global::Android.Resource.Id.Home)
             {

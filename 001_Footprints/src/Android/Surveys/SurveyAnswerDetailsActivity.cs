@@ -22,6 +22,7 @@ using Android.Graphics;
 using Acr.UserDialogs;
 using Footprints.Core.Offline;
 using Footprints.Payload.REST;
+using Question = Footprints.Payload.Question;
 using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace Footprints.Android.Surveys

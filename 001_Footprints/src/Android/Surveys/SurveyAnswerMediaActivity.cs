@@ -14,7 +14,7 @@ using Footprints.Android.Widgets;
 using Footprints.Core.Offline;
 using Footprints.Core.Surveys;
 using Footprints.Core.Surveys.ViewModels;
-using Footprints.Droid;
+using Footprints.Android;
 using Footprints.Payload;
 using Footprints.Payload.REST;
 using Acr.UserDialogs;

@@ -7,7 +7,7 @@ using Footprints.Core.Offline;
 using Footprints.Core.Services;
 using Footprints.Core.Surveys;
 using Footprints.Core.Surveys.ViewModels;
-using Footprints.Droid;
+using Footprints.Android;
 using Footprints.Android.Surveys.Fragments;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;

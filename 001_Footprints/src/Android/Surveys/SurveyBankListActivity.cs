@@ -7,7 +7,7 @@ using Footprints.Core.Offline;
 using Footprints.Core.Services;
 using Footprints.Core.Surveys;
 using Footprints.Core.Surveys.ViewModels;
-using Footprints.Droid;
+using Footprints.Android;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;
 using Splat;
@@ -73,7 +73,7 @@ namespace Footprints.Android.Surveys
                 // rather than adding to it.
                 ViewModel.SurveyCategories.Clear();
                 ViewModel.SurveyCategories.AddRange(categories.Select(x => x.Id));
-                ViewModel.Search.Execute(null);
+                ViewModel.Search.Execute(null).Subscribe();
             };
 
             // The adapter is rebuilt only when OnSearchCompleted turns true. A search that leaves

@@ -11,7 +11,6 @@ using Splat;
 using Android.Support.V7.App;
 using Android.Views;
 using Acr.UserDialogs;
-using Footprints.Android.Settings;
 using Android.Content;
 using Android.Content.PM;
 using Footprints.Core.Projects;
@@ -101,7 +100,7 @@ namespace Footprints.Android.Surveys
 
             Edit.Click += (src, ev) =>
             {
-                this.ViewModel.Edit.Execute(null);
+                this.ViewModel.Edit.Execute(null).Subscribe();
             };
 
             MarkAsDraft.Click += (src, ev) =>
@@ -109,14 +108,14 @@ namespace Footprints.Android.Surveys
                 // The loading dialog shown here is hidden in the OnDraft subscription; if OnDraft
                 // never emits, it stays until OnDestroy hides it.
                 _dialog?.ShowLoading(base.GetString(Resource.String.lbl_saving));
-                this.ViewModel.MarkAsDraft.Execute(null);
+                this.ViewModel.MarkAsDraft.Execute(null).Subscribe();
             };
 
             Finalize.Click += (src, ev) =>
             {
                 // Paired with HideLoading in the OnFinalize subscription, as with MarkAsDraft.
                 _dialog?.ShowLoading(base.GetString(Resource.String.lbl_saving));
-                this.ViewModel.Finalize.Execute(null);
+                this.ViewModel.Finalize.Execute(null).Subscribe();
             };
 
             // Invisible, not Gone, so the button keeps its space in the layout.
@@ -224,13 +223,13 @@ namespace Footprints.Android.Surveys
                     }
                 case Resource.Id.itemTest:
                     {
-                        this.ViewModel.Test.Execute(null);
+                        this.ViewModel.Test.Execute(null).Subscribe();
 
                         break;
                     }
                 case Resource.Id.itemConduct:
                     {
-                        this.ViewModel.Conduct.Execute(null);
+                        this.ViewModel.Conduct.Execute(null).Subscribe();
                         break;
                     }
                 case Resource.Id.itemDelete:
@@ -245,7 +244,7 @@ namespace Footprints.Android.Surveys
                         config.OnConfirm = (confirmed) => {
                             if (confirmed)
                             {
-                                this.ViewModel.Delete.Execute(null);
+                                this.ViewModel.Delete.Execute(null).Subscribe();
                             }
                         };
 

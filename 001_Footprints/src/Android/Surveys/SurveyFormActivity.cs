@@ -191,7 +191,7 @@ namespace Footprints.Android.Surveys
 
                 if(_validation.IsValid())
                 {
-                    ViewModel.Create.Execute(null);
+                    ViewModel.Create.Execute(null).Subscribe();
                 }
             };
 

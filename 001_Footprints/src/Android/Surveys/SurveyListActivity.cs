@@ -10,7 +10,7 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Acr.UserDialogs;
-using MigrantFootprints.Payload;
+using Footprints.Payload;
 using Splat;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;
@@ -171,14 +171,14 @@ namespace Footprints.Android.Surveys
         {
             if (item.ItemId == Resource.Id.action_new_survey)
             {
-                this.SurveyList.ViewModel.NewSurvey.Execute(null);
+                this.SurveyList.ViewModel.NewSurvey.Execute(null).Subscribe();
             }
             else if (item.ItemId == Resource.Id.action_refresh)
             {
                 _dialog?.ShowLoading(base.GetString(Resource.String.LoadingMessage));
                 // Started without awaiting; completion is reported through OnRefreshDone,
                 // OnRefreshMessage or OnNoConnection, which hide the loading dialog.
-                this.SurveyList.ViewModel.RefreshSurveysAsync.ExecuteAsyncTask();
+                this.SurveyList.ViewModel.RefreshSurveysAsync.Execute().Subscribe();
             }
             else if (item.ItemId == global::Android.Resource.Id.Home)
             {

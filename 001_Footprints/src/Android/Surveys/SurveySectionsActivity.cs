@@ -13,7 +13,7 @@ using Footprints.Core;
 using Footprints.Payload;
 using Footprints.Core.Surveys;
 using Footprints.Core.Surveys.ViewModels;
-using MigrantFootprints.Payload;
+using Footprints.Payload;
 using Splat;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;
@@ -133,7 +133,7 @@ namespace Footprints.Android.Surveys
                 if (!string.IsNullOrWhiteSpace(name))
                 {
                     Section section = new Section(name);
-                    this.SectionList.ViewModel.AddSection.Execute(section);
+                    this.SectionList.ViewModel.AddSection.Execute(section).Subscribe();
                     this.SectionName.Text = string.Empty;
                 }
             };
@@ -148,7 +148,7 @@ namespace Footprints.Android.Surveys
                     if (!string.IsNullOrWhiteSpace(name))
                     {
                         Section section = new Section(name);
-                        this.SectionList.ViewModel.AddSection.Execute(section);
+                        this.SectionList.ViewModel.AddSection.Execute(section).Subscribe();
                         this.SectionName.Text = string.Empty;
                     }
                     ev.Handled = true;
@@ -222,7 +222,7 @@ namespace Footprints.Android.Surveys
 
                         objDialogEditSection.Hide();
                         
-                        this.SectionList.ViewModel.EditSection.Execute(section.Section);
+                        this.SectionList.ViewModel.EditSection.Execute(section.Section).Subscribe();
                     };
 
                     objDialogEditSection.Show();
@@ -235,7 +235,7 @@ namespace Footprints.Android.Surveys
                 this.GetString(Resource.String.SurveySectionOptions_Delete),
                 () =>
                 {
-                    this.SectionList.ViewModel.DeleteSection.Execute(sectionId);
+                    this.SectionList.ViewModel.DeleteSection.Execute(sectionId).Subscribe();
                 }
             );
 

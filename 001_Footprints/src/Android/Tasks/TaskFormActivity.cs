@@ -22,7 +22,6 @@ using Footprints.Core.Projects;
 using Android.Support.V7.Widget;
 using Android.Graphics;
 using Splat;
-using Footprints.Core.Auth;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Java.IO;
@@ -192,7 +191,7 @@ namespace Footprints.Android.Tasks
                     ViewModel.Task.Status = GetTaskStatus();
                     ViewModel.Task.LastUpdated = DateTime.Now;
 
-                    await ViewModel.SaveAsync.ExecuteAsyncTask();
+                    await ViewModel.SaveAsync.Execute();
                 }
             };
 

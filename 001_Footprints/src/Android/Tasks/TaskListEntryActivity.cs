@@ -104,7 +104,7 @@ namespace Footprints.Android.Tasks
                 var title = TaskTitle.Text;
                 if (!string.IsNullOrWhiteSpace (title)) {
                     var task = new TaskInfo () { Title = title, Status = TaskStatusMap.Convert(TaskStatusType.Active) };
-                    await TaskList.ViewModel.AddTaskAsync.ExecuteAsyncTask (task);
+                    await TaskList.ViewModel.AddTaskAsync.Execute(task);
                     TaskTitle.Text = string.Empty;
                 }
             };
@@ -117,7 +117,7 @@ namespace Footprints.Android.Tasks
                     var title = TaskTitle.Text;
                     if (!string.IsNullOrWhiteSpace (title)) {
                         var task = new TaskInfo () { Title = title, Status = TaskStatusMap.Convert(TaskStatusType.Active) };
-                        await TaskList.ViewModel.AddTaskAsync.ExecuteAsyncTask (task);
+                        await TaskList.ViewModel.AddTaskAsync.Execute(task);
                         TaskTitle.Text = string.Empty;
                     }
                     ev.Handled = true;
@@ -207,7 +207,7 @@ namespace Footprints.Android.Tasks
                         TaskId = taskId,
                         TaskStatus = TaskStatusMap.Convert(TaskStatusType.Completed)
                     };
-                    await TaskList.ViewModel.ChangeTaskStatusAsync.ExecuteAsyncTask(change);
+                    await TaskList.ViewModel.ChangeTaskStatusAsync.Execute(change);
                 });
 
                 actionSheet.Options.Add(actionOption);
@@ -216,7 +216,7 @@ namespace Footprints.Android.Tasks
             // Delete
             actionOption = new ActionSheetOption(GetString (Resource.String.message_delete), () => {
                 // Delete runs at once with no confirmation step.
-                TaskList.ViewModel.DeleteTask.Execute(taskId);
+                TaskList.ViewModel.DeleteTask.Execute(taskId).Subscribe();
             });
             actionSheet.Options.Add(actionOption);
 
@@ -235,7 +235,7 @@ namespace Footprints.Android.Tasks
                 // The loading dialog is closed by OnRefreshDone, OnRefreshMessage or
                 // OnNoConnection; the refresh task is not awaited here.
                 _dialog?.ShowLoading (GetString (Resource.String.dialog_msg_loading_tasks), null);
-                TaskList.ViewModel.RefreshTasksAsync.ExecuteAsyncTask ();
+                TaskList.ViewModel.RefreshTasksAsync.Execute().Subscribe();
             } else if (item.ItemId == global::Android.Resource.Id.Home) {
                 Finish (); // Go back
             }

@@ -14,6 +14,15 @@ namespace Footprints.Core.Surveys
         NumberOnly = QuestionTypeEnum.Integer,
         Segment = QuestionTypeEnum.Segment,
         Grid = QuestionTypeEnum.Contextual,
-        FamilyTiesList = QuestionTypeEnum.Contextual
+        FamilyTiesList = QuestionTypeEnum.Contextual,
+        Contextual = QuestionTypeEnum.Contextual,
+        ContextualGroup = QuestionTypeEnum.Contextual,
+        Segmented = QuestionTypeEnum.Segment,
+        Question = QuestionTypeEnum.Segment,
+        Select = QuestionTypeEnum.DropDownList,
+        MultiChoice = QuestionTypeEnum.MultipleChoices,
+        Number = QuestionTypeEnum.Integer,
+        Percent = QuestionTypeEnum.Decimal,
+        Range = QuestionTypeEnum.ScaleRange
     }
 }

@@ -12,7 +12,6 @@ using Footprints.Android.Messaging.Adapters;
 using Footprints.ChatServer.Client;
 using Footprints.ChatServer.Client.Models;
 using ReactiveUI;
-using Refractored.FabSample;
 using Android.Support.V4.Widget;
 using Footprints.ChatServer.Client.ViewModels;
 

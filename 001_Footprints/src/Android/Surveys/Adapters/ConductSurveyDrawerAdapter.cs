@@ -5,7 +5,6 @@ using Android.Widget;
 using Android.Views;
 using Android.App;
 using Footprints.Core.Surveys.ViewModels;
-using Footprints.Core.Models;
 using Acr.UserDialogs;
 
 namespace Footprints.Android.Surveys.Adapters

@@ -8,7 +8,6 @@ using Android.App;
 using Footprints.Android.Projects.Adapters;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Core.Projects.ViewModels;
-using Footprints.Core.Models;
 using Acr.UserDialogs;
 using Footprints.Payload;
 

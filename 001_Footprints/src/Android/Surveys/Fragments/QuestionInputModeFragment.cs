@@ -2,22 +2,17 @@ using System;
 using System.Linq;
 
 using Android.App;
-using Android.Locations;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 
-using Footprints.Android.Surveys.ViewAdapter;
 using Footprints.Android.Surveys.Views;
 using Footprints.Core.Surveys;
-using Footprints.Core.Surveys.Models;
 using Footprints.Core.Surveys.ViewModels;
-using Footprints.Payload.Enums;
 using Footprints.Payload;
 using ReactiveUI;
 using Splat;
 using Environment = System.Environment;
-using Arity = Footprints.Core.Surveys.Enums.Arity;
 using Footprints.Core.Services;
 using Footprints.Payload.REST;
 

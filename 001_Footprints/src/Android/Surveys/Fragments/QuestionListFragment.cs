@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Core.Surveys;
-using Footprints.Core.Models;
 using Acr.UserDialogs;
 using Footprints.Core.Services;
 using Footprints.Android.Surveys.Adapters;
@@ -72,7 +71,7 @@ namespace Footprints.Android.Surveys.Fragments
             var list = ViewModel.Questions.CreateDerivedCollection(x => x).ToList();
             var item = list[e.Position];
             var args = Tuple.Create(item.SurveyId, item.VersionId, item.QuestionId);
-            ViewModel.ClickQuestionItem.Execute(args);
+            ViewModel.ClickQuestionItem.Execute(args).Subscribe();
         }
 
         public void LoadQuestions()

@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Core.Surveys;
-using Footprints.Core.Models;
 using Acr.UserDialogs;
 using Footprints.Core.Services;
 using Footprints.Android.Surveys.Adapters;
@@ -136,7 +135,7 @@ namespace Footprints.Android.Surveys.Fragments
             {
                 // Row positions index _list, the same list the adapter shows.
                 var item = _list[e.Position];
-                ViewModel.OpenSection.Execute(item);
+                ViewModel.OpenSection.Execute(item).Subscribe();
             };
             return view;
         }

@@ -7,7 +7,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using Footprints.Core.Surveys.ViewModels;
 using Footprints.Core.Surveys;
-using Footprints.Core.Models;
 using Acr.UserDialogs;
 using Footprints.Core.Services;
 using Footprints.Android.Surveys.Adapters;
@@ -66,7 +65,7 @@ namespace Footprints.Android.Surveys.Fragments
                 
                         var item = _surveyList[e.Position];
                         var args = Tuple.Create(item.SurveyId, item.VersionId, item.IsDraft);
-                        ViewModel.ClickSurveyItem.Execute(args);
+                        ViewModel.ClickSurveyItem.Execute(args).Subscribe();
            
             };
             return view;

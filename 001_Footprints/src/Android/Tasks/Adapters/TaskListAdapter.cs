@@ -5,10 +5,8 @@ using System.Collections.Generic;
 using Android.Content;
 using Footprints.Core;
 using Footprints.Payload;
-using Footprints.Core.Projects.Countries;
 using Footprints.Core.Projects.ViewModels;
 using Footprints.Core.Tasks;
-using Footprints.Core.Widgets.Elements;
 using Footprints.Core.Extensions;
 
 namespace Footprints.Android.Tasks.Adapters
