@@ -72,8 +72,9 @@ namespace Acr.UserDialogs
 
     public static class UserDialogs
     {
-        public static IUserDialogs Instance { get; set; }
-        public static void Init(Activity activity) { Instance ??= new DeviceDialogs(); }
+        // The device's dialogs need no activity, so they are there before Init too.
+        public static IUserDialogs Instance { get; set; } = new DeviceDialogs();
+        public static void Init(Activity activity) { }
     }
 }
 

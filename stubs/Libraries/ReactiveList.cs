@@ -144,31 +144,35 @@ namespace ReactiveUI
             base.ClearItems();
             Raise(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
+    }
 
-        /// <summary>A read-only view of this list through the selector, rebuilt on each change.</summary>
-        public IReactiveDerivedList<TNew> CreateDerivedCollection<TNew>(Func<T, TNew> selector)
+    public static class ObservableCollectionMixin
+    {
+        /// <summary>A read-only view of the collection through the selector, rebuilt on each change.</summary>
+        public static IReactiveDerivedList<TNew> CreateDerivedCollection<T, TNew>(this IEnumerable<T> source, Func<T, TNew> selector)
         {
-            return new DerivedList<TNew>(this, selector);
+            return new DerivedList<T, TNew>(source, selector);
         }
 
-        class DerivedList<TNew> : IReactiveDerivedList<TNew>
+        class DerivedList<T, TNew> : IReactiveDerivedList<TNew>
         {
-            readonly ReactiveList<T> _source;
+            readonly IEnumerable<T> _source;
             readonly Func<T, TNew> _selector;
-            readonly IDisposable _subscription;
             readonly Subject<TNew> _added = new Subject<TNew>();
             readonly Subject<TNew> _removed = new Subject<TNew>();
+            readonly Subject<NotifyCollectionChangedEventArgs> _changed = new Subject<NotifyCollectionChangedEventArgs>();
             List<TNew> _items;
 
-            public DerivedList(ReactiveList<T> source, Func<T, TNew> selector)
+            public DerivedList(IEnumerable<T> source, Func<T, TNew> selector)
             {
                 _source = source;
                 _selector = selector;
                 _items = source.Select(selector).ToList();
-                _subscription = source.Changed.Subscribe(OnSourceChanged);
+                if (source is INotifyCollectionChanged notifying)
+                    notifying.CollectionChanged += OnSourceChanged;
             }
 
-            void OnSourceChanged(NotifyCollectionChangedEventArgs e)
+            void OnSourceChanged(object sender, NotifyCollectionChangedEventArgs e)
             {
                 var old = _items;
                 _items = _source.Select(_selector).ToList();
@@ -176,21 +180,26 @@ namespace ReactiveUI
                     _removed.OnNext(item);
                 foreach (var item in _items.Except(old).ToList())
                     _added.OnNext(item);
+                _changed.OnNext(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
             }
 
             public IObservable<TNew> ItemsAdded => _added;
             public IObservable<TNew> ItemsRemoved => _removed;
-            public IObservable<ItemChangedEventArgs<TNew>> ItemChanged =>
-                _source.ItemChanged.Select(x => new ItemChangedEventArgs<TNew> { Sender = _selector(x.Sender), PropertyName = x.PropertyName });
-            public IObservable<NotifyCollectionChangedEventArgs> Changed =>
-                _source.Changed.Select(_ => new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            public IObservable<ItemChangedEventArgs<TNew>> ItemChanged => _source is ReactiveList<T> list
+                ? list.ItemChanged.Select(x => new ItemChangedEventArgs<TNew> { Sender = _selector(x.Sender), PropertyName = x.PropertyName })
+                : Observable.Never<ItemChangedEventArgs<TNew>>();
+            public IObservable<NotifyCollectionChangedEventArgs> Changed => _changed;
 
             public TNew this[int index] => _items[index];
             public int Count => _items.Count;
             public IEnumerator<TNew> GetEnumerator() => _items.GetEnumerator();
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
-            public void Dispose() => _subscription.Dispose();
+            public void Dispose()
+            {
+                if (_source is INotifyCollectionChanged notifying)
+                    notifying.CollectionChanged -= OnSourceChanged;
+            }
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Threading;
 using Footprints.Core.API;
 using Microsoft.Extensions.Hosting;
+using Xunit;
 
 namespace Footprints.Tests
 {
@@ -75,5 +76,17 @@ namespace Footprints.Tests
         void IObserver<DiagnosticListener>.OnError(Exception error) { }
         void IObserver<KeyValuePair<string, object>>.OnCompleted() { }
         void IObserver<KeyValuePair<string, object>>.OnError(Exception error) { }
+    }
+}
+
+namespace Footprints.Tests
+{
+    /// <summary>
+    /// One backend for all tests: ApiConfig.BaseUrl is a single static setting, so the tests that
+    /// use it run one at a time.
+    /// </summary>
+    [CollectionDefinition("Backend")]
+    public class BackendCollection : ICollectionFixture<BackendServer>
+    {
     }
 }

@@ -16,7 +16,7 @@ using ChoiceAnswer = Footprints.Payload.ChoiceAnswer;
 
 namespace Footprints.Tests
 {
-    [Collection("LocalMachine")]
+    [Collection("Backend")]
     public class CoreTests
     {
         static CacheConfig Config(string key, TimeSpan expiration) => new CacheConfig { Key = key + Guid.NewGuid(), Expiration = expiration };

@@ -24,8 +24,8 @@ namespace Footprints.Tests
     /// Each REST job through the app's view models and offline queue against the backend
     /// replacement, with the stores built as the Android app's Bootstrap builds them.
     /// </summary>
-    [Collection("LocalMachine")]
-    public class RestTests : IClassFixture<BackendServer>
+    [Collection("Backend")]
+    public class RestTests
     {
         static readonly Guid JourneysId = new Guid("a0000000-0000-0000-0000-000000000001");
         static readonly Guid SurveyId = new Guid("b0000000-0000-0000-0000-000000000001");

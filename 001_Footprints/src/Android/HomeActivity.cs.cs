@@ -61,6 +61,10 @@ namespace Footprints.Android
 
 				this.LoggedInHomeWizard = LoggedInHomeWizardFragment.NewInstance ();
 
+				// A signed-in user's pending actions are sent by the offline service; starting it
+				// again while it runs does nothing.
+				this.StartService (new Intent (this, typeof(Services.OfflineExecutorService)));
+
 				var transaction = this.FragmentManager.BeginTransaction ();
 				transaction.Replace (Resource.Id.fragment_container, this.LoggedInHomeWizard);
 				transaction.Commit ();

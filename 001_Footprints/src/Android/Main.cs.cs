@@ -49,7 +49,7 @@ namespace Footprints.Android
 			resolver.Register (() => new Footprints.Core.Notes.NoteRegistry (Akavache.BlobCache.Secure, Core.Config.Store.NoteRegistry, MainApplication.CurrentUser.User.Id), 
 				typeof(Footprints.Core.Notes.NoteRegistry));
 
-			resolver.Register (() => new Footprints.Core.Offline.PendingActionExecutor (resolver.GetService<Footprints.Core.Offline.PendingActionRegistry> ()), 
+			resolver.Register (() => new Footprints.Core.Offline.PendingActionExecutor (Locator.Current.GetService<Footprints.Core.Offline.PendingActionRegistry> ()), 
 				typeof(Footprints.Core.Offline.PendingActionExecutor));
 
 			// Splat returns the last registration for a type. The later PendingActionRegistry and
@@ -88,9 +88,9 @@ namespace Footprints.Android
 
 			// The session id uses null-propagation, so this service can be built with a null
 			// session before login.
-			resolver.Register (() => new Footprints.Core.Services.UserService (resolver.GetService<Footprints.Core.Services.UserRegistry>(),
-				resolver.GetService<Footprints.Core.Services.CommunityRegistry> (),
-				resolver.GetService<Footprints.Core.Services.ActiveUsersRegistry> (),
+			resolver.Register (() => new Footprints.Core.Services.UserService (Locator.Current.GetService<Footprints.Core.Services.UserRegistry>(),
+				Locator.Current.GetService<Footprints.Core.Services.CommunityRegistry> (),
+				Locator.Current.GetService<Footprints.Core.Services.ActiveUsersRegistry> (),
 				MainApplication.CurrentUser?.User?.SessionId), 
 				typeof(Footprints.Core.Services.UserService));
 

@@ -166,6 +166,8 @@ namespace StandIn
             if (a.State >= Resumed) return;
             if (a.State < Started)
             {
+                // As Activity.performStart: transactions committed in OnCreate run before OnStart.
+                a.FragmentManager.ExecutePendingTransactions();
                 a.State = Started;
                 a.PerformStart();
                 Each(a, c => c.OnActivityStarted(a));

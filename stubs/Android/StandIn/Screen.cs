@@ -48,6 +48,8 @@ namespace StandIn
 
         public static string Dump() => Looper.Run(Text);
 
+        static string Short(string text) => text.Length > 200 ? text.Substring(0, 200) + "…" : text;
+
         static string Text()
         {
             var sb = new StringBuilder();
@@ -108,7 +110,7 @@ namespace StandIn
                     break;
                 case TextView t:
                     if (name == null && n < 0 && t.Text == "") return;
-                    line = label + ": " + type + " \"" + t.Text + "\"" + (t.Text == "" && t.Hint != null ? " (hint: " + t.Hint + ")" : "") + (t.Error != null ? " [error: " + t.Error + "]" : "");
+                    line = label + ": " + type + " \"" + Short(t.Text) + "\"" + (t.Text == "" && t.Hint != null ? " (hint: " + t.Hint + ")" : "") + (t.Error != null ? " [error: " + t.Error + "]" : "");
                     break;
                 case ImageView img:
                     if (name != null || n >= 0) line = label + ": " + type + (img.Image == null ? "" : " (" + img.Image + ")");

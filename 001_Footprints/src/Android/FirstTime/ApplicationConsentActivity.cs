@@ -12,6 +12,7 @@ using System.Reactive;
 using ReactiveUI;
 using Android.Support.V7.App;
 using Splat;
+using System.Reactive.Linq;
 
 namespace Footprints.Android.FirstTime
 {

@@ -11,6 +11,7 @@ using Splat;
 using Footprints.Core.Services;
 using Footprints.Core;
 using Footprints.Android.FirstTime;
+using System.Reactive.Linq;
 
 namespace Footprints.Android.Fragments
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
-using Android.Support.V7.Widget;
 using Android.Text;
 using Android.Views;
 using Android.Widget;
@@ -18,6 +17,7 @@ using Footprints.ChatServer.Client.ViewModels;
 using Footprints.ChatServer.Client.ViewModels.Messages;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;
+using Splat;
 
 
 namespace Footprints.Android.Messaging

@@ -401,7 +401,7 @@ namespace Footprints.Android.Projects
 			{
 				// Builds the media record now; name, tags, file and bytes are filled in only once
 				// the dialog is confirmed with a title.
-				var image = new ProjectMedia { Id = Guid.NewGuid(), Path = FileUtils.GetFilePath(this, data.Data), ProjectId = ViewModel.Project.Id, Type = MediaType.BmpImage, TypeId = (int)MediaType.BmpImage};
+				var image = new ProjectMedia { Id = Guid.NewGuid(), Path = FileUtils.GetFilePath(this, data.Data), ProjectId = ViewModel.Project.Id, Type = MediaType.Image, TypeId = (int)MediaType.Image};
 
 				Dialog dlg = this.SetupDialog(GetString(Resource.String.project_media_description_title), 
 				                              GetString(Resource.String.upload_image_label), async (title, description, tags, dialog) =>

@@ -892,8 +892,8 @@ namespace Footprints.Android.Surveys
                             Media = new Footprints.Payload.REST.Media
                             {
                                 Id = Guid.NewGuid(),
-                                TypeId = (int)Footprints.Payload.REST.MediaType.TextNote,
-                                Type = MediaType.TextNote,
+                                TypeId = (int)Footprints.Payload.REST.MediaType.Text,
+                                Type = MediaType.Text,
                                 Name = "Answer Note"
                             }
                         };
@@ -1017,7 +1017,7 @@ namespace Footprints.Android.Surveys
                         ViewModel.CurrentHeadline?.Id,
                         ViewModel.CurrentSegment?.Number);
 
-                    var media = CreateAnswerMedia(Footprints.Payload.REST.MediaType.Picture);
+                    var media = CreateAnswerMedia(Footprints.Payload.REST.MediaType.Image);
                     media.Path = Footprints.Android.Utils.FileUtils.GetFilePath(this, data.Data);
                     media.QuestionAnswerId = answer.Id;
 

@@ -26,6 +26,9 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Footprints.Core.Offline;
+using Splat;
+using IntegerToStringTypeConverter = Footprints.Android.Utils.IntegerToStringTypeConverter;
+using QuestionChoice = Footprints.Payload.QuestionChoice;
 
 namespace Footprints.Android.Surveys
 {
@@ -757,7 +760,7 @@ namespace Footprints.Android.Surveys
 				// Change notifications on Conditions are suppressed while saving, so the condition
 				// list is not rebuilt during the save. Reset then raises one refresh afterwards.
 				ViewModel.Form.Conditions.SuppressChangeNotifications();
-				var savedQuestion = await ViewModel.SaveAsync();
+				var savedQuestion = await ViewModel.SaveAsync(null);
 				ViewModel.Form.Conditions.Reset();
 				// A question can only be linked to a condition once it has been saved, so the link
 				// dialog opens only after a successful save.

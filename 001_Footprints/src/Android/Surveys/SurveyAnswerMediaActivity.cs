@@ -193,7 +193,7 @@ namespace Footprints.Android.Surveys
                     }
 
                 }
-                else if (media.Type == MediaType.Sound)
+                else if (media.Type == MediaType.Audio)
                 {
                     Intent action = new Intent(Intent.ActionView);
                     action.SetDataAndType(global::Android.Net.Uri.Parse("file://" + media.Path), "audio/*");

@@ -24,6 +24,7 @@ using Footprints.Android.Utils;
 using ReactiveUI;
 using ReactiveUI.AndroidSupport;
 using Realms;
+using IntegerToStringTypeConverter = Footprints.Android.Utils.IntegerToStringTypeConverter;
 
 namespace Footprints.Android.Surveys
 {

@@ -55,6 +55,14 @@ namespace Footprints.Android.Utils
 		}
 
 		/// <summary>
+		/// The shared public folder of the given type, such as "Pictures" or "Movies".
+		/// </summary>
+		public static Java.IO.File GetPublicExternalDirectory(string type)
+		{
+			return Environment.GetExternalStoragePublicDirectory(type);
+		}
+
+		/// <summary>
 		/// Copies the stream in 1 KB chunks until Read returns -1 at end of stream.
 		/// </summary>
 		public static byte[] GetBytes(InputStream inputStream)

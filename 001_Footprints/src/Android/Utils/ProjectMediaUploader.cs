@@ -43,7 +43,7 @@ namespace Footprints.Android.Utils
 				{
 					Id = Guid.NewGuid(),
 					ProjectId = projectId,
-					Type = MediaType.Photo,
+					Type = MediaType.Image,
 					TypeId = 10
 				};
 

@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
 using Android.Widget;
-using Footprints.Android.Messaging.Helpers;
 
 namespace Footprints.Android.Messaging.Controls
 {
@@ -31,7 +30,7 @@ namespace Footprints.Android.Messaging.Controls
 		{
 			// DrawableToBitmap returns null for drawables without an intrinsic size, and that null
 			// is passed to CircleDrawable.
-			CircleDrawable circleDrawable = new CircleDrawable(Utils.DrawableToBitmap(drawable));
+			CircleDrawable circleDrawable = new CircleDrawable(Helpers.Utils.DrawableToBitmap(drawable));
 			base.SetImageDrawable(circleDrawable);
 		}
 		
@@ -43,7 +42,7 @@ namespace Footprints.Android.Messaging.Controls
 
 		public override void SetImageResource(int resId)
 		{
-			var circleDrawable = new CircleDrawable(Utils.DrawableToBitmap(Resources.GetDrawable(resId)));
+			var circleDrawable = new CircleDrawable(Helpers.Utils.DrawableToBitmap(Resources.GetDrawable(resId)));
 			base.SetImageDrawable(circleDrawable);
 		}
 

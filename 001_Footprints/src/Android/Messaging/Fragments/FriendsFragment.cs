@@ -10,7 +10,6 @@ using AndroidHUD;
 using com.refractored.fab;
 using Footprints.Android.Messaging.Adapters;
 using Footprints.ChatServer.Client;
-using Footprints.ChatServer.Client.Models;
 using ReactiveUI;
 using Android.Support.V4.Widget;
 using Footprints.ChatServer.Client.ViewModels;

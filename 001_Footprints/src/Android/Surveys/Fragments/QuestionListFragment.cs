@@ -12,6 +12,7 @@ using Footprints.Core.Services;
 using Footprints.Android.Surveys.Adapters;
 using Android.App;
 using Android.Widget;
+using Splat;
 
 namespace Footprints.Android.Surveys.Fragments
 {

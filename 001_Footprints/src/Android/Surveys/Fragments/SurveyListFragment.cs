@@ -13,6 +13,7 @@ using Footprints.Android.Surveys.Adapters;
 using Android.App;
 using Android.Widget;
 using Footprints.Core.Projects;
+using Splat;
 
 namespace Footprints.Android.Surveys.Fragments
 {

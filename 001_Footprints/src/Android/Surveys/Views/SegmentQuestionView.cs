@@ -24,6 +24,7 @@ namespace Footprints.Android.Surveys.Views
     using Locator = Splat.Locator;
     using Location = Footprints.Core.Services.ViewModel.Location;
     using Nationality = Footprints.Payload.REST.Nationality;
+    using Splat;
 
     public class SegmentQuestionView : QuestionView
     {

@@ -1,0 +1,45 @@
+using Android.App;
+using Android.Content.PM;
+using Android.OS;
+using Android.Views;
+
+using ReactiveUI.AndroidSupport;
+
+using Footprints.Android.Members.Fragments;
+
+namespace Footprints.Android
+{
+	/// <summary>
+	/// The users of the research community, as the backend lists them.
+	/// </summary>
+	[Activity (ScreenOrientation = ScreenOrientation.Portrait)]
+	public class CommunityMemberListActivity : ReactiveActionBarActivity
+	{
+		protected override void OnCreate (Bundle savedInstanceState)
+		{
+			base.OnCreate (savedInstanceState);
+
+			SetContentView (Resource.Layout.FragmentHostLayout);
+			this.WireUpControls ();
+			SetSupportActionBar (Toolbar);
+			SupportActionBar.Title = GetString (Resource.String.accept_research_community);
+			SupportActionBar.SetDisplayHomeAsUpEnabled (true);
+			SupportActionBar.SetDisplayShowHomeEnabled (true);
+
+			var users = UserListFragment.NewInstance ();
+			users.ForceRemoteFetch = true;
+			var transaction = FragmentManager.BeginTransaction ();
+			transaction.Replace (Resource.Id.fragment_container, users);
+			transaction.Commit ();
+		}
+
+		public override bool OnOptionsItemSelected (IMenuItem item)
+		{
+			if (item.ItemId == global::Android.Resource.Id.Home)
+				Finish ();
+			return base.OnOptionsItemSelected (item);
+		}
+
+		global::Android.Support.V7.Widget.Toolbar Toolbar { get; set; }
+	}
+}
