@@ -159,14 +159,18 @@ class Hub
 		if (p is Authenticate a)
 		{
 			var ok = a.AccessToken == token && users.ContainsKey(a.UserId);
-			s.Send(new AuthResult { Success = ok, Error = ok ? null : "Unknown user or wrong access token." });
 			if (!ok)
+			{
+				s.Send(new AuthResult { Success = false, Error = "Unknown user or wrong access token." });
 				return;
+			}
 			s.UserId = a.UserId;
 			online[a.UserId] = s;
 			var list = Pending(a.UserId);
 			list.ForEach(s.Send);
 			list.RemoveAll(x => x is StatusUpdate);
+			// Last, so the client has the kept packets when its sign-in completes.
+			s.Send(new AuthResult { Success = true });
 			return;
 		}
 		if (s.UserId == 0)

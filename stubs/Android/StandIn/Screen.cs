@@ -44,6 +44,7 @@ namespace StandIn
             v is CompoundButton c ? (c.Checked ? "[x] " : "[ ] ") + c.Text
             : v is TextView t && t.Text != "" ? "\"" + t.Text + "\""
             : (v is Button || v is ImageButton) && Res.Name(v.Id) != null ? "<" + Res.Name(v.Id) + ">"
+            : v is ImageView i && Res.Name(v.Id) != null && i.Image != null && Res.IdOf("drawable", i.Image) != null ? "(" + i.Image + ")"
             : null).Where(s => s != null));
 
         public static string Dump() => Looper.Run(Text);

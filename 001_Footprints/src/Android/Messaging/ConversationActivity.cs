@@ -287,6 +287,12 @@ namespace Footprints.Android.Messaging
 			SetSupportActionBar (Toolbar);
 			SupportActionBar.Title = base.GetString (Resource.String.contact_list_title);
 
+			// Refreshing the friends signs in to the chat server as the signed-in user.
+			Settings.UserDeviceId = $"{MainApplication.CurrentUser.User.Id}";
+			Settings.MyId = MainApplication.CurrentUser.User.Id;
+			Settings.AccessToken = "fake";
+			Settings.PublicKey = new byte[] { 0x01,0x02,0x03 };
+
 			if (Navigation.IsFrom (Intent, "HomeActivity")) {
 				SupportActionBar.SetDisplayHomeAsUpEnabled (true);
 				SupportActionBar.SetDisplayShowHomeEnabled (true);

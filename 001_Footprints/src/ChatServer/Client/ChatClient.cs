@@ -23,6 +23,7 @@ namespace Footprints.ChatServer.Client
         readonly SemaphoreSlim gate = new SemaphoreSlim(1, 1);
         readonly Dictionary<string, TaskCompletionSource<Friend>> searches = new Dictionary<string, TaskCompletionSource<Friend>>();
         TaskCompletionSource<bool> auth;
+        Task handling = Task.CompletedTask;
         long signedInAs;
 
         public event Action<StoredMessage> MessageReceived;
@@ -32,7 +33,8 @@ namespace Footprints.ChatServer.Client
         {
             this.data = data;
             this.connection = connection;
-            connection.Received += p => { _ = HandleAsync(p); };
+            // One after another: the kept packets that come before AuthResult are stored when ConnectAsync returns.
+            connection.Received += p => handling = handling.ContinueWith(_ => HandleAsync(p)).Unwrap();
             connection.Closed += () => signedInAs = 0;
         }
 

@@ -11,7 +11,7 @@ namespace Footprints.ChatServer.ServerClient.Entities
     {
     }
 
-    /// <summary>App to server, first: who is connecting. The server answers with AuthResult.</summary>
+    /// <summary>App to server, first: who is connecting. The server answers with AuthResult, after the packets kept for the user.</summary>
     public class Authenticate : Packet, ICredentialsProvider
     {
         public string DeviceId { get; set; }
