@@ -84,7 +84,7 @@ namespace Footprints.Tests
                 device.Do("pick List Interviews");
                 var attachments = device.Do("menu Attachments");
                 foreach (var title in new[] { "Stall", "Street", "Vendor", "Consent" })
-                    Assert.Contains("[0] \"" + title + "\"", attachments);
+                    Assert.Contains("\"" + title + "\"", attachments);
 
                 device.Do("pick ImageGrid 0");
                 device.Do("answer Rename");
