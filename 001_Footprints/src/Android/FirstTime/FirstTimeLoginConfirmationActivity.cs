@@ -54,10 +54,9 @@ namespace Footprints.Android.FirstTime
 
             Continue.Click += (src, ev) =>
             {                                          
-                // Always sends true; the IsJoinResearcherCommunity checkbox is not read here.
                 ViewModel.Continue.Execute(new FirstTimeLoginConfirmationViewData.AskPreference()
                 {
-                    IsJoinPartOfResearchCommunity = true
+                    IsJoinPartOfResearchCommunity = IsJoinResearcherCommunity.Checked
                 }).Subscribe();
             };
         }
