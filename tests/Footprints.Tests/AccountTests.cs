@@ -28,7 +28,7 @@ namespace Footprints.Tests
         internal static string NewData() => Path.Combine(Path.GetTempPath(), "footprints-device-" + Guid.NewGuid().ToString("N"));
 
         /// <summary>From the consent on a new phone through the first-login confirmation to Home.</summary>
-        internal static string SignIn(Device device, string email, string password, bool community = false)
+        internal static string SignIn(Device device, string email, string password, bool community = true)
         {
             device.Do("tap Accept");
             device.Do("type Email " + email);

@@ -32,6 +32,7 @@ namespace Footprints.Tests
                 device.Do("answer OK");
                 device.Do("type Password amal-pass");
                 Assert.Contains("== FirstTimeLoginConfirmationActivity", device.Do("tap Login"));
+                device.Do("tap IsJoinResearcherCommunity");
                 var home = device.Do("tap Continue");
                 Assert.Contains("== HomeActivity", home);
                 Assert.Contains("Current country: Egypt", home);

@@ -24,7 +24,7 @@ namespace Footprints.Tests
             _api = ApiConfig.BaseUrl;
         }
 
-        Device SignedIn(string data = null, bool community = false)
+        Device SignedIn(string data = null, bool community = true)
         {
             var device = new Device(_api, data);
             AccountTests.SignIn(device, "karim@example.org", "karim-pass", community);

@@ -23,6 +23,7 @@ namespace Footprints.Tests
             device.Do("type Pin 1234");
             device.Do("type ConfirmedPin 1234");
             device.Do("tap Login");
+            device.Do("tap IsJoinResearcherCommunity");
             Assert.Contains("== HomeActivity", device.Do("tap Continue"));
             return device;
         }
