@@ -246,6 +246,22 @@ namespace Footprints.Android.Surveys
 
             config.Options.Add(previewOption);
 
+            ActionSheetOption questionsOption = new ActionSheetOption(
+                this.GetString(Resource.String.page_title_survey_details),
+                () =>
+                {
+                    var intent = new Intent(this, typeof(QuestionListActivity));
+                    Navigation.SetFrom(intent, "SurveyListActivity");
+
+                    intent.PutExtra("SurveyId", surveyId.ToString());
+                    intent.PutExtra("SurveyVersionId", surveyVersionId.ToString());
+
+                    this.StartActivity(intent);
+                }
+            );
+
+            config.Options.Add(questionsOption);
+
             ActionSheetOption editOption = new ActionSheetOption(
                 this.GetString(Resource.String.SurveyListActions_Edit),
                 () =>

@@ -278,9 +278,10 @@ namespace Footprints.Core.Surveys
 
 				var registry = await GetRegistryAsync();
 				var grouping = registry.SurveyAnswersMetas.FirstOrDefault(x => x.SurveyId == surveyId);
+				// A survey never conducted has no answers to delete.
+				if (grouping == null)
+					return Result<None>.True(None.Instance);
 
-				// Throws NullReferenceException when the survey has no grouping. The catch turns
-				// that into a False result.
 				await _cache.InvalidateObjects<SurveyAnswers>(grouping.AnswersMetas.Select(c => GetSurveyAnswersKey(c.SurveyAnswersId)));
 
 				// The grouping is removed from the index only after its answer objects are

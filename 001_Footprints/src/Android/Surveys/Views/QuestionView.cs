@@ -69,9 +69,6 @@ namespace Footprints.Android.Surveys.Views
             Edit.SetAdjustViewBounds(true);
             Edit.SetImageResource(Resource.Drawable.icon_edit_big);
             Edit.SetBackgroundResource(global::Android.Graphics.Color.Transparent);
-            // Invisible rather than Gone, so the button keeps its space in the layout while
-            // hidden.
-            Edit.Visibility = ViewStates.Invisible;
             this.AddView(Edit);
         }
 
