@@ -110,7 +110,7 @@ namespace StandIn
                     break;
                 case TextView t:
                     if (name == null && n < 0 && t.Text == "") return;
-                    line = label + ": " + type + " \"" + Short(t.Text) + "\"" + (t.Text == "" && t.Hint != null ? " (hint: " + t.Hint + ")" : "") + (t.Error != null ? " [error: " + t.Error + "]" : "");
+                    line = label + ": " + type + " \"" + Short(t.Text) + "\"" + (t.Text == "" && t.Hint != null ? " (hint: " + t.Hint + ")" : "") + (t.Error != null ? " [error: " + t.Error + "]" : "") + (t.Background is Android.Graphics.Drawables.PaintDrawable bg ? " (background " + bg + ")" : "");
                     break;
                 case ImageView img:
                     if (name != null || n >= 0) line = label + ": " + type + (img.Image == null ? "" : " (" + img.Image + ")");

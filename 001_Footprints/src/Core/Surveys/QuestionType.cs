@@ -9,7 +9,8 @@ namespace Footprints.Core.Surveys
     {
         SingleChoice = QuestionTypeEnum.DropDownList,
         MultipleChoiceOrSpecify = QuestionTypeEnum.Language,
-        Location = QuestionTypeEnum.Location,
+        // The journey's GPS collection: its parts (segments) repeat.
+        Location = QuestionTypeEnum.Segment,
         Boolean = QuestionTypeEnum.YesNo,
         NumberOnly = QuestionTypeEnum.Integer,
         Segment = QuestionTypeEnum.Segment,

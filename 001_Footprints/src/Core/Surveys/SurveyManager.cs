@@ -535,10 +535,10 @@ namespace Footprints.Core.Surveys
 
                 //find option solve
                 if(answer.ChoiceValues != null && question.ConditionalNavigations.Any(c => {
-                    if(c.Choices != null)
+                    if(c.Choices != null && c.Choices.Any())
                     {
                         // The condition matches only when every one of its choices is among the
-                        // selected choices. An empty Choices list matches any answer.
+                        // selected choices. An empty Choices list never matches.
                         return c.Choices.All(y => {
                             return answer.ChoiceValues.Select(z => z.ChoiceId).Contains(y);
                         });
@@ -547,7 +547,7 @@ namespace Footprints.Core.Surveys
                 }))
                 {
                     solveCondition = question.ConditionalNavigations.First (c => {
-                        if(c.Choices != null)
+                        if(c.Choices != null && c.Choices.Any())
                         {
                             return c.Choices.All(y => {
                                 return answer.ChoiceValues.Select(z => z.ChoiceId).Contains(y);
