@@ -78,8 +78,8 @@ namespace Footprints.Payload
         }
 
         /// <summary>
-        /// DelegatedTo is copied even when null, which undelegates the task. Project, Images and
-        /// Videos are only replaced when non-null.
+        /// DelegatedTo is copied even when null, which undelegates the task. Project, Tag, Images
+        /// and Videos are only replaced when non-null.
         /// </summary>
         public void Update(TaskInfo other)
         {
@@ -88,6 +88,8 @@ namespace Footprints.Payload
             this.Status = other.Status;
             this.DelegatedTo = other.DelegatedTo;
             this.DueDate = other.DueDate;
+            if (other.Tag != null)
+                this.Tag = other.Tag;
             if (other.Project != null)
                 this.Project = other.Project;
             if (other.Images != null)

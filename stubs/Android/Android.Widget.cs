@@ -47,9 +47,10 @@ namespace Android.Widget
             {
                 var old = _text;
                 _text = value ?? "";
+                // Bindings hear of it first, as on Android, where ReactiveUI's text watcher is added when the view is bound.
+                if (old != _text) OnPropertyChanged(nameof(Text));
                 TextChanged?.Invoke(this, new TextChangedEventArgs(_text, 0, old.Length, _text.Length));
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs());
-                if (old != _text) OnPropertyChanged(nameof(Text));
             }
         }
 

@@ -98,6 +98,8 @@ namespace Footprints.Android.Tasks.Fragments
             // IsLoaded guards against rebuilding the list and stacking subscriptions when OnResume
             // runs twice without a pause.
             if (IsLoaded) return;
+            // A refresh reloads without a pause: the previous list stops updating first.
+            derived?.Dispose();
 
             var collection = await _registry.GetCollectionAsync ();
             ViewModel.Load (collection.Tasks);
@@ -150,7 +152,7 @@ namespace Footprints.Android.Tasks.Fragments
             List.ItemClick += (sender, e) => {
                 // The position indexes _list, the same list the adapter shows.
                 var taskInfo = _list[e.Position];
-                ViewModel.OpenTask.Execute (taskInfo);
+                ViewModel.OpenTask.Execute (taskInfo).Subscribe ();
             };
 
             return view;
