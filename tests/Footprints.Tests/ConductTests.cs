@@ -45,7 +45,7 @@ namespace Footprints.Tests
         Device SurveysOnNewPhone(string email, string password, string data)
         {
             var device = new Device(_api, data);
-            Run(device, "tap Accept", "type Email " + email, "type Password " + password, "type Pin 1234", "type ConfirmedPin 1234", "tap Login", "tap Continue",
+            Run(device, "tap Accept", "type Email " + email, "type Password " + password, "type Pin 1234", "type ConfirmedPin 1234", "tap Login", "tap IsJoinResearcherCommunity", "tap Continue",
                 "pick LeftDrawer Projects", "menu Refresh", "back", "pick LeftDrawer Surveys", "menu Refresh");
             return device;
         }

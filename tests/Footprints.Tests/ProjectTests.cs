@@ -49,6 +49,7 @@ namespace Footprints.Tests
             device.Do("type Pin 1234");
             device.Do("type ConfirmedPin 1234");
             device.Do("tap Login");
+            device.Do("tap IsJoinResearcherCommunity");
             return device.Do("tap Continue");
         }
 
