@@ -21,7 +21,6 @@ namespace Akavache
         CacheResult<string> Get(string key, string typeName);
         CacheResult<IEnumerable<string>> GetAll(string typeName);
         CacheResult<Unit> Invalidate(string key);
-        CacheResult<Unit> InvalidateAll();
     }
 
     public interface ISecureBlobCache : IBlobCache
@@ -139,16 +138,6 @@ namespace Akavache
             lock (this)
             {
                 File.Delete(PathOf(key));
-                return Unit.Default;
-            }
-        });
-
-        public CacheResult<Unit> InvalidateAll() => new CacheResult<Unit>(() =>
-        {
-            lock (this)
-            {
-                if (Directory.Exists(_folder))
-                    Directory.Delete(_folder, true);
                 return Unit.Default;
             }
         });

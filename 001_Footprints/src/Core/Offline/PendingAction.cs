@@ -354,16 +354,14 @@ namespace Footprints.Core.Offline {
             catch (Exception) { }
         }
 
-        /// <summary>
-        /// InvalidateAll clears the whole cache passed in, not only pending actions, if that cache
-        /// is shared.
-        /// </summary>
         public async Task DeleteAllAsync()
         {
 
             try
             {
-                await _cache.InvalidateAll();
+                // Only the pending actions: the cache is shared with the surveys and the sensors.
+                var actions = await GetCollectionAsync();
+                await _cache.InvalidateObjects<PendingAction>(actions.Select(x => GetKey(x.Id)));
             }
             catch (Exception) { }
         }
