@@ -34,6 +34,7 @@ namespace Footprints.Tests
             device.Do("type ConfirmedPin 1234");
             device.Do("tap Login");
             device.Do("network off");
+            device.Do("tap IsJoinResearcherCommunity");
             Assert.Contains("== HomeActivity", device.Do("tap Continue"));
             return device;
         }
@@ -85,7 +86,7 @@ namespace Footprints.Tests
             device.Do("pick #5 Jordan");
             device.Do("type #6 Mafraq field");
             device.Do("pick #8 Jordan");
-            foreach (var command in new[] { "tap Next", "type #1 Bus", "tap Next", "tap Next", "tap Next", "tap Preview", "network off", "tap SubmitSurvey", "answer Cancel", "menu up", "menu up" })
+            foreach (var command in new[] { "tap Next", "type #1 Bus", "tap Next", "tap #2", "tap Next", "tap Next", "tap Next", "tap Preview", "network off", "tap SubmitSurvey", "answer Cancel", "menu up", "menu up" })
                 device.Do(command);
         }
 
