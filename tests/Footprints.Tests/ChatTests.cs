@@ -123,14 +123,7 @@ namespace Footprints.Tests
         Device SignIn(string user)
         {
             var device = new Device(_api);
-            device.Do("tap Accept");
-            device.Do("type Email " + user + "@example.org");
-            device.Do("type Password " + user + "-pass");
-            device.Do("type Pin 1234");
-            device.Do("type ConfirmedPin 1234");
-            device.Do("tap Login");
-            device.Do("tap IsJoinResearcherCommunity");
-            device.Do("tap Continue");
+            AccountTests.SignIn(device, user + "@example.org", user + "-pass");
             return device;
         }
 

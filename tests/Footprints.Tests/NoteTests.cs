@@ -17,14 +17,7 @@ namespace Footprints.Tests
         Device SignIn()
         {
             var device = new Device(_api);
-            device.Do("tap Accept");
-            device.Do("type Email amal@example.org");
-            device.Do("type Password amal-pass");
-            device.Do("type Pin 1234");
-            device.Do("type ConfirmedPin 1234");
-            device.Do("tap Login");
-            device.Do("tap IsJoinResearcherCommunity");
-            Assert.Contains("== HomeActivity", device.Do("tap Continue"));
+            Assert.Contains("== HomeActivity", AccountTests.SignIn(device, "amal@example.org", "amal-pass"));
             return device;
         }
 

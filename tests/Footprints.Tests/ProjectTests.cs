@@ -43,14 +43,7 @@ namespace Footprints.Tests
         /// <summary>The first sign-in on a new phone, up to Home.</summary>
         internal static string SignIn(Device device, string email)
         {
-            device.Do("tap Accept");
-            device.Do("type Email " + email);
-            device.Do("type Password " + email.Split('@')[0] + "-pass");
-            device.Do("type Pin 1234");
-            device.Do("type ConfirmedPin 1234");
-            device.Do("tap Login");
-            device.Do("tap IsJoinResearcherCommunity");
-            return device.Do("tap Continue");
+            return AccountTests.SignIn(device, email, email.Split('@')[0] + "-pass");
         }
 
         /// <summary>

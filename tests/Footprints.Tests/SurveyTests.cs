@@ -32,14 +32,7 @@ namespace Footprints.Tests
         Device SignIn(string data = null)
         {
             var device = new Device(_api, data);
-            device.Do("tap Accept");
-            device.Do("type Email amal@example.org");
-            device.Do("type Password amal-pass");
-            device.Do("type Pin 1234");
-            device.Do("type ConfirmedPin 1234");
-            device.Do("tap Login");
-            device.Do("tap IsJoinResearcherCommunity");
-            device.Do("tap Continue");
+            AccountTests.SignIn(device, "amal@example.org", "amal-pass");
             return device;
         }
 
