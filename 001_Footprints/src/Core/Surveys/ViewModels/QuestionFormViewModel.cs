@@ -132,6 +132,7 @@ namespace Footprints.Core.Surveys.ViewModels
 
                     Form.Content = Question.Content;
                     Form.QuestionTypeId = Question.QuestionTypeId;
+                    Form.RangeMaximum = Question.RangeMaximum;
                     Form.QuestionCategoryIds = new ReactiveList<Guid>(Question.CategoryIds);
                     Form.QuestionChoices = new ReactiveList<QuestionChoice>(Question.Choices);
                     Form.Conditions = new ReactiveList<QuestionConditionalNavigation>(Question.ConditionalNavigations);
