@@ -111,14 +111,6 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
-    public class BroadcastReceiverAttribute : Attribute
-    {
-        public bool Enabled { get; set; }
-        public bool Exported { get; set; }
-        public string Name { get; set; }
-    }
-
     public class ContentResolver : Java.Lang.Object
     {
         public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.Path);

@@ -259,24 +259,6 @@ namespace Android.Widget
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class ScrollView : FrameLayout
-    {
-        public ScrollView(Context context) : base(context) { }
-        public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class HorizontalScrollView : FrameLayout
-    {
-        public HorizontalScrollView(Context context) : base(context) { }
-        public HorizontalScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class TableLayout : LinearLayout
-    {
-        public TableLayout(Context context) : base(context) { }
-        public TableLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class TableRow : LinearLayout
     {
         public TableRow(Context context) : base(context) { }

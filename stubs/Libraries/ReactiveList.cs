@@ -29,7 +29,6 @@ namespace ReactiveUI
 
     public class ReactiveList<T> : Collection<T>, INotifyCollectionChanged
     {
-        readonly Subject<NotifyCollectionChangedEventArgs> _changed = new Subject<NotifyCollectionChangedEventArgs>();
         readonly Subject<ItemChangedEventArgs<T>> _itemChanged = new Subject<ItemChangedEventArgs<T>>();
         int _suppressed;
         bool _changeTracking;
@@ -43,8 +42,6 @@ namespace ReactiveUI
         }
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
-
-        public IObservable<NotifyCollectionChangedEventArgs> Changed => _changed;
 
         public IObservable<ItemChangedEventArgs<T>> ItemChanged => _itemChanged;
 
@@ -83,7 +80,6 @@ namespace ReactiveUI
             if (_suppressed > 0)
                 return;
             CollectionChanged?.Invoke(this, e);
-            _changed.OnNext(e);
         }
 
         public IDisposable SuppressChangeNotifications()

@@ -47,19 +47,9 @@ namespace Footprints.Core.API
 		/// <typeparam name="V">The 1st type parameter.</typeparam>
 		public static async Task<V> PostJsonAsync<V>( this HttpClient self, string url, object payload)
 		{
-
-			// The payload is serialized with the same converters used for replies, so polymorphic
-			// question, condition and answer types round-trip in both directions.
-			var content = new StringContent(JsonConvert.SerializeObject(payload, Settings), Encoding.UTF8, "application/json");
-			var response = await self.PostAsync(url, content);
-
 			// Only 401 is singled out; other error statuses fall through and their body is parsed
 			// as V, which may yield null or throw a JsonException.
-			if((int)response.StatusCode == 401)
-			{
-				throw new UnauthorizedAccessException();
-			}
-
+			var response = await self.PostJsonForResponseAsync(url, payload);
 
 			// An empty body deserializes to the default of V rather than throwing.
 			return JsonConvert.DeserializeObject<V>(await response.Content.ReadAsStringAsync(), Settings);
@@ -71,6 +61,8 @@ namespace Footprints.Core.API
 		/// </summary>
 		public static async Task<HttpResponseMessage> PostJsonForResponseAsync( this HttpClient self, string url, object payload)
 		{
+			// The payload is serialized with the same converters used for replies, so polymorphic
+			// question, condition and answer types round-trip in both directions.
 			var content = new StringContent(JsonConvert.SerializeObject(payload, Settings), Encoding.UTF8, "application/json");
 			var response = await self.PostAsync(url, content);
 			if((int)response.StatusCode == 401)
