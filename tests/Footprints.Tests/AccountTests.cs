@@ -253,7 +253,18 @@ namespace Footprints.Tests
                 Assert.Contains(ask, device.Do("wait 65000"));
                 Assert.Single(device.Do("wait 60000").Split('\n'), line => line.StartsWith("-- dialog"));
                 Assert.Contains(ask, device.Screen);
-                Assert.Contains("== LoginActivity", device.Do("answer Ok"));
+                // The stored PIN is erased: the e-mail sign-in opens and stores a new session.
+                var login = device.Do("answer Ok");
+                Assert.Contains("== LoginActivity", login);
+                Assert.Contains("Email: EditText", login);
+                device.Do("type Email karim@example.org");
+                device.Do("type Password karim-pass");
+                device.Do("type Pin 1234");
+                device.Do("type ConfirmedPin 1234");
+                device.Do("tap Login");
+                Assert.Contains("== HomeActivity", device.Do("tap Continue"));
+                device.Do("pick LeftDrawer Projects");
+                Assert.Contains("\"Journeys 2024\"", device.Do("menu Refresh"));
             }
         }
     }

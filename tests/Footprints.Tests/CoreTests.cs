@@ -1,14 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using Footprints.Core;
+using Footprints.Core.API;
 using Footprints.Core.Offline;
+using Footprints.Core.Projects;
 using Footprints.Core.Services;
 using Footprints.Core.Surveys;
 using Footprints.Payload;
 using Footprints.Payload.REST;
+using Newtonsoft.Json;
 using Xunit;
 using Question = Footprints.Payload.Question;
 using Survey = Footprints.Payload.Survey;
@@ -82,6 +87,77 @@ namespace Footprints.Tests
             var counts = await executor.ExecuteAsync("session");
             Assert.Equal(Tuple.Create(1, 1, 0), counts);
             Assert.Equal(failing.Id, (await executor.GetPendingActionsAsync()).Single().Id);
+        }
+
+        [Fact]
+        public async Task Pending_queue_sends_one_action_after_another_in_queued_order()
+        {
+            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
+            var executor = new PendingActionExecutor(registry);
+            await registry.DeleteAllAsync();
+            var task = new TaskItem { Id = Guid.NewGuid(), Title = "Added" };
+            await executor.AppendAsync(new PendingAction { Type = PendingActionType.UpdateTask, Payload = JsonConvert.SerializeObject(task) });
+            task.Title = "Completed";
+            await executor.AppendAsync(new PendingAction { Type = PendingActionType.UpdateTask, Payload = JsonConvert.SerializeObject(task) });
+            var session = ProjectTests.Session("amal@example.org");
+
+            // The requests the queue sends, seen as HttpClient's activities: open at once, at most.
+            int open = 0, most = 0;
+            using (var listener = new ActivityListener
+            {
+                ShouldListenTo = source => source.Name == "System.Net.Http",
+                Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+                ActivityStarted = _ => most = Math.Max(most, Interlocked.Increment(ref open)),
+                ActivityStopped = _ => Interlocked.Decrement(ref open)
+            })
+            {
+                ActivitySource.AddActivityListener(listener);
+                Assert.Equal(Tuple.Create(2, 0, 0), await executor.ExecuteAsync(session));
+            }
+            Assert.Equal(1, most);
+            Assert.Contains(new TaskAPI().GetUserTasksAsync(session, 1).Result.Tasks, t => t.Id == task.Id && t.Title == "Completed");
+        }
+
+        [Fact]
+        public async Task Sent_approval_is_stored_on_the_answer()
+        {
+            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
+            var answers = new AnswerRegistry(BlobCache.Secure, Config("answers", TimeSpan.FromDays(1)), 1);
+            var answer = new SurveyAnswers { Id = Guid.NewGuid(), SurveyId = Guid.NewGuid(), IsSubmitted = true };
+            await answers.SaveAnswersAsync(answer);
+            var executor = new PendingActionExecutor(registry) { AnswerRegistry = answers };
+            await registry.DeleteAllAsync();
+            await executor.AppendAsync(new PendingAction
+            {
+                Type = PendingActionType.ApproveSurveyAnswer,
+                Payload = JsonConvert.SerializeObject(new SurveyAnswer.Approve { SurveyId = answer.SurveyId, SurveyAnswerId = answer.Id, UserId = 1 })
+            });
+
+            Assert.Equal(Tuple.Create(1, 0, 0), await executor.ExecuteAsync(ProjectTests.Session("amal@example.org")));
+            var stored = (await answers.GetSurveyAnswerAsync(answer.SurveyId, answer.Id)).Item;
+            Assert.True(stored.IsApproved);
+            Assert.Equal(1, stored.ApprovedByUserId);
+        }
+
+        [Fact]
+        public async Task Sent_project_photo_is_marked_submitted_unless_deleted_meanwhile()
+        {
+            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
+            var projects = new ProjectRegistry(BlobCache.LocalMachine, Config("projects", TimeSpan.FromDays(1)), 1);
+            var project = new Project { Name = "Photos" };
+            var kept = new ProjectMedia { Id = Guid.NewGuid(), ProjectId = project.Id, Name = "kept.jpg" };
+            var deleted = new ProjectMedia { Id = Guid.NewGuid(), ProjectId = project.Id, Name = "deleted.jpg" };
+            project.AddOrUpdateMedia(kept);
+            await projects.SaveNewOrUpdateAsync(project);
+            var executor = new PendingActionExecutor(registry) { ProjectRegistry = projects };
+            await registry.DeleteAllAsync();
+            foreach (var media in new[] { kept, deleted })
+                await executor.AppendAsync(new PendingAction { Type = PendingActionType.UploadProjectMedia, Payload = JsonConvert.SerializeObject(media) });
+
+            Assert.Equal(Tuple.Create(2, 0, 0), await executor.ExecuteAsync(ProjectTests.Session("amal@example.org")));
+            var stored = Assert.Single((await projects.GetProjectAsync(project.Id)).Item.MediaList);
+            Assert.Equal(kept.Id, stored.Id);
+            Assert.True(stored.IsSubmitted);
         }
 
         [Fact]

@@ -3,6 +3,9 @@ using System;
 using Android.Content;
 
 using Acr.UserDialogs;
+using Splat;
+
+using Footprints.Core;
 
 namespace Footprints.Android
 {
@@ -21,7 +24,9 @@ namespace Footprints.Android
 
 			var alertConfig = new AlertConfig ();
 			alertConfig.SetMessage ("Your session has ended. Please sign in again.");
-			alertConfig.OnOk = () => {
+			alertConfig.OnOk = async () => {
+				// The stored PIN would sign in again with the refused session, as "Forgot PIN" shows.
+				await Locator.Current.GetService<LocalPassword> ().EraseAsync ();
 				var login = new Intent (context, typeof(LoginActivity));
 				login.SetFlags (ActivityFlags.NewTask | ActivityFlags.ClearTask);
 				context.StartActivity (login);

@@ -177,19 +177,15 @@ namespace Footprints.Core.Offline {
 
                 var actions = await _registry.GetCollectionAsync();
 
-                var tasks = new List<Task<Result<ExecutionResult>>>();
+                var results = new List<Result<ExecutionResult>>();
 
                 foreach(var action in actions) {
 
-                    // Every queued action is started at once and they run concurrently; a type
-                    // with no registered executor throws here, which lands in the outer catch and
-                    // returns the counts as they stand.
-                    tasks.Add(Executors[action.Type].ExecuteAsync(action, sessionId));
+                    // One after another, in the order queued: the executors read, change and save
+                    // the same stored items. A type with no registered executor throws here, which
+                    // lands in the outer catch and returns the counts as they stand.
+                    results.Add(await Executors[action.Type].ExecuteAsync(action, sessionId));
                 }
-
-                // WhenAll waits for all actions; if any task faults, the await throws and none of
-                // the results are counted, so the method returns (0, 0, 0).
-                var results = await Task.WhenAll(tasks);
 
                 foreach(var result in results) {
 
@@ -248,6 +244,11 @@ namespace Footprints.Core.Offline {
                     if (Executors.ContainsKey(PendingActionType.UploadAnswerMedia))
                     {
                         (Executors[PendingActionType.UploadAnswerMedia] as UploadAnswerMediaExecutor).Registry = _answerRegistry;
+                    }
+
+                    if (Executors.ContainsKey(PendingActionType.ApproveSurveyAnswer))
+                    {
+                        (Executors[PendingActionType.ApproveSurveyAnswer] as ApproveSurveyAnswerExecutor).Registry = _answerRegistry;
                     }
 
                     if (Executors.ContainsKey(PendingActionType.UpdateInterviewId))

@@ -4,13 +4,14 @@ using Footprints.Payload;
 using Footprints.Payload.REST;
 using Newtonsoft.Json;
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 
 namespace Footprints.Core.Offline
 {
     /// <summary>
-    /// Uploads project media and, on HTTP 200, stores the media on the local project as submitted.
+    /// Uploads project media and, on HTTP 200, marks the media on the local project as submitted.
     /// </summary>
     public class UploadProjectMediaExecutor : IExecutor
     {
@@ -43,13 +44,13 @@ namespace Footprints.Core.Offline
                 if (res.StatusCode == System.Net.HttpStatusCode.OK && Registry != null)
                 {
                     var projResult = await Registry.GetProjectAsync(payload.ProjectId);
-                    if (projResult.IsFound)
+                    // Only media the project still holds is marked: one deleted before the send
+                    // stays deleted.
+                    if (projResult.IsFound && projResult.Item.MediaList?.Any(c => c.Id == payload.Id) == true)
                     {
                         // The flag is set on the payload before it is merged, so the stored copy
                         // carries IsSubmitted.
                         payload.IsSubmitted = true;
-                        // Adds or replaces the media on the project, so retrying the same upload
-                        // should not leave a duplicate entry.
                         projResult.Item.AddOrUpdateMedia(payload);
                         await Registry.SaveNewOrUpdateAsync(projResult.Item);
                     }
