@@ -309,7 +309,7 @@ namespace Footprints.Payload
                     // Priority is choice, then type 8 yes/no, then numeric comparison, then choice
                     // set; a rule fitting none is silently dropped.
                     if (nav.ChoiceId != null)
-                        f = new QuestionSimpleCondition() { Choice = new REST.QuestionChoice() { Id = nav.ChoiceId.Value, QuestionId = this.Id }, QuestionId = this.Id };
+                        f = new QuestionSimpleCondition() { Choice = new REST.QuestionChoice() { Id = nav.ChoiceId.Value, Name = this.Choices?.FirstOrDefault(y => y.Id == nav.ChoiceId)?.Text, QuestionId = this.Id }, QuestionId = this.Id };
                     else if (this.QuestionTypeId == 8)
                         f = new QuestionSimpleCondition() { TrueFalseNaChoice = nav.BooleanValue, QuestionId = this.Id };
                     else if (nav.NumericalValue != null && nav.Operator != null)

@@ -405,9 +405,9 @@ namespace Footprints.Payload
                 this.ChoiceValues = new ChoiceAnswer[] { ChoiceAnswer.FromREST((other as SingleChoiceAnswer).Choice) };
             }
 
-            if (other is MultipleChoiceAnswer)
+            if (other is MultipleChoiceAnswer || other is LanguageAnswer)
             {
-                var list = (other as MultipleChoiceAnswer).Choices;
+                var list = (other as MultipleChoiceAnswer)?.Choices ?? (other as LanguageAnswer)?.Choices;
                 if (list != null)
                 {
                     // Lazily evaluated. ChoiceAnswer.FromREST runs on each enumeration and still

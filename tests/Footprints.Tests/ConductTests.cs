@@ -222,14 +222,19 @@ namespace Footprints.Tests
         {
             using (var device = SurveysOnNewPhone("amal@example.org", "amal-pass", NewData()))
             {
-                foreach (var choice in new[] { "#1", "#1", "#2" })
+                foreach (var (choice, people) in new[] { ("#1", "3"), ("#1", "3"), ("#2", "5") })
                 {
                     StartInterview(device, "Nour");
-                    Run(device, "tap Next", "menu Questions", "pick LeftDrawer 8. Have you moved", "tap " + choice, "tap Next", "back");
+                    Run(device, "tap Next", "menu Questions", "pick LeftDrawer 8. Have you moved", "tap " + choice, "tap Next",
+                        "menu Questions", "pick LeftDrawer 9. How many people", "type #1 " + people, "tap Next", "back");
                 }
                 Run(device, "pick List 0", "answer Visualize");
                 Assert.Contains("PlotView: PlotView pie[Yes=2, No=1]", Run(device, "pick List Have you moved", "answer Pie chart"));
                 Assert.Contains("PlotView: PlotView bars[2, 1]", Run(device, "back", "pick List Have you moved", "answer Bar chart"));
+                // A number chart counts its answers, not its distinct values.
+                var numbers = Run(device, "back", "pick List How many people", "answer Bar chart");
+                Assert.Contains("Stats: TextView \"3 responses\"", numbers);
+                Assert.Contains("PlotView: PlotView bars[2, 1]", numbers);
                 Assert.Contains("-- dialog: Sorry, there is no relevant answers data available for visualization", Run(device, "back", "pick List Which services"));
             }
         }

@@ -18,6 +18,7 @@ using Xunit;
 using Question = Footprints.Payload.Question;
 using Survey = Footprints.Payload.Survey;
 using ChoiceAnswer = Footprints.Payload.ChoiceAnswer;
+using QuestionChoice = Footprints.Payload.QuestionChoice;
 
 namespace Footprints.Tests
 {
@@ -158,6 +159,27 @@ namespace Footprints.Tests
             var stored = Assert.Single((await projects.GetProjectAsync(project.Id)).Item.MediaList);
             Assert.Equal(kept.Id, stored.Id);
             Assert.True(stored.IsSubmitted);
+        }
+
+        [Fact]
+        public void Single_choice_condition_is_read_back_with_its_choice_name()
+        {
+            var amman = new QuestionChoice("Amman");
+            var city = new Question("City", new Guid[0], (int)QuestionTypeEnum.DropDownList) { Choices = new[] { amman } };
+            city.ConditionalNavigations = new[] { new QuestionConditionalNavigation { Name = "If Amman", ChoiceId = amman.Id } };
+            var read = new Question();
+            read.Update(city.ToREST());
+            Assert.Equal("Amman", read.ConditionalNavigations.Single().Name);
+        }
+
+        [Fact]
+        public void Language_answer_is_read_back_with_its_choices()
+        {
+            var french = Guid.NewGuid();
+            var spoken = new Answer { QuestionId = Guid.NewGuid(), QuestionTypeId = (int)QuestionTypeEnum.Language, ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = french } } };
+            var read = new Answer();
+            read.Update(spoken.ToREST());
+            Assert.Equal(french, read.ChoiceValues.Single().ChoiceId);
         }
 
         [Fact]

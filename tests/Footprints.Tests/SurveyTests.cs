@@ -145,6 +145,31 @@ namespace Footprints.Tests
         }
 
         [Fact]
+        public void New_survey_from_the_list_menu_numbers_its_first_question_and_reaches_the_backend_finalized()
+        {
+            var name = "Market " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var data = NewData();
+            using (var device = SignIn(data))
+            {
+                Surveys(device);
+                device.Do("menu action_new_survey");
+                Assert.Contains("SurveyName: EditText \"\" [error: Please enter a survey name]", device.Do("tap Create"));
+                foreach (var command in new[] { "type SurveyName " + name, "type DateFrom 2026-03-01", "type DateTo 2026-06-30", "type NumberOfInterviews 8",
+                    "type Objective Count the stalls", "tap TargetGroup", "answer Jordan", "answer OK", "tap SurveyCategory", "answer Health", "answer OK" })
+                    device.Do(command);
+                // The survey's first question of its own comes after the three built-in ones.
+                Assert.Contains("== QuestionFormActivity \"Question 4\"", device.Do("tap Create"));
+                device.Do("back");
+                device.Do("menu up");
+                device.Do("pick LeftDrawer Surveys");
+                Sheet(device, name, "Details");
+                Assert.Contains("toast: success: ", device.Do("tap Finalize"));
+            }
+            using (PinIn(data))
+                Until(async () => (await new SurveyAPI().GetUserSurveysAsync(await Session(), 1)).Surveys.Any(s => s.Name == name && s.IsFinalized && s.TargetGroups.Contains("JO")));
+        }
+
+        [Fact]
         public void Details_show_the_facts_and_finalize_is_held_by_the_backend()
         {
             var survey = NewSurvey("Finalize test " + Guid.NewGuid().ToString("N").Substring(0, 6), true);
@@ -284,6 +309,31 @@ namespace Footprints.Tests
                 Assert.Contains("[0] \"Studying\"", form);
                 Assert.Contains("ConditionList: ListView (1 rows)", form);
             }
+        }
+
+        [Fact]
+        public void Yes_no_condition_stores_the_value_its_label_reads()
+        {
+            var survey = NewSurvey("Condition test " + Guid.NewGuid().ToString("N").Substring(0, 6), true);
+            var data = NewData();
+            using (var device = SignIn(data))
+            {
+                Surveys(device);
+                Sheet(device, survey.Name, "Preview");
+                device.Do("tap #3");
+                device.Do("tap IsConditional");
+                device.Do("tap AddConditions");
+                device.Do("type txtName Working");
+                device.Do("tap Yes");
+                Assert.Contains("[0] \"Working\"", device.Do("tap btnCondition"));
+                device.Do("tap Save");
+                Until(device, "== PreviewSurveyActivity");
+                device.Do("tap #1");
+                device.Do("menu open_main_drawer");
+                Assert.Contains("toast: success: Successfully Saved", device.Do("pick LeftDrawer Finalize Survey"));
+            }
+            using (PinIn(data))
+                Until(async () => (await Held(survey.Id.Value)).Sections[0].Questions[1].Conditions?.OfType<QuestionSimpleCondition>().SingleOrDefault()?.TrueFalseNaChoice == true);
         }
 
         [Fact]

@@ -471,13 +471,13 @@ namespace Footprints.Android.Surveys
 			else if (ViewModel.Form.QuestionTypeId == (int)QuestionTypeType.Boolean)
 			{
 				var rbTrue = new RadioButton(this);
-				rbTrue.Text = GetString(Resource.String.Answer);
+				rbTrue.Text = GetString(Resource.String.Yes);
 				rbGroup.AddView(rbTrue);
 				var rbFalse = new RadioButton(this);
-				rbFalse.Text = GetString(Resource.String.Yes);
+				rbFalse.Text = GetString(Resource.String.No);
 				rbGroup.AddView(rbFalse);
 				var rbInvalid = new RadioButton(this);
-				rbInvalid.Text = GetString(Resource.String.No);
+				rbInvalid.Text = GetString(Resource.String.na);
 				rbGroup.AddView(rbInvalid);
 			}
 			else

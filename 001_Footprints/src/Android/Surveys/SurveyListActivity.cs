@@ -160,10 +160,6 @@ namespace Footprints.Android.Surveys
         {
             this.MenuInflater.Inflate(Resource.Menu.SurveyListActions, menu);
 
-            // The new-survey action is inflated but always hidden, so the action_new_survey branch
-            // below cannot be reached from this menu.
-            menu.FindItem(Resource.Id.action_new_survey)?.SetVisible(false);
-
             return base.OnCreateOptionsMenu(menu);
         }
 

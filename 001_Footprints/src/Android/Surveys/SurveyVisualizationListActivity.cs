@@ -234,9 +234,8 @@ namespace Footprints.Android.Surveys
 
                         var values = valuesMap.Values.ToArray();
                         var labels = valuesMap.Keys.Select(x => "" + x).ToArray();
-                        // Responses here is the number of distinct values shown, not the number of
-                        // answers. For example, values 2,2,5 give Responses = 2.
-                        var responses = valuesMap.Count;
+                        // Responses is the number of answers with a value: values 2,2,5 give 3.
+                        var responses = all.Count();
                         return new QuestionChartData()
                         {
                             Labels = labels,

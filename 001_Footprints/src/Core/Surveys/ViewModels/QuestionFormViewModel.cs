@@ -585,7 +585,7 @@ namespace Footprints.Core.Surveys.ViewModels
 
                 if (this.Parent == null)
                 {
-                    return new Question() { QuestionNumber = sm.Where(c => !c.ParentId.HasValue).Count() + 1 }.NumberForDisplay;
+                    return (sm.Where(c => !c.ParentId.HasValue).Count() + 1).ToString();
                 }
                 else
                 {
