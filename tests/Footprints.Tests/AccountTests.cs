@@ -177,9 +177,16 @@ namespace Footprints.Tests
                 Assert.Contains("Role: EditText \"\" [error: Please enter your role]", device.Do("tap RequestAccount"));
 
                 device.Do("type Role Researcher");
-                Assert.Contains("-- dialog \"Registration failed\": This e-mail address has an account already.", device.Do("tap RequestAccount"));
-                device.Do("answer OK");
+                // Each submit ends in its own message or success, even when it repeats the last one.
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.Contains("-- dialog \"Registration failed\": This e-mail address has an account already.", device.Do("tap RequestAccount"));
+                    device.Do("answer OK");
+                }
                 device.Do("type Email " + email);
+                Assert.Contains("== LoginActivity", device.Do("tap RequestAccount"));
+                device.Do("back");
+                device.Do("type Email second-" + email);
                 Assert.Contains("== LoginActivity", device.Do("tap RequestAccount"));
             }
 

@@ -84,10 +84,17 @@ namespace Footprints.Tests
                 device.Do("answer Rename");
                 device.Do("type editText Fruit stall");
                 Assert.Contains("[0] \"Fruit stall\"", device.Do("tap editPerformUpdateButton"));
+                // The reloaded grid opens one sheet.
+                device.Do("pick ImageGrid 0");
+                Assert.DoesNotContain("options:", device.Do("answer Cancel"));
                 device.Do("pick FileGrid 0");
                 Assert.Contains("FileGrid: GridView (0 rows)", device.Do("answer Delete"));
+                // The note form's Save keeps what the attachments screen changed.
                 device.Do("menu up");
+                Assert.Contains("toast: success: Note Saved", device.Do("tap Save"));
                 Assert.Contains("[0] \"Interviews\" | \"1\" | \"1\" | \"1\" | \"0\"", device.Do("menu up"));
+                device.Do("pick List Interviews");
+                Assert.Contains("[0] \"Fruit stall\"", device.Do("menu Attachments"));
             }
             Directory.Delete(folder, true);
         }

@@ -133,6 +133,32 @@ namespace Footprints.Tests
         }
 
         [Fact]
+        public void Media_renamed_on_the_media_screen_stays_when_the_task_form_saves()
+        {
+            var folder = ProjectTests.NewFolder();
+            var picture = Path.Combine(folder, "pier.png");
+            File.WriteAllBytes(picture, Convert.FromBase64String(ProjectTests.Picture));
+            using (var device = new Device(_api, Path.Combine(folder, "device")))
+            {
+                ProjectTests.SignIn(device, "amal@example.org");
+                device.Do("tap OpenTasks");
+                device.Do("type TaskTitle Map the pier");
+                device.Do("tap AddTask");
+                device.Do("pick List Map the pier");
+                device.Do("answer Edit");
+                foreach (var command in new[] { "menu action_save", "answer Add an image", "answer Pick an image", "file " + picture, "type txtDialogTitle Pier", "tap btnDialogSave",
+                    "menu Media", "pick ImageGrid Pier", "answer Edit image", "type txtTitleEditMedia Pier at dawn", "tap btnEditMediaOk", "back" })
+                    device.Do(command);
+                device.Do("tap TaskDueDate");
+                device.Do("answer " + DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"));
+                Assert.Contains("== TaskListEntryActivity", device.Do("tap Save"));
+                device.Do("pick List Map the pier");
+                device.Do("answer Edit");
+                Assert.Contains("[0] \"Pier at dawn\"", device.Do("menu Media"));
+            }
+        }
+
+        [Fact]
         public void Image_attached_on_the_device_is_uploaded_and_the_resources_list_what_the_backend_holds()
         {
             var id = NewTask("Film the quay");

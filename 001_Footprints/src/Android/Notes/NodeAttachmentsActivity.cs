@@ -100,7 +100,7 @@ namespace Footprints.Android.Notes
 
         /// <summary>
         /// Rebinds the image grid from the current note. It is called again after every edit, so
-        /// each call adds another ItemClick handler.
+        /// the ItemClick handler is removed before it is added, to keep one.
         /// </summary>
         private void LoadImages ()
         {
@@ -111,6 +111,7 @@ namespace Footprints.Android.Notes
                 var imageList = ViewModel.Note.Images.Select(c => (NoteAttachment)c).ToList();
                 var adapter = new NoteAttachmentListAdapter(this, imageList);
                 ImageGrid.Adapter = adapter;
+                ImageGrid.ItemClick -= ImageGrid_ItemClick;
                 ImageGrid.ItemClick += ImageGrid_ItemClick;
             }
         }
@@ -123,6 +124,7 @@ namespace Footprints.Android.Notes
                 var imageList = ViewModel.Note.Videos.Select(c => (NoteAttachment)c).ToList();
                 var adapter = new NoteAttachmentListAdapter(this, imageList);
                 VideoGrid.Adapter = adapter;
+                VideoGrid.ItemClick -= VideoGrid_ItemClick;
                 VideoGrid.ItemClick += VideoGrid_ItemClick;
             }
         }
@@ -135,6 +137,7 @@ namespace Footprints.Android.Notes
                 var imageList = ViewModel.Note.Audios.Select(c => (NoteAttachment)c).ToList();
                 var adapter = new NoteAttachmentListAdapter(this, imageList);
                 AudioGrid.Adapter = adapter;
+                AudioGrid.ItemClick -= AudioGrid_ItemClick;
                 AudioGrid.ItemClick += AudioGrid_ItemClick;
             }
         }
@@ -147,6 +150,7 @@ namespace Footprints.Android.Notes
                 var imageList = ViewModel.Note.Files.Select(c => (NoteAttachment)c).ToList();
                 var adapter = new NoteAttachmentListAdapter(this, imageList);
                 FileGrid.Adapter = adapter;
+                FileGrid.ItemClick -= FileGrid_ItemClick;
                 FileGrid.ItemClick += FileGrid_ItemClick;
             }
         }

@@ -33,13 +33,14 @@ namespace Footprints.Android.Notes
         IUserDialogs _dialog;
         Validation _validation;
         /// <summary>
-        /// The four request codes are how OnActivityResult tells which picker answered. Camera and
+        /// The request codes are how OnActivityResult tells which picker answered. Camera and
         /// gallery share a code per media type, so both results are handled by the same branch.
         /// </summary>
         const int PICK_IMAGE_CODE = 0;
         const int PICK_VIDEO_CODE = 1;
         const int PICK_AUDIO_CODE = 2;
         const int PICK_FILE_CODE = 3;
+        const int ATTACHMENTS_CODE = 4;
         IMenuItem _deleteMenuItem;
 
         /// <summary>
@@ -206,7 +207,7 @@ namespace Footprints.Android.Notes
                 // same way this screen checks Navigation.IsFrom.
                 Navigation.SetFrom(intent, "NoteFormActivity");
                 intent.PutExtra("NoteId", ViewModel.Note.Id.ToString());
-                StartActivity(intent);
+                StartActivityForResult(intent, ATTACHMENTS_CODE);
             }
             // Add attachments
             else if(item.ItemId == Resource.Id.menu_addAttachment)
@@ -329,9 +330,23 @@ namespace Footprints.Android.Notes
             return dialog;
         }
 
-        protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        protected override async void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
+
+            // Back from the attachments screen: the note takes its attachments as that screen left
+            // them, so Save keeps their renames and deletions.
+            if (requestCode == ATTACHMENTS_CODE)
+            {
+                var stored = await _registry.GetNoteAsync(ViewModel.Note.Id);
+                if (stored.IsFound)
+                {
+                    ViewModel.Note.Images = stored.Item.Images;
+                    ViewModel.Note.Videos = stored.Item.Videos;
+                    ViewModel.Note.Audios = stored.Item.Audios;
+                    ViewModel.Note.Files = stored.Item.Files;
+                }
+            }
 
             // Cancelled picks are ignored, so an aborted camera or picker adds nothing.
             if (resultCode == Result.Ok)

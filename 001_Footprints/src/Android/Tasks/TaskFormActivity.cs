@@ -45,6 +45,7 @@ namespace Footprints.Android.Tasks
         /// </summary>
         const int PICK_IMAGE_CODE = 0;
         const int PICK_VIDEO_CODE = 1;
+        const int MEDIA_CODE = 2;
 
         IMenuItem _multiMediaMenuItem;
         Validation _validation;
@@ -333,7 +334,7 @@ namespace Footprints.Android.Tasks
                 Navigation.SetFrom(intent, "TaskFormActivity");
 
                 intent.PutExtra("TaskId", ViewModel.Task.Id.ToString());
-                StartActivity(intent);
+                StartActivityForResult(intent, MEDIA_CODE);
             }
             else if (item.ItemId == Resource.Id.action_save)
             {
@@ -356,6 +357,18 @@ namespace Footprints.Android.Tasks
         protected override async void OnActivityResult(int requestCode, Result resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);
+
+            // Back from the media screen: the task takes its media as that screen left them, so
+            // Save keeps their renames and deletions.
+            if (requestCode == MEDIA_CODE)
+            {
+                var stored = await _registry.GetTaskAsync(ViewModel.Task.Id);
+                if (stored.IsFound)
+                {
+                    ViewModel.Task.Images = stored.Item.Images;
+                    ViewModel.Task.Videos = stored.Item.Videos;
+                }
+            }
 
             if (resultCode == Result.Ok)
             {

@@ -55,6 +55,10 @@ namespace Footprints.Core.ViewModels
 
 				try
 				{
+					// Cleared first so a repeated outcome is raised again and ends the loading
+					// message.
+					OnRegistrationMessage = "";
+					OnRequestAccountDone = false;
 
 					Registration.Reply reply = await _identityAPI.RegisterAsync(registration);
 
