@@ -90,12 +90,18 @@ namespace Footprints.Tests
             Assert.Equal(failing.Id, (await executor.GetPendingActionsAsync()).Single().Id);
         }
 
+        /// <summary>An executor over the queue in the shared LocalMachine cache, emptied first.</summary>
+        static async Task<PendingActionExecutor> EmptyQueue()
+        {
+            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
+            await registry.DeleteAllAsync();
+            return new PendingActionExecutor(registry);
+        }
+
         [Fact]
         public async Task Pending_queue_sends_one_action_after_another_in_queued_order()
         {
-            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
-            var executor = new PendingActionExecutor(registry);
-            await registry.DeleteAllAsync();
+            var executor = await EmptyQueue();
             var task = new TaskItem { Id = Guid.NewGuid(), Title = "Added" };
             await executor.AppendAsync(new PendingAction { Type = PendingActionType.UpdateTask, Payload = JsonConvert.SerializeObject(task) });
             task.Title = "Completed";
@@ -122,12 +128,11 @@ namespace Footprints.Tests
         [Fact]
         public async Task Sent_approval_is_stored_on_the_answer()
         {
-            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
             var answers = new AnswerRegistry(BlobCache.Secure, Config("answers", TimeSpan.FromDays(1)), 1);
             var answer = new SurveyAnswers { Id = Guid.NewGuid(), SurveyId = Guid.NewGuid(), IsSubmitted = true };
             await answers.SaveAnswersAsync(answer);
-            var executor = new PendingActionExecutor(registry) { AnswerRegistry = answers };
-            await registry.DeleteAllAsync();
+            var executor = await EmptyQueue();
+            executor.AnswerRegistry = answers;
             await executor.AppendAsync(new PendingAction
             {
                 Type = PendingActionType.ApproveSurveyAnswer,
@@ -143,15 +148,14 @@ namespace Footprints.Tests
         [Fact]
         public async Task Sent_project_photo_is_marked_submitted_unless_deleted_meanwhile()
         {
-            var registry = new PendingActionRegistry(BlobCache.LocalMachine, Config("queue", TimeSpan.FromDays(1)));
             var projects = new ProjectRegistry(BlobCache.LocalMachine, Config("projects", TimeSpan.FromDays(1)), 1);
             var project = new Project { Name = "Photos" };
             var kept = new ProjectMedia { Id = Guid.NewGuid(), ProjectId = project.Id, Name = "kept.jpg" };
             var deleted = new ProjectMedia { Id = Guid.NewGuid(), ProjectId = project.Id, Name = "deleted.jpg" };
             project.AddOrUpdateMedia(kept);
             await projects.SaveNewOrUpdateAsync(project);
-            var executor = new PendingActionExecutor(registry) { ProjectRegistry = projects };
-            await registry.DeleteAllAsync();
+            var executor = await EmptyQueue();
+            executor.ProjectRegistry = projects;
             foreach (var media in new[] { kept, deleted })
                 await executor.AppendAsync(new PendingAction { Type = PendingActionType.UploadProjectMedia, Payload = JsonConvert.SerializeObject(media) });
 
