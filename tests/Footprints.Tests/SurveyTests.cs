@@ -84,12 +84,12 @@ namespace Footprints.Tests
         static async Task<Survey> Held(Guid id) =>
             (await new SurveyAPI().GetUserSurveysAsync(await Session(), 1)).Surveys.First(s => s.Id == id);
 
-        // A survey of amal's own on the backend, with two questions.
-        static Survey NewSurvey(string name, bool draft)
+        // A survey of amal's own on the backend, with two questions, in the project if one is given.
+        static Survey NewSurvey(string name, bool draft, Guid? projectId = null)
         {
             var survey = new Survey
             {
-                Id = Guid.NewGuid(), Name = name, Objective = "Objective of " + name, IsLocked = draft, IsFinalized = !draft,
+                Id = Guid.NewGuid(), Name = name, ProjectId = projectId, Objective = "Objective of " + name, IsLocked = draft, IsFinalized = !draft,
                 TimePeriodStart = new DateTime(2026, 3, 1), TimePeriodEnd = new DateTime(2026, 6, 30),
                 TargetedNoOfInterviews = 12, Categories = new[] { new Guid("90000000-0000-0000-0000-000000000002") }, TargetGroups = new[] { "LB" },
                 Sections = new List<Section> { new Section { Id = Guid.NewGuid(), Name = "Part one", SortField = 1, Questions = new List<Question> {
@@ -190,6 +190,86 @@ namespace Footprints.Tests
             using (PinIn(data))
                 Until(async () => (await Held(survey.Id.Value)).IsFinalized);
             Assert.False(Held(survey.Id.Value).Result.IsLocked);
+        }
+
+        [Fact]
+        public void Edited_details_are_shown_listed_and_held_by_the_backend_and_the_sheet_edit_opens_the_question_form()
+        {
+            var survey = NewSurvey("Edit test " + Guid.NewGuid().ToString("N").Substring(0, 6), true);
+            var name = "Edited " + survey.Name;
+            var data = NewData();
+            using (var device = SignIn(data))
+            {
+                Surveys(device);
+                Sheet(device, survey.Name, "Details");
+                device.Do("tap Edit");
+                Assert.Contains("SurveyName: EditText \"\" [error: Please enter a survey name]", device.Do("type SurveyName"));
+                foreach (var command in new[] { "type SurveyName " + name, "type DateFrom 2026-04-01", "type DateTo 2026-05-31", "type NumberOfInterviews 9" })
+                    device.Do(command);
+                device.Do("tap Create");
+                var details = Until(device, "DateFrom: TextView \"01/04/2026\"");
+                Assert.Contains("== SurveyDetailsActivity", details);
+                Assert.Contains("DateTo: TextView \"31/05/2026\"", details);
+                Assert.Contains("NumberOfInterviews: TextView \"9\"", details);
+                device.Do("menu up");
+                device.Do("menu up");
+                Assert.Contains("\"" + name + "\"", device.Do("pick LeftDrawer Surveys"));
+                Assert.Contains("== QuestionFormActivity", Sheet(device, name, "Edit"));
+                Assert.Contains("== SurveyListActivity", device.Do("menu up"));
+                Sheet(device, name, "Details");
+                Assert.Contains("toast: success: ", device.Do("tap Finalize"));
+            }
+            using (PinIn(data))
+                Until(async () => (await Held(survey.Id.Value)).Name == name);
+            using (var device = SignIn())
+            {
+                Assert.Contains("\"" + name + "\"", Surveys(device));
+                Assert.Contains("DateFrom: TextView \"01/04/2026\"", Sheet(device, name, "Details"));
+            }
+        }
+
+        [Fact]
+        public void New_survey_from_a_project_is_listed_in_the_project_surveys()
+        {
+            var name = "Project survey " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            using (var device = SignIn())
+            {
+                device.Do("pick LeftDrawer Projects");
+                device.Do("menu menu_refresh");
+                device.Do("pick List Journeys 2024");
+                device.Do("answer Edit project");
+                device.Do("tap AddSurvey");
+                foreach (var command in new[] { "type SurveyName " + name, "type DateFrom 2026-03-01", "type DateTo 2026-06-30", "type Objective Ask" })
+                    device.Do(command);
+                Assert.Contains("== QuestionFormActivity", device.Do("tap Create"));
+                device.Do("back");
+                device.Do("back");
+                device.Do("pick List Journeys 2024");
+                Assert.Contains("\"" + name + "\"", device.Do("answer Surveys"));
+            }
+        }
+
+        [Fact]
+        public void Survey_bank_searches_the_stored_surveys_by_category_and_opens_the_details()
+        {
+            // Lina sees only the surveys of her projects: this one, of Health.
+            var survey = NewSurvey("Bank test " + Guid.NewGuid().ToString("N").Substring(0, 6), false, ProjectTests.NewProject("Bank fieldwork", 3));
+            using (var device = new Device(_api, NewData()))
+            {
+                ProjectTests.SignIn(device, "lina@example.org");
+                Surveys(device);
+                device.Do("menu action_survey_bank");
+                Assert.Contains("List: ListView (1 rows)\n    [0] \"" + survey.Name + "\"", device.Do("tap Search"));
+                foreach (var command in new[] { "tap SurveyCategory", "answer Migration", "answer OK" })
+                    device.Do(command);
+                Assert.Contains("List: ListView (0 rows)", device.Do("tap Search"));
+                foreach (var command in new[] { "tap SurveyCategory", "answer Migration", "answer Health", "answer OK" })
+                    device.Do(command);
+                Assert.Contains("\"" + survey.Name + "\"", device.Do("tap Search"));
+                var details = device.Do("pick List " + survey.Name);
+                Assert.Contains("DateFrom: TextView \"01/03/2026\"", details);
+                Assert.Contains("Objective: TextView \"" + survey.Objective + "\"", details);
+            }
         }
 
         [Fact]

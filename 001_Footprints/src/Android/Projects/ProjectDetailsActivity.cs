@@ -132,8 +132,6 @@ namespace Footprints.Android.Projects
 				await ViewModel.SynchronizeAsync.Execute();
 			};
 
-			AddSurvey.Visibility = global::Android.Views.ViewStates.Invisible;
-
             // The loading dialog shown on Save is hidden only when OnSaveDone yields true; a false
             // result leaves it showing.
             ViewModel.OnSaveDone.Where(x => x == true).Subscribe(x =>

@@ -117,9 +117,6 @@ namespace Footprints.Android.Surveys
                 _dialog?.ShowLoading(base.GetString(Resource.String.lbl_saving));
                 this.ViewModel.Finalize.Execute(null).Subscribe();
             };
-
-            // Invisible, not Gone, so the button keeps its space in the layout.
-            Edit.Visibility = ViewStates.Invisible;
         }
 
         private void BindCommands()

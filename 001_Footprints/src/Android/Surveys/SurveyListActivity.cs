@@ -176,6 +176,10 @@ namespace Footprints.Android.Surveys
                 // OnRefreshMessage or OnNoConnection, which hide the loading dialog.
                 this.SurveyList.ViewModel.RefreshSurveysAsync.Execute().Subscribe();
             }
+            else if (item.ItemId == Resource.Id.action_survey_bank)
+            {
+                this.StartActivity(new Intent(this, typeof(SurveyBankListActivity)));
+            }
             else if (item.ItemId == global::Android.Resource.Id.Home)
             {
                 this.Finish();
@@ -201,8 +205,7 @@ namespace Footprints.Android.Surveys
         #region Private Methods
 
         /// <summary>
-        /// Builds the action sheet for one survey. The edit option is built but never added, so it
-        /// is not offered.
+        /// Builds the action sheet for one survey.
         /// </summary>
         private ActionSheetConfig ConfigureNextChoice(Guid surveyId, Guid surveyVersionId, bool isDraft)
         {
@@ -271,6 +274,8 @@ namespace Footprints.Android.Surveys
                     this.StartActivity(intent);
                 }
             );
+
+            config.Options.Add(editOption);
 
             ActionSheetOption conductOption = new ActionSheetOption(
                 this.GetString(Resource.String.SurveyListActions_Conduct),

@@ -105,6 +105,7 @@ namespace Footprints.Core.Surveys.ViewModels
 					survey.Questions = questions;
 					
 					// These form values overwrite the survey's fields on both create and update.
+					survey.Name = Form.Name;
 					survey.DateFrom = Form.DateFrom;
 					survey.DateTo  = Form.DateTo;
 					survey.Locations = Form.Locations;
