@@ -50,10 +50,11 @@ namespace Footprints.Android.Adapters
             view.FindViewById<TextView>(Resource.Id._MediaCell_MediaName).Text = media.Name;
             view.FindViewById<TextView>(Resource.Id._MediaCell_Size).Text = media.Size.ToString();
 
-            // Media not linked to an answer hides the answer row. A recycled row hidden here is
-            // never made visible again, so a later linked item drawn into it loses that row.
+            // Media not linked to an answer hides the answer row. Linked media shows it again, so a
+            // recycled row hidden earlier still shows the answer.
             if (media.SurveyAnswerId.HasValue)
             {
+                view.FindViewById<TableRow>(Resource.Id._MediaCell_SurveyAnswerIDRow).Visibility = ViewStates.Visible;
                 view.FindViewById<TextView>(Resource.Id._MediaCell_SurveyAnswerID).Text = System.Math.Abs(media.SurveyAnswerId.Value.GetHashCode()).ToString();
             }
             else
