@@ -11,18 +11,12 @@ namespace Footprints.Android
     /// Receives exceptions that no thread caught. The error registry is looked up once from the
     /// Splat locator, when the handler is built.
     /// </summary>
-    public class ExceptHandler : Java.Lang.Thread.IUncaughtExceptionHandler
+    public class ExceptHandler : Java.Lang.Object, Java.Lang.Thread.IUncaughtExceptionHandler
     {
         private ErrorRegistry _errorRegistry;
         public ExceptHandler()
         {
             _errorRegistry = Locator.Current.GetService<ErrorRegistry>();
-        }
-
-        public IntPtr Handle { get; }
-
-        public void Dispose()
-        {
         }
 
         public async void UncaughtException(Thread thread, Throwable ex)
