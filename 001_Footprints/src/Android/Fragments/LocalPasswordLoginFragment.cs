@@ -40,9 +40,11 @@ namespace Footprints.Android.Fragments
             {
                 if (res)
                 {
-                    var intent = new global::Android.Content.Intent(this.Activity, typeof(HomeActivity));
-                    this.Activity.StartActivity(intent);
-                    this.Activity.Finish();
+                    var activity = this.Activity;
+                    if (activity == null) return;
+                    var intent = new global::Android.Content.Intent(activity, typeof(HomeActivity));
+                    activity.StartActivity(intent);
+                    activity.Finish();
                 }
                 else
                 {
