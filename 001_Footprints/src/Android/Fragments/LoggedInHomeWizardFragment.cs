@@ -228,7 +228,7 @@ namespace Footprints.Android.Fragments
                     {
                         // Guards against a selection past the end of the list, for example while
                         // the list is empty.
-                        if (countryControl.SelectedItemPosition < countryList.Count)
+                        if (countryControl.SelectedItemPosition >= 0 && countryControl.SelectedItemPosition < countryList.Count)
                         {
                             _dialog?.ShowLoading(this.GetString(Resource.String.setting_location));
 
@@ -237,6 +237,7 @@ namespace Footprints.Android.Fragments
                             // Both the cached user and the application-wide current user are
                             // updated so other screens see the new country before the registry
                             // write finishes.
+                            _currentUser = _currentUser ?? MainApplication.CurrentUser.User;
                             _currentUser.CurrentCountry = country;
                             MainApplication.CurrentUser.User.CurrentCountry = country;
 
