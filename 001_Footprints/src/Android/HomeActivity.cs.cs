@@ -80,8 +80,8 @@ namespace Footprints.Android
 				transaction.Commit ();
 			}	
 
-			// The receiver is created once but registered on every resume and unregistered only in
-			// OnDestroy.
+			// The receiver is created once, registered on every resume and unregistered on every
+			// pause.
 			_receiver = new SessionEndReceiver ();
 		}			
 
@@ -94,14 +94,19 @@ namespace Footprints.Android
 			this.RegisterReceiver (_receiver, filter);
 		}
 
+		protected override void OnPause ()
+		{
+			this.UnregisterReceiver (_receiver);
+
+			base.OnPause ();
+		}
+
 		protected override void OnDestroy ()
 		{
 			if (_dialog != null) {
 				_dialog?.HideLoading ();
 				_dialog = null;
 			}
-
-			this.UnregisterReceiver (_receiver);
 
 			base.OnDestroy ();
 		}
