@@ -69,6 +69,7 @@ namespace Footprints.Android
 			var connectivity = (await _sensors.GetConnectivityAsync()).Value;
 			var condition1 = new ConditionCanProceedToLogin (connectivity, await _localPassword.ExistsAsync ());
 
+			var dialog = _dialog;
 			this.StartActivity (new global::Android.Content.Intent (this, typeof(SplashActivity)));
 			this.Finish ();
 
@@ -81,7 +82,7 @@ namespace Footprints.Android
 					this.Finish();
 					System.Environment.Exit(0);
 				};
-				_dialog?.Alert (alertConfig);
+				dialog?.Alert (alertConfig);
 				return;
 			}				
 		}			
