@@ -194,7 +194,7 @@ namespace Footprints.Android.Messaging
 						break;
 
 						case nameof(this.ViewModel.IsTyping):
-						if(!string.IsNullOrEmpty(ViewModel.Friend.Name))
+						if(!string.IsNullOrEmpty(ViewModel.Friend?.Name))
 						{
 							TypingText.Text = string.Format("{0} is typing...", ViewModel.Friend.Name);
 							TypingText.Visibility = (ViewModel.IsTyping ? ViewStates.Visible : ViewStates.Invisible);
