@@ -434,14 +434,14 @@ namespace Footprints.Android.Navigations
 
                 list = DisableConditionTargets(list);
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                System.Diagnostics.Debug.WriteLine(ex);
+                QuestionsForDisplay = new List<ConductSurveyDrawerViewModel>();
             }
 
 
-            // If the build throws, the adapter gets whatever QuestionsForDisplay held from the
-            // previous call. On the very first call it may be null.
+            // If the build throws, the adapter gets an empty row list.
             return new ConductSurveyDrawerAdapter(ctx, QuestionsForDisplay);
         }
 
@@ -597,10 +597,10 @@ namespace Footprints.Android.Navigations
         {
             // Sub-questions inside contextual groups and segments are checked once per headline or
             // segment. This is done before the top-level pass below.
+            SkipList = new List<Guid>();
+
             DisableContextualConditionTargets();
             DisableSegmentConditionTargets();
-
-            SkipList = new List<Guid>();
 
             foreach (var question in Model.SurveyManager.Where(x => x.ConditionalNavigations?.Any() == true).ToList())
             {
