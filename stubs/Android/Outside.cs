@@ -117,6 +117,7 @@ namespace Com.Nostra13.Universalimageloader.Core
         public static ImageLoader Instance { get; } = new ImageLoader();
         public void Init(ImageLoaderConfiguration configuration) { }
         public void DisplayImage(string uri, ImageView imageView, DisplayImageOptions options) { imageView.Image = uri; }
+        public void CancelDisplayTask(ImageView imageView) { }
     }
 }
 

@@ -77,6 +77,7 @@ namespace Footprints.Android.Notes.Adapters
 
             var container = view.FindViewById<ImageView>(Resource.Id.imageview_container);
             var title = view.FindViewById<TextView>(Resource.Id.textview_title);
+            _imageLoader.CancelDisplayTask(container);
             if (item is NoteImage)
             {
                 var image = item.Path;
