@@ -77,7 +77,9 @@ namespace Footprints.Android.Projects.Adapters
             var removeImageView = view.FindViewById<ImageView>(Resource.Id.media_remove);
             var path = item.Path;
             // Images load only for a non-blank path to an existing file; otherwise the image view
-            // keeps whatever a recycled view showed.
+            // is left empty.
+            _imageLoader.CancelDisplayTask(imageView);
+            imageView.SetImageDrawable(null);
             if (!string.IsNullOrWhiteSpace(path))
             {
                 var file = new File(path);
