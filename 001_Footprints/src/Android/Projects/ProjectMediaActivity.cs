@@ -189,9 +189,10 @@ namespace Footprints.Android.Projects
                 async () =>
                 {
                     var item = ViewModel.Project.MediaList.FirstOrDefault(x => x.Id == imageId);
-                    // The file on disk is removed before the record; if saving then fails the
-                    // record can remain while its file is gone.
-                    if (item.Path != null)
+                    // The file on disk is removed only after the record has been saved.
+                    ViewModel.Project.DeleteMedia(imageId);
+                    var saveResult = await ViewModel.Save();
+                    if (saveResult.IsTrue && item.Path != null)
                     {
                         var file = new File(item.Path);
                         if (file.Exists())
@@ -199,13 +200,8 @@ namespace Footprints.Android.Projects
                             file.Delete();
                         }
                     }
-                    ViewModel.Project.DeleteMedia(imageId);
-                    var saveResult = await ViewModel.Save();
-                    // The grid is redrawn only after a successful save.
-                    if (saveResult.IsTrue)
-                    {
-                        LoadImages();
-                    }
+                    // The grid is redrawn so it matches the current media list.
+                    LoadImages();
                 });
             config.Options.Add(deleteOption);
             // The submit option's label changes for already submitted media, but choosing it still
