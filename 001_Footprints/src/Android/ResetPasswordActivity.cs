@@ -17,6 +17,7 @@ namespace Footprints.Android
         private IUserDialogs _dialog;
         private Sensors _sensors;
         private Validation _validation;
+        private bool _resetWired;
 
         public ResetPasswordActivity()
         {
@@ -80,6 +81,9 @@ namespace Footprints.Android
 
             this.Bind(ViewModel, x => x.Email, x => x.Email.Text);
 
+            if (!_resetWired)
+            {
+            _resetWired = true;
             this.ResetPassword.Click += async (src, ev) =>
             {
                 //Perform validation
@@ -104,6 +108,7 @@ namespace Footprints.Android
                 }
 
             };
+            }
         }
 
         protected override void OnDestroy()
