@@ -20,6 +20,7 @@ namespace Android.Util
     public static class Log
     {
         public static int Debug(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
+        public static int Error(string tag, string msg) { System.Diagnostics.Debug.WriteLine(tag + ": " + msg); return 0; }
     }
 }
 

@@ -31,6 +31,7 @@ namespace Footprints.Android.Services
 		ProjectRegistry _projectRegistry;
 		readonly Sensors _sensors;
 		readonly LocalPassword _localPassword;
+		CancellationTokenSource _cts;
 
 		public OfflineExecutorService()
 		{
@@ -45,9 +46,12 @@ namespace Footprints.Android.Services
 			// Local to this loop: the summary request is queued at most once per service instance,
 			// and later passes only load outdated surveys.
 			bool areSurveysChecked = false;
-			// The loop never exits, and OnDestroy does not stop it.
+			// The loop runs until OnDestroy cancels its token.
+			_cts = new CancellationTokenSource ();
+			var token = _cts.Token;
 			new Thread (async () => {
-				while (true) {
+				while (!token.IsCancellationRequested) {
+					try {
 					if ((await _sensors.GetConnectivityAsync ()).Value.IsOK) {
 						Log.Debug ("OfflineService", "Start Executor");
 						// Show RE-LOGIN after X authorization auth-message failed (maybe password is changed)
@@ -109,8 +113,11 @@ namespace Footprints.Android.Services
 							}
 						}
 					}
+					} catch (Exception e) {
+						Log.Error ("OfflineService", e.ToString ());
+					}
 					// Sleeps one minute after every pass, whether offline or online.
-					Thread.Sleep (60 * 1000);
+					token.WaitHandle.WaitOne (60 * 1000);
 				}
 			}).Start ();
 		}
@@ -139,6 +146,7 @@ namespace Footprints.Android.Services
 
 		public override void OnDestroy ()
 		{
+			_cts?.Cancel ();
 			base.OnDestroy ();
 		}
 	}
