@@ -19,6 +19,7 @@ namespace Footprints.Android.Surveys.Adapters
         Activity _context;
         EventHandler _removeHandler;
         EventHandler _editHandler;
+        Dictionary<View, QuestionChoice> _rowItems = new Dictionary<View, QuestionChoice>();
 
         /// <summary>
         /// Both handlers are invoked without a null check, so callers must supply them.
@@ -51,24 +52,27 @@ namespace Footprints.Android.Surveys.Adapters
 
             View view = convertView;
             if (view == null) // no view to re-use, create new
+            {
                 view = _context.LayoutInflater.Inflate(Resource.Layout.SelectListItem, null);
+                var row = view;
+
+                // Click handlers are attached once per row and report the item the row currently shows.
+                view.FindViewById<ImageButton>(Resource.Id.choiceRemoveButton).Click += (src, e) =>
+                    {
+                        var ea = new ChoiceEventArgs();
+                        ea.Choiceld = _rowItems[row].Id;
+                        _removeHandler(src, ea);
+                    };
+
+                view.FindViewById<ImageButton>(Resource.Id.choiceEditButton).Click += (src, e) =>
+                    {
+                        var ea = new ChoiceEventArgs();
+                        ea.Choiceld = _rowItems[row].Id;
+                        _editHandler(src, ea);
+                    };
+            }
+            _rowItems[view] = item;
             view.FindViewById<TextView>(Resource.Id.choiceTextView).Text = item.Text;
-
-            // Each GetView adds another Click handler to the same button when the row is recycled,
-            // so earlier items' ids can be reported along with the current one.
-            view.FindViewById<ImageButton>(Resource.Id.choiceRemoveButton).Click += (src, e) =>
-                {
-                    var ea = new ChoiceEventArgs();
-                    ea.Choiceld = item.Id;
-                    _removeHandler(src, ea);
-                };
-
-            view.FindViewById<ImageButton>(Resource.Id.choiceEditButton).Click += (src, e) =>
-                {
-                    var ea = new ChoiceEventArgs();
-                    ea.Choiceld = item.Id;
-                    _editHandler(src, ea);
-                };
             return view;
         }
 
