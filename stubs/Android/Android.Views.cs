@@ -90,6 +90,7 @@ namespace Android.Views
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public Drawable Background { get; set; }
         public bool LongClickable { get; set; }
+        public Java.Lang.Object Tag { get; set; }
         public Resources Resources => Resources.Instance;
         public int MeasuredWidth { get; private set; }
         public int MeasuredHeight { get; private set; }

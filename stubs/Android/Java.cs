@@ -36,6 +36,15 @@ namespace Java.Lang
         public void Dispose() { Dispose(true); }
         protected virtual void Dispose(bool disposing) { }
         public static explicit operator string(Object o) => o?.ToString();
+        public static implicit operator Object(int value) => new Integer(value);
+        public static explicit operator int(Object o) => ((Integer)o).IntValue();
+    }
+
+    public sealed class Integer : Object
+    {
+        readonly int _value;
+        public Integer(int value) { _value = value; }
+        public int IntValue() => _value;
     }
 
     public class Throwable : Exception

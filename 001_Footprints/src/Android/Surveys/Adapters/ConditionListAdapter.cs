@@ -54,31 +54,35 @@ namespace Footprints.Android.Surveys.Adapters
 
             View view = convertView;
             if (view == null) // no view to re-use, create new
+            {
                 view = _context.LayoutInflater.Inflate(Resource.Layout.ConditionListItem, null);
+                var row = view;
+
+                // Handlers are added once per inflated row; the bound position is read from the
+                // row's Tag at tap time so a reused row reports its current item.
+                view.FindViewById<ImageButton>(Resource.Id.conditionRemoveButton).Click += (src, e) =>
+                    {
+                        var ea = new ConditionEventArgs();
+                        ea.Conditionld = _items[(int)row.Tag].Id;
+                        _removeHandler(src, ea);
+                    };
+
+                view.FindViewById<ImageButton>(Resource.Id.conditionAddQuestionButton).Click += (src, e) =>
+                    {
+                        var ea = new ConditionEventArgs();
+                        ea.Conditionld = _items[(int)row.Tag].Id;
+                        _addQuestionHandler(src, ea);
+                    };
+
+                view.FindViewById<ImageButton>(Resource.Id.conditionViewButton).Click += (src, e) => 
+                    {
+                        var ea = new ConditionEventArgs();
+                        ea.Conditionld = _items[(int)row.Tag].Id;
+                        _showQuestionsHandler(src, ea);
+                    };
+            }
+            view.Tag = position;
             view.FindViewById<TextView>(Resource.Id.conditionTextView).Text = item.Name;
-
-            // Handlers are added on every GetView call, including for recycled rows, so a reused
-            // row collects one handler per binding and a tap can fire for several earlier items.
-            view.FindViewById<ImageButton>(Resource.Id.conditionRemoveButton).Click += (src, e) =>
-                {
-                    var ea = new ConditionEventArgs();
-                    ea.Conditionld = item.Id;
-                    _removeHandler(src, ea);
-                };
-
-            view.FindViewById<ImageButton>(Resource.Id.conditionAddQuestionButton).Click += (src, e) =>
-                {
-                    var ea = new ConditionEventArgs();
-                    ea.Conditionld = item.Id;
-                    _addQuestionHandler(src, ea);
-                };
-
-            view.FindViewById<ImageButton>(Resource.Id.conditionViewButton).Click += (src, e) => 
-                {
-                    var ea = new ConditionEventArgs();
-                    ea.Conditionld = item.Id;
-                    _showQuestionsHandler(src, ea);
-                };
             return view;
         }
     }
