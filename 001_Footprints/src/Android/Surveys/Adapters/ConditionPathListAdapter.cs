@@ -57,22 +57,26 @@ namespace Footprints.Android.Surveys.Adapters
 
             var view = convertView; // re-use an existing view, if one is available
             if (view == null) // otherwise create a new one
+            {
                 view = _context.LayoutInflater.Inflate(Resource.Layout.FootprintListItem, null);
+                // The Click handler is attached once, when the row is created, and reads the row's
+                // current position from the button's Tag.
+                view.FindViewById<ImageButton>(Resource.Id.footprintCloseButton).Click += (src, e) =>
+                {
+                    var current = _items[(int)((global::Android.Views.View)src).Tag];
+                    // The args carry the condition id given at construction, so one adapter serves
+                    // exactly one condition.
+                    var v = new ConditionQuestionEventArgs();
+                    v.ConditionId = _conditionId;
+                    v.Questionld = current.Id;
+                    _removeHandler(src, v);
+                };
+            }
 
             // Content longer than 100 characters is cut to its first 100 and followed by "...".
             // Content must not be null.
             view.FindViewById<TextView>(Resource.Id.footprintNameTextView).Text = item.Content.Length> 100 ? item.Content.Substring(0,100) + "..." : item.Content;
-            // A recycled view keeps its earlier Click handlers. Reused rows can therefore raise
-            // removal for the questions they showed before, as well as for this one.
-            view.FindViewById<ImageButton>(Resource.Id.footprintCloseButton).Click += (src, e) =>
-            {
-                // The args carry the condition id given at construction, so one adapter serves
-                // exactly one condition.
-                var v = new ConditionQuestionEventArgs();
-                v.ConditionId = _conditionId;
-                v.Questionld = item.Id;
-                _removeHandler(src, v);
-            };
+            view.FindViewById<ImageButton>(Resource.Id.footprintCloseButton).Tag = position;
 
             return view;
         }
