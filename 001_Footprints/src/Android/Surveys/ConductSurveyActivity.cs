@@ -1009,7 +1009,11 @@ namespace Footprints.Android.Surveys
                 }
 
                 // picture capture
-                if (requestCode == PICK_PICTURE_CODE)
+                if (requestCode == PICK_PICTURE_CODE && data?.Data == null)
+                {
+                    _dialog?.ShowError("Picture could not be added", 3000);
+                }
+                else if (requestCode == PICK_PICTURE_CODE)
                 {
                     var answer = ViewModel.GetAnswer(
                         ViewModel.CurrentQuestion.Id,
@@ -1156,13 +1160,22 @@ namespace Footprints.Android.Surveys
             {
                 if (_recorder != null)
                 {
-                    _recorder.Stop();
+                    var stopped = true;
+                    try
+                    {
+                        _recorder.Stop();
+                    }
+                    catch (Exception ex)
+                    {
+                        stopped = false;
+                        _dialog?.ShowError(ex.Message, 3000);
+                    }
                     _recorder.Release();
                     _recorder = null;
                     btnStart.Enabled = true;
                     btnStop.Enabled = false;
-                    btnSave.Visibility = ViewStates.Visible;
-                    btnSave.Enabled = true;
+                    btnSave.Visibility = stopped ? ViewStates.Visible : ViewStates.Gone;
+                    btnSave.Enabled = stopped;
                 }
             };
 
