@@ -153,6 +153,8 @@ namespace Footprints.Android.Surveys.Fragments
             if (_questionView is null)
             {
                 SetQuestion();
+                SetHeadline();
+                SetSegment();
                 SetAnswer();
             }
         }
