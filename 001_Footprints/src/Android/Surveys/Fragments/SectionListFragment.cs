@@ -25,6 +25,7 @@ namespace Footprints.Android.Surveys.Fragments
         IUserDialogs _dialog = Splat.Locator.Current.GetService<IUserDialogs>();
         SurveyRegistry _registry = Splat.Locator.Current.GetService<SurveyRegistry>();
         List<SectionViewModel> _list = new List<SectionViewModel>();
+        SectionListAdapter _adapter;
 
         public static SectionListFragment NewInstance()
         {
@@ -93,6 +94,7 @@ namespace Footprints.Android.Surveys.Fragments
                 _list.AddRange(list);
 
                 var adapter = new SectionListAdapter(Activity, _list);
+                _adapter = adapter;
                 List.Adapter = adapter;
 
                 list.ItemsAdded.Subscribe((SectionViewModel x) =>
@@ -124,6 +126,10 @@ namespace Footprints.Android.Surveys.Fragments
 
                 });
                 IsLoaded = true;
+            }
+            else if (List.Adapter == null)
+            {
+                List.Adapter = _adapter;
             }
 
         }
