@@ -84,6 +84,7 @@ namespace Android.App
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
         public MenuInflater MenuInflater { get; } = new MenuInflater();
         public bool IsFinishing { get; internal set; }
+        public bool IsDestroyed => State == Host.Destroyed;
 
         internal View ContentView;
         internal Menu OptionsMenu;
@@ -215,6 +216,8 @@ namespace Android.App
             _manager.Enqueue(() => { foreach (var op in ops) op(); });
             return 0;
         }
+
+        public int CommitAllowingStateLoss() => Commit();
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface

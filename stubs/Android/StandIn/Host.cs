@@ -52,7 +52,7 @@ namespace StandIn
 
     public static class Host
     {
-        const int Created = 1, Started = 2, Resumed = 3, Destroyed = 4;
+        internal const int Created = 1, Started = 2, Resumed = 3, Destroyed = 4;
         static readonly string[] MediaActions = { MediaStore.ActionImageCapture, MediaStore.ActionVideoCapture, MediaStore.Audio.Media.RecordSoundAction, Intent.ActionGetContent, "com.sec.android.app.myfiles.PICK_DATA" };
         static readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service>();
         static readonly Queue<string> Files = new Queue<string>();

@@ -95,9 +95,11 @@ namespace Footprints.Android.Surveys
                     StartActivity(intent);
                 });
 
+            if (IsFinishing || IsDestroyed)
+                return;
             var trans = FragmentManager.BeginTransaction();
             trans.Replace(Resource.Id.contents, QuestionList);
-            trans.Commit();
+            trans.CommitAllowingStateLoss();
         }
 
         public override bool OnCreateOptionsMenu(IMenu menu)
