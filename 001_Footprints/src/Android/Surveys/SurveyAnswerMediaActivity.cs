@@ -114,9 +114,22 @@ namespace Footprints.Android.Surveys
                     if (y)
                     {
                         _dialog.ShowLoading(GetString(Resource.String.loading));
-                        await SubmitRecordings();
-                        _dialog?.HideLoading();
-                        _dialog?.ShowSuccess(GetString(Resource.String.text_saved), 3000);
+                        try
+                        {
+                            await SubmitRecordings();
+                            _dialog?.HideLoading();
+                            _dialog?.ShowSuccess(GetString(Resource.String.text_saved), 3000);
+                        }
+                        catch (Java.Lang.OutOfMemoryError)
+                        {
+                            _dialog?.HideLoading();
+                            _dialog?.ShowError("The recording is too big and can't be submitted.", 3000);
+                        }
+                        catch (Exception ex)
+                        {
+                            _dialog?.HideLoading();
+                            _dialog?.ShowError(ex.Message, 3000);
+                        }
                     }
                 };
                 _dialog?.Confirm(c);
@@ -179,7 +192,7 @@ namespace Footprints.Android.Surveys
                 if (media.Type == MediaType.Video)
                 {
                     Intent action = new Intent(Intent.ActionView);
-                    action.SetDataAndType(global::Android.Net.Uri.Parse(media.Path), "video/*");
+                    action.SetDataAndType(global::Android.Net.Uri.Parse("file://" + media.Path), "video/*");
                     if (!IntentUtils.IntentCanBeHandled(this, action))
                     {
                         // Each branch checks for a handling app first, because StartActivity
