@@ -25,7 +25,7 @@ namespace Footprints.Android.Surveys
     [Activity(ScreenOrientation = ScreenOrientation.Portrait)]
     public class SurveyDetailsActivity : ReactiveActionBarActivity<SurveyDetailsViewModel>
     {
-        public Toolbar Toolbar { get; set; }
+        public global::Android.Support.V7.Widget.Toolbar Toolbar { get; set; }
         public SurveyInfoFragment SurveyInfo { get; set; }
 
         public Button Edit { get; set; }
