@@ -2,6 +2,7 @@ using Android.Content;
 using Android.Text;
 using Android.Util;
 using Android.Widget;
+using System.Globalization;
 
 namespace Footprints.Android.Surveys.Views
 {
@@ -34,7 +35,7 @@ namespace Footprints.Android.Surveys.Views
 		public override void SetAnswer(Footprints.Payload.Answer answer)
 		{
 			base.SetAnswer(answer);
-			Answer.Text = answer.FloatValue?.ToString();
+			Answer.Text = answer.FloatValue?.ToString(CultureInfo.InvariantCulture);
 		}
 
 		/// <summary>
@@ -45,7 +46,7 @@ namespace Footprints.Android.Surveys.Views
 			get
 			{
 				float val;
-				if (float.TryParse(Answer.Text, out val))
+				if (float.TryParse(Answer.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out val))
 					return val;
 				return null;
 			}
