@@ -385,10 +385,11 @@ namespace Footprints.Android.Surveys.Views
 
         private void AnswerEnd_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var ix = e.Position;
+            var name = this.AnswerEnd.Adapter?.GetItem(e.Position)?.ToString();
+            var ix = this.EndLocations.FindIndex(x => x.Name == name);
 
-            // EndLocations and the adapter's names share one order, so the clicked position picks
-            // the matching location.
+            // The dropdown may be filtered, so the clicked name is looked up in EndLocations to
+            // pick the matching location.
             if (ix >= 0 && ix < this.EndLocations.Count)
             {
                 this._selectedEndLocation = this.EndLocations[ix];
@@ -399,11 +400,12 @@ namespace Footprints.Android.Surveys.Views
 
         private void AnswerStart_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var ix = e.Position;
+            var name = this.AnswerStart.Adapter?.GetItem(e.Position)?.ToString();
+            var ix = this.StartLocations.FindIndex(x => x.Name == name);
 
-            // The clicked position indexes StartLocations, which holds the same order as the names
-            // given to the adapter, so position 2 selects StartLocations[2]; the bound check
-            // covers a list replaced by a newer search.
+            // The dropdown may be filtered, so the clicked name is looked up in StartLocations
+            // rather than using the position; the bound check covers a list replaced by a newer
+            // search.
             if (ix >= 0 && ix < this.StartLocations.Count)
             {
                 this._selectedStartLocation = this.StartLocations[ix];
