@@ -469,11 +469,11 @@ namespace Footprints.Android.Tasks
 
                             // video.Path may be null when FileUtils.GetFilePath cannot resolve the
                             // Uri. MoveFile then returns false without throwing.
-                            var file = new Java.IO.File(video.Path);
+                            var file = video.Path == null ? null : new Java.IO.File(video.Path);
 
                             var filePath = System.IO.Path.Combine(FileUtils.GetVideosFolder(this).Path, "media_" + video.Id.ToString() + ".mp4");
 
-                            var exists = file.Exists();
+                            var exists = file != null && file.Exists();
 
                             // MoveFile copies the bytes and leaves the source in place. If the
                             // copy fails, the video keeps its original path.
