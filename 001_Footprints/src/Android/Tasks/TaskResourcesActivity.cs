@@ -101,8 +101,18 @@ namespace Footprints.Android.Tasks
                      {
                          // There is new information
                          // Get the images and save them
-                         await SaveImagesAndVideos();
-                         _dialog?.HideLoading();
+                         try
+                         {
+                             await SaveImagesAndVideos();
+                         }
+                         catch (Exception ex)
+                         {
+                             _dialog?.ShowError(ex.Message, 3000);
+                         }
+                         finally
+                         {
+                             _dialog?.HideLoading();
+                         }
                      });
 
             ViewModel.OnRefreshMessage
@@ -479,9 +489,11 @@ namespace Footprints.Android.Tasks
                     var img = ViewModel.Task.Videos.FirstOrDefault(c => c.Id == videoId);
 
                     Intent i = new Intent(Intent.ActionView);
-                    // Unlike images, the path is parsed directly as a Uri instead of being wrapped
-                    // in a file Uri.
-                    i.SetDataAndType(global::Android.Net.Uri.Parse(img.Path), "video/*");
+                    // The path is parsed as a Uri; a path without a scheme is wrapped in a file Uri.
+                    var uri = global::Android.Net.Uri.Parse(img.Path);
+                    if (uri.Scheme == null)
+                        uri = global::Android.Net.Uri.FromFile(new Java.IO.File(img.Path));
+                    i.SetDataAndType(uri, "video/*");
                     StartActivity(i);
                 })
             );
