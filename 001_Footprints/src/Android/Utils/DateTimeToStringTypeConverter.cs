@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ReactiveUI;
 using Splat;
 
@@ -25,10 +26,18 @@ namespace Footprints.Android.Utils
 			if (toType == typeof(DateTime))
 			{
 				var str = from as string;
-				// Parses with the current culture. Text written as dd/MM/yyyy reads back correctly
-				// only where the culture puts the day first.
-				result = DateTime.Parse(str);
-				return true;
+				// Parses the same dd/MM/yyyy layout that is written, using the current culture's
+				// date separator; other text, such as the pickers' yyyy-MM-dd, is read with the
+				// current culture. Empty or partial text gives false.
+				DateTime parsed;
+				if (DateTime.TryParseExact(str, "dd/MM/yyyy", CultureInfo.CurrentCulture, DateTimeStyles.None, out parsed)
+					|| DateTime.TryParse(str, out parsed))
+				{
+					result = parsed;
+					return true;
+				}
+				result = null;
+				return false;
 			}
 			else
 			{
