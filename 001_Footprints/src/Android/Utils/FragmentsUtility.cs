@@ -26,6 +26,10 @@ namespace Footprints.Android.Utils
 			return new TimePickerFragment(hour, minute) { _timeSelectedHandler = onTimeSelected };
 		}
 
+		public TimePickerFragment()
+		{
+		}
+
 		public TimePickerFragment(int hour, int minute)
 		{
 			_initialHour = hour;
