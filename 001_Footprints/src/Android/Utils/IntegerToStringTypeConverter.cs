@@ -29,9 +29,11 @@ namespace Footprints.Android.Utils
 			if (toType == typeof(int))
 			{
 				var str = from as string;
-				// int.Parse throws on null, empty or non-numeric text instead of returning false.
-				result = int.Parse(str);
-				return true;
+				// int.TryParse returns false on null, empty or non-numeric text.
+				int parsed;
+				var success = int.TryParse(str, out parsed);
+				result = parsed;
+				return success;
 			}
 			else
 			{
