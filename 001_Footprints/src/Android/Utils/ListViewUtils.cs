@@ -30,6 +30,7 @@ namespace Footprints.Android.Utils
 				else if (listItem is ViewGroup)
 				{
 					listItem.LayoutParameters = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+					listItem.Measure(0, 0);
 				}
 				else
 				{
