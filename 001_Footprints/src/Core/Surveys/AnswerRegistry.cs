@@ -118,10 +118,15 @@ namespace Footprints.Core.Surveys
 			var answers = new List<SurveyAnswers>();
 			foreach (var meta in answersMeta.Items)
 			{
-				// The cache lookup here is not guarded. An index entry whose answer object is gone
-				// makes this throw KeyNotFoundException.
-				var answer = await _cache.GetObject<SurveyAnswers>(GetSurveyAnswersKey(meta.SurveyAnswersId));
-				answers.Add(answer);
+				// An index entry whose answer object is gone is skipped.
+				try
+				{
+					var answer = await _cache.GetObject<SurveyAnswers>(GetSurveyAnswersKey(meta.SurveyAnswersId));
+					answers.Add(answer);
+				}
+				catch (KeyNotFoundException)
+				{
+				}
 			}
 			return QuerySet.Many(answers);
 		}
@@ -175,9 +180,12 @@ namespace Footprints.Core.Surveys
 					newGrouping.AddOrUpdate(answers.Meta);
 					registry.Add(newGrouping);
 
-					// The result of StoreAsync is not checked here, so an index write failure does
-					// not stop the insert that follows.
-					await this.StoreAsync(registry);
+					// An index write failure stops the insert that follows.
+					var stored = await this.StoreAsync(registry);
+					if (!stored.IsTrue)
+					{
+						return Result<SurveyAnswers>.False(stored.ExceptionObject);
+					}
 
 					await _cache.InsertObject(GetSurveyAnswersKey(answers.Id), answers, SurveyAnswersExpiration);
 
@@ -186,7 +194,11 @@ namespace Footprints.Core.Surveys
 				else
 				{
 					grouping.AddOrUpdate(answers.Meta);
-					await this.StoreAsync(registry);
+					var stored = await this.StoreAsync(registry);
+					if (!stored.IsTrue)
+					{
+						return Result<SurveyAnswers>.False(stored.ExceptionObject);
+					}
 
 					await _cache.InsertObject(GetSurveyAnswersKey(answers.Id), answers, SurveyAnswersExpiration);
 
@@ -219,7 +231,11 @@ namespace Footprints.Core.Surveys
 					}
 					registry.Add(newGrouping);
 
-					await this.StoreAsync(registry);
+					var stored = await this.StoreAsync(registry);
+					if (!stored.IsTrue)
+					{
+						return Result<None>.False(stored.ExceptionObject);
+					}
 
 					foreach (var a in surveyAnswers)
 					{
@@ -244,7 +260,11 @@ namespace Footprints.Core.Surveys
 					{
 						grouping.AddOrUpdate(a.Meta);
 					}
-					await this.StoreAsync(registry);
+					var stored = await this.StoreAsync(registry);
+					if (!stored.IsTrue)
+					{
+						return Result<None>.False(stored.ExceptionObject);
+					}
 
 
 					foreach (var a in surveyAnswers)
