@@ -75,8 +75,8 @@ namespace Footprints.Core.Surveys
             }
 
             // A question can't be moved relative to itself, and can't be moved beside its own
-            // child. The parent check covers only the direct parent, not deeper ancestors.
-            if (question == null || question.Id == id || question.Id == q.ParentId)
+            // child. The check covers the direct parent and all deeper ancestors.
+            if (question == null || question.Id == id || question.Id == q.ParentId || IsAncestor (question.Id, q))
             {
                 return null;
             }
@@ -126,6 +126,20 @@ namespace Footprints.Core.Surveys
             return null;
         }
 
+        private bool IsAncestor(Guid ancestorId, Question q)
+        {
+            var p = q;
+            while (p != null && p.ParentId.HasValue)
+            {
+                if (p.ParentId.Value == ancestorId)
+                {
+                    return true;
+                }
+                p = Find (p.ParentId.Value);
+            }
+            return false;
+        }
+
         public Question MoveBefore(Guid id, Question question)
         {
             var q = Find (id);
@@ -134,7 +148,7 @@ namespace Footprints.Core.Surveys
                 return null;
             }
 
-            if (question == null || question.Id == id || question.Id == q.ParentId)
+            if (question == null || question.Id == id || question.Id == q.ParentId || IsAncestor (question.Id, q))
             {
                 return null;
             }
@@ -152,10 +166,10 @@ namespace Footprints.Core.Surveys
                     var subQuestions = parent.SubQuestions.ToList ();
                     var idx = subQuestions.FindIndex (c => c.Id == id);
                     question.ParentId = parent.Id;
-                    // For idx > 0 this inserts at idx - 1, which lands one slot earlier than
-                    // directly before the target. For example, with target at index 2 the moved
-                    // question goes to index 1, ahead of the item at 1.
-                    subQuestions.Insert (idx > 0 ? idx - 1 : 0, question);
+                    // This inserts at idx, directly before the target. For example, with target
+                    // at index 2 the moved question goes to index 2 and the target shifts to
+                    // index 3.
+                    subQuestions.Insert (idx, question);
 
                     parent.SubQuestions = subQuestions;
                     OrderQuestions ();
@@ -173,7 +187,7 @@ namespace Footprints.Core.Surveys
                     var qs = _survey.Questions.ToList ();
                     var idx = qs.FindIndex (c => c.Id == id);
                     question.ParentId = null;
-                    qs.Insert (idx > 0 ? idx - 1 : 0, question);
+                    qs.Insert (idx, question);
                     _survey.Questions = qs;
                     OrderQuestions ();
                     return question;
