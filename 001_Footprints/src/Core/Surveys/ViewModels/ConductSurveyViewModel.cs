@@ -288,7 +288,7 @@ namespace Footprints.Core.Surveys.ViewModels
         {
             // Inside a contextual question or a segment there is always a further headline or part
             // to go to, so the plain question order is not consulted.
-            if (ParentContextualQuestion!=null || CurrentSegment != null)
+            if ((ParentContextualQuestion != null && CurrentHeadline != null) || CurrentSegment != null)
             {
                 return true;
             }
