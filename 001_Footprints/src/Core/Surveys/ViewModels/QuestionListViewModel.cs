@@ -141,13 +141,15 @@ async _ =>
                             QuestionNumber = x.NumberForDisplay
                         }));
                     }
-                    // This replaces the list object itself, so anything bound to the old Questions
-                    // instance keeps the old list. Distinct uses the view model's equality, which
+                    // This refills the same list object, so anything bound to Questions sees the
+                    // result. Distinct uses the view model's equality, which
                     // is not overridden here, so only repeated references are removed.
-                    Questions = new ReactiveList<QuestionSummaryViewModel>(Questions.Distinct());
+                    var distinct = Questions.Distinct().ToList();
+                    Questions.Clear();
+                    Questions.AddRange(distinct);
                 }
             }
-            // Resets whichever list Questions points to now, which after a search is the new one.
+            // Resets the same Questions list that bound views hold.
             Questions.Reset();
         }
 
@@ -178,7 +180,9 @@ async _ =>
                         });
                     }
 
-                    Questions = new ReactiveList<QuestionSummaryViewModel>(Questions.Distinct());
+                    var distinct = Questions.Distinct().ToList();
+                    Questions.Clear();
+                    Questions.AddRange(distinct);
                 }
             }
 
