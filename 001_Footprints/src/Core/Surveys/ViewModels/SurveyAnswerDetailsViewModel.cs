@@ -150,9 +150,10 @@ namespace Footprints.Core.Surveys.ViewModels
                 answerList.AddRange(GetQuestions(question));
             }
 
-		    // A new list instance is assigned rather than refilling the existing one, so views
-		    // bound to the old Answers list keep showing the earlier contents.
-		    Answers = new ReactiveUI.ReactiveList<QuestionAnswerViewModel>(answerList);
+		    // The existing Answers list is refilled rather than replaced, so views bound to it
+		    // show the new contents.
+		    Answers.Clear();
+		    Answers.AddRange(answerList);
         }
 
         public async Task SubmitAsync(Guid surveyId, Guid surveyAnswersId)
