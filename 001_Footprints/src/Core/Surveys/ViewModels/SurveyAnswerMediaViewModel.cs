@@ -63,8 +63,9 @@ namespace Footprints.Core.Surveys.ViewModels
                     result.AddRange(answer.MediaList);
                 }
             }
-            // A new list is assigned each time, and no change notification is raised for Media.
+            // A new list is assigned each time, and a change notification is raised for Media.
             Media = new ReactiveList<AnswerMedia>(result);
+            this.RaisePropertyChanged(nameof(Media));
         }
         public async Task<bool> Save()
         {
