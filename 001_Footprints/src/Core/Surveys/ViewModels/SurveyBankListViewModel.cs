@@ -49,9 +49,9 @@ namespace Footprints.Core.Surveys.ViewModels
 
 				using (Surveys.SuppressChangeNotifications ())
 				{
-					// Surveys is replaced inside the suppression scope, so the suppression applies
-					// to the old list and the new list raises its own add notifications.
-					Surveys = new ReactiveList<SurveySummaryViewModel>();
+					// Surveys is cleared and refilled inside the suppression scope, so no per-item
+					// notifications are raised.
+					Surveys.Clear ();
 					Surveys.AddRange (all.Items
 						.SelectMany (m => m.Versions)
 						.Select(z => new SurveySummaryViewModel 
@@ -66,7 +66,7 @@ namespace Footprints.Core.Surveys.ViewModels
 					OnSearchCompleted = true;
 				}
 
-				// Reset is raised on the new list so bound views rebuild once after the whole
+				// Reset is raised on the list so bound views rebuild once after the whole
 				// batch is added.
 				Surveys.Reset ();
 			});
