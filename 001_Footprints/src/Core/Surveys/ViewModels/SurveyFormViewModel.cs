@@ -218,6 +218,7 @@ namespace Footprints.Core.Surveys.ViewModels
 				Form.NumberOfInterviews = Survey.TargetNumberOfInterviews ?? 0;
 				Form.SurveyCategories = Survey.SurveyCategoryIds.ToList ();
 				Form.Objectives = Survey.Objective;
+				Form.MakeTemplate = Survey.IsTemplate;
 				Form.ProjectId = Survey.ProjectId;
 				Form.RequireConsent = Survey.IsRequireConsent;
 				Form.ConsentForm = Survey.ConsentForm;
