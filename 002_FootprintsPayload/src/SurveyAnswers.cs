@@ -141,10 +141,9 @@ namespace Footprints.Payload
             Answers = list;
             if (other.Location != null)
             {
-                // Non-positive coordinates are ignored and the old value is kept. Negative
-                // longitudes and latitudes therefore never replace the stored one.
-                Location.Lng = other.Location.Lng > 0 ? other.Location.Lng : Location.Lng;
-                Location.Lat = other.Location.Lat > 0 ? other.Location.Lat : Location.Lat;
+                // Zero coordinates are ignored and the old value is kept.
+                Location.Lng = other.Location.Lng != 0 ? other.Location.Lng : Location.Lng;
+                Location.Lat = other.Location.Lat != 0 ? other.Location.Lat : Location.Lat;
             }
         }
 
@@ -175,7 +174,16 @@ namespace Footprints.Payload
                 var existing = Answers.FirstOrDefault(c => c.Id == answer.Id);
                 if(existing == null)
                 {
-                    existing = new Answer();
+                    existing = new Answer
+                    {
+                        Id = answer.Id,
+                        QuestionId = answer.QuestionId,
+                        HeadlineId = answer.HeadlineId,
+                        SegmentNumber = answer.SegmentNumber,
+                        QuestionTypeId = answer.QuestionTypeId,
+                        Note = answer.Note,
+                        DateCreated = answer.DateCreated
+                    };
                     existing.Update(answer);
                     list.Add(existing);
                 }
@@ -187,8 +195,8 @@ namespace Footprints.Payload
             Answers = list;
             if(other.Location != null)
             {
-                Location.Lng = other.Location.Lng > 0 ? other.Location.Lng : Location.Lng;
-                Location.Lat = other.Location.Lat > 0 ? other.Location.Lat : Location.Lat;
+                Location.Lng = other.Location.Lng != 0 ? other.Location.Lng : Location.Lng;
+                Location.Lat = other.Location.Lat != 0 ? other.Location.Lat : Location.Lat;
             }
         }
 
