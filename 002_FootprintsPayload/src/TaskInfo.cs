@@ -111,9 +111,9 @@ namespace Footprints.Payload
         /// </summary>
         public void Update(TaskItem other)
         {
-            this.Title = other.Title;
-            this.Description = other.Description;
-            this.Status = other.Status;
+            if (other.Title != null) this.Title = other.Title;
+            if (other.Description != null) this.Description = other.Description;
+            if (other.Status != null) this.Status = other.Status;
 
             if (other.Id != Guid.Empty)
             {
