@@ -299,7 +299,7 @@ namespace Footprints.Android.Notes
                 var videoItem = ViewModel.Note.Videos.FirstOrDefault(c => c.Id == videoId);
                 var intent = new Intent();
                 intent.SetAction(Intent.ActionView);
-                intent.SetDataAndType(global::Android.Net.Uri.Parse(videoItem.Path), "video/*");
+                intent.SetDataAndType(global::Android.Net.Uri.Parse(videoItem.IsLocal ? "file://" + videoItem.Path : videoItem.Path), "video/*");
                 if (IntentUtils.IntentCanBeHandled(this, intent)) {
                     StartActivity(intent);
                 } else {

@@ -166,9 +166,11 @@ namespace Footprints.Android.Surveys.Views
                 searchArea.AddView(Answer);
                 Answer.ItemClick += (src, ev) =>
                 {
-                    var index = ev.Position;
-                    // The bounds check protects against a click arriving after a newer search has
+                    // The dropdown may be filtered, so the clicked name is looked up in Locations;
+                    // the bounds check protects against a click arriving after a newer search has
                     // replaced Locations.
+                    var name = Answer.Adapter?.GetItem(ev.Position)?.ToString();
+                    var index = Locations.FindIndex(x => x.Name == name);
                     if (index >= 0 && index < Locations.Count)
                     {
                         _selectedLocation = Locations[index];

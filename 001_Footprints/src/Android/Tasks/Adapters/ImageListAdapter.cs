@@ -60,8 +60,9 @@ namespace Footprints.Android.Tasks.Adapters
             var titleTxt = view.FindViewById<TextView> (Resource.Id.txtName);
 
             var imgFile = new Java.IO.File(item.Path);
-            // A path with no file on disk skips loading. A reused row can then keep the previous
-            // item's image.
+            // A path with no file on disk skips loading, and the image is left empty.
+            _imageLoader.CancelDisplayTask(thumbImg);
+            thumbImg.SetImageDrawable(null);
             if (imgFile.Exists()) {
                 var uriAsString = global::Android.Net.Uri.FromFile(imgFile).ToString();
                 _imageLoader.DisplayImage(uriAsString, thumbImg, ImageLoaderUtils.ImageOptions);
