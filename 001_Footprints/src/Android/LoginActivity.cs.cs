@@ -49,12 +49,14 @@ namespace Footprints.Android
 			// The presence of a stored local password decides offline login versus remote login.
 			var isExist = await _localPassword.ExistsAsync ();
 
+			if (IsFinishing || IsDestroyed)
+				return;
 			if (isExist == false) {
 				this.NormalLogin = NormalLoginFragment.NewInstance ();
 
 				var transaction1 = this.FragmentManager.BeginTransaction ();
 				transaction1.Replace (Resource.Id.content_frame, this.NormalLogin);
-				transaction1.Commit ();
+				transaction1.CommitAllowingStateLoss ();
 
 				// The callback is attached after Commit, so the fragment's view model must already
 				// exist when NewInstance returns.
@@ -70,7 +72,7 @@ namespace Footprints.Android
 
 				var transaction2 = this.FragmentManager.BeginTransaction ();
 				transaction2.Replace (Resource.Id.content_frame, this.LocalPasswordLogin);			
-				transaction2.Commit ();
+				transaction2.CommitAllowingStateLoss ();
 
 				this.LocalPasswordLogin.ViewModel.OnUserLocalAuthenticated = user => {
 					MainApplication.CurrentUser = new UserInfo(user);

@@ -259,9 +259,11 @@ namespace Footprints.Android.Surveys
                 Finish();
             });
 
+            if (IsFinishing || IsDestroyed)
+                return;
             var trans = FragmentManager.BeginTransaction();
             trans.Replace(Resource.Id.QuestionBankContainerLayout, QuestionList);
-            trans.Commit();
+            trans.CommitAllowingStateLoss();
 
             QuestionList.ViewModel.OnRefreshDone.Where(x => x).Subscribe(x =>
             {
@@ -388,9 +390,11 @@ namespace Footprints.Android.Surveys
                 Finish();
             });
 
+            if (IsFinishing || IsDestroyed)
+                return;
             var trans = FragmentManager.BeginTransaction();
             trans.Replace(Resource.Id.QuestionBankContainerLayout, QuestionList);
-            trans.Commit();
+            trans.CommitAllowingStateLoss();
         }
 
         public override bool OnOptionsItemSelected(IMenuItem item)

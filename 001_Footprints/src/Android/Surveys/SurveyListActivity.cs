@@ -120,9 +120,11 @@ namespace Footprints.Android.Surveys
                 this.StartActivity(intent);
             });
 
+            if (IsFinishing || IsDestroyed)
+                return;
             var transaction = this.FragmentManager.BeginTransaction();
             transaction.Replace(Resource.Id.listFragment, this.SurveyList);
-            transaction.Commit();
+            transaction.CommitAllowingStateLoss();
 
             // Only a true value ends a refresh: the loading dialog is hidden and the outdated
             // survey list is reset to empty.

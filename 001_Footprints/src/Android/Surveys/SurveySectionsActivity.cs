@@ -112,9 +112,11 @@ namespace Footprints.Android.Surveys
                 this.SectionList.ViewModel.SurveyVersionId = versionId.Value;
             }
 
+            if (IsFinishing || IsDestroyed)
+                return;
             var transaction = this.FragmentManager.BeginTransaction();
             transaction.Replace(Resource.Id.sectionFragment, this.SectionList);
-            transaction.Commit();
+            transaction.CommitAllowingStateLoss();
 
             this.SectionList.ViewModel.OpenSection.Subscribe(x =>
             {

@@ -84,9 +84,11 @@ namespace Footprints.Android.Tasks
 
             // The fragment replaces whatever is in frameLayout1, so a recreated activity does not
             // stack a second list.
+            if (IsFinishing || IsDestroyed)
+                return;
             var fragmentTransaction = FragmentManager.BeginTransaction ();
             fragmentTransaction.Replace (Resource.Id.frameLayout1, TaskList);
-            fragmentTransaction.Commit ();
+            fragmentTransaction.CommitAllowingStateLoss ();
 
             TaskList.ViewModel.OpenTask
                 .Subscribe (x => {
