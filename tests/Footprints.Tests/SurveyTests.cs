@@ -459,6 +459,15 @@ namespace Footprints.Tests
                 device.Do("pick questions Describe your household.");
                 device.Do("tap btnMoveQuestion");
                 Assert.Contains("\"1. What is your first name?\"", Until(device, "1. What is your first name?"));
+
+                // Before a target that is not the first: directly before it, not one slot earlier.
+                device.Do("tap #1");
+                device.Do("menu open_main_drawer");
+                device.Do("pick LeftDrawer Move Question");
+                device.Do("tap before");
+                device.Do("pick questions Which services have you used?");
+                device.Do("tap btnMoveQuestion");
+                Assert.Contains("\"3. What is your first name?\"", Until(device, "3. What is your first name?"));
             }
         }
 
