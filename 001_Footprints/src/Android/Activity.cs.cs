@@ -28,7 +28,7 @@ namespace Footprints.Android
 {
 	public class ChoiceEventArgs : EventArgs
 	{
-		public Guid Choiceld { get; set; }
+		public Guid ChoiceId { get; set; }
 	}
 }
 
@@ -36,7 +36,7 @@ namespace Footprints.Android
 {
 	public class ConditionEventArgs : EventArgs
 	{
-		public Guid Conditionld { get; set; }
+		public Guid ConditionId { get; set; }
 	}
 }
 
@@ -45,6 +45,6 @@ namespace Footprints.Android
 	public class ConditionQuestionEventArgs : EventArgs
 	{
 		public Guid ConditionId { get; set; }
-		public Guid Questionld { get; set; }
+		public Guid QuestionId { get; set; }
 	}
 }

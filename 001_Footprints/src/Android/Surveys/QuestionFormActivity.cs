@@ -742,7 +742,7 @@ namespace Footprints.Android.Surveys
 			var args = e as ConditionEventArgs;
 			if (args != null)
 			{
-				var condition = ViewModel.Form.Conditions.FirstOrDefault(c => c.Id == args.Conditionld);
+				var condition = ViewModel.Form.Conditions.FirstOrDefault(c => c.Id == args.ConditionId);
 				if (condition != null)
 				{
 					ViewModel.Form.Conditions.Remove(condition);
@@ -756,7 +756,7 @@ namespace Footprints.Android.Surveys
 			var args = e as ConditionEventArgs;
 			if (args != null)
 			{
-				var condition = ViewModel.Form.Conditions.FirstOrDefault(c => c.Id == args.Conditionld);
+				var condition = ViewModel.Form.Conditions.FirstOrDefault(c => c.Id == args.ConditionId);
 				// Change notifications on Conditions are suppressed while saving, so the condition
 				// list is not rebuilt during the save. Reset then raises one refresh afterwards.
 				ViewModel.Form.Conditions.SuppressChangeNotifications();
@@ -797,7 +797,7 @@ namespace Footprints.Android.Surveys
 			var args = e as ConditionEventArgs;
 			if (args != null)
 			{
-				var condition = ViewModel.Form.Conditions.FirstOrDefault(c => c.Id == args.Conditionld);
+				var condition = ViewModel.Form.Conditions.FirstOrDefault(c => c.Id == args.ConditionId);
 				var objDialogconditionQuestions = new Dialog(this);
 				objDialogconditionQuestions.RequestWindowFeature(((int)WindowFeatures.NoTitle));
 				objDialogconditionQuestions.SetContentView(Resource.Layout.dialogConditionQuestions);
@@ -811,13 +811,13 @@ namespace Footprints.Android.Surveys
 					var args2 = ev as ConditionQuestionEventArgs;
 					if (args2 != null)
 					{
-						ViewModel.RemoveQuestionFromCondition(args2.ConditionId, args2.Questionld);
-						var conditionedQuestions = await ViewModel.GetConditionQuestionsAsync(args.Conditionld);
-						questions.Adapter = new ConditionPathListAdapter(this, args.Conditionld, conditionedQuestions, removeQuestionFromCondition);
+						ViewModel.RemoveQuestionFromCondition(args2.ConditionId, args2.QuestionId);
+						var conditionedQuestions = await ViewModel.GetConditionQuestionsAsync(args.ConditionId);
+						questions.Adapter = new ConditionPathListAdapter(this, args.ConditionId, conditionedQuestions, removeQuestionFromCondition);
 					}
 				};
-				var conditionQuestions = await ViewModel.GetConditionQuestionsAsync(args.Conditionld);
-				questions.Adapter = new ConditionPathListAdapter(this, args.Conditionld, conditionQuestions, removeQuestionFromCondition);
+				var conditionQuestions = await ViewModel.GetConditionQuestionsAsync(args.ConditionId);
+				questions.Adapter = new ConditionPathListAdapter(this, args.ConditionId, conditionQuestions, removeQuestionFromCondition);
 				objDialogconditionQuestions.Show();
 			}
 		}
@@ -826,7 +826,7 @@ namespace Footprints.Android.Surveys
 			var args = e as ChoiceEventArgs;
 			if (args != null)
 			{
-				var choice = ViewModel.Form.QuestionChoices.FirstOrDefault(c => c.Id == args.Choiceld);
+				var choice = ViewModel.Form.QuestionChoices.FirstOrDefault(c => c.Id == args.ChoiceId);
 				if (choice != null)
 				{
 					ViewModel.Form.QuestionChoices.Remove(choice);
@@ -839,10 +839,10 @@ namespace Footprints.Android.Surveys
 			var args = e as ChoiceEventArgs;
 			if (args != null)
 			{
-				var choice = ViewModel.Form.QuestionChoices.FirstOrDefault(c => c.Id == args.Choiceld);
+				var choice = ViewModel.Form.QuestionChoices.FirstOrDefault(c => c.Id == args.ChoiceId);
 				if (choice != null)
 				{
-					var dialog = SetupChoiceDialog(args.Choiceld);
+					var dialog = SetupChoiceDialog(args.ChoiceId);
 					dialog.Show();
 					LoadChoices();
 				}

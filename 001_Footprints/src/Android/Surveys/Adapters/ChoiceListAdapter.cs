@@ -60,14 +60,14 @@ namespace Footprints.Android.Surveys.Adapters
                 view.FindViewById<ImageButton>(Resource.Id.choiceRemoveButton).Click += (src, e) =>
                     {
                         var ea = new ChoiceEventArgs();
-                        ea.Choiceld = _rowItems[row].Id;
+                        ea.ChoiceId = _rowItems[row].Id;
                         _removeHandler(src, ea);
                     };
 
                 view.FindViewById<ImageButton>(Resource.Id.choiceEditButton).Click += (src, e) =>
                     {
                         var ea = new ChoiceEventArgs();
-                        ea.Choiceld = _rowItems[row].Id;
+                        ea.ChoiceId = _rowItems[row].Id;
                         _editHandler(src, ea);
                     };
             }

@@ -63,21 +63,21 @@ namespace Footprints.Android.Surveys.Adapters
                 view.FindViewById<ImageButton>(Resource.Id.conditionRemoveButton).Click += (src, e) =>
                     {
                         var ea = new ConditionEventArgs();
-                        ea.Conditionld = _items[(int)row.Tag].Id;
+                        ea.ConditionId = _items[(int)row.Tag].Id;
                         _removeHandler(src, ea);
                     };
 
                 view.FindViewById<ImageButton>(Resource.Id.conditionAddQuestionButton).Click += (src, e) =>
                     {
                         var ea = new ConditionEventArgs();
-                        ea.Conditionld = _items[(int)row.Tag].Id;
+                        ea.ConditionId = _items[(int)row.Tag].Id;
                         _addQuestionHandler(src, ea);
                     };
 
                 view.FindViewById<ImageButton>(Resource.Id.conditionViewButton).Click += (src, e) => 
                     {
                         var ea = new ConditionEventArgs();
-                        ea.Conditionld = _items[(int)row.Tag].Id;
+                        ea.ConditionId = _items[(int)row.Tag].Id;
                         _showQuestionsHandler(src, ea);
                     };
             }

@@ -68,7 +68,7 @@ namespace Footprints.Android.Surveys.Adapters
                     // exactly one condition.
                     var v = new ConditionQuestionEventArgs();
                     v.ConditionId = _conditionId;
-                    v.Questionld = current.Id;
+                    v.QuestionId = current.Id;
                     _removeHandler(src, v);
                 };
             }
