@@ -12,7 +12,7 @@ using Xunit;
 namespace Footprints.Tests
 {
     /// <summary>
-    /// Issue 7 on the device: consent, sign in, the local PIN, no-login Home, request an account,
+    /// On the device: consent, sign in, the local PIN, no-login Home, request an account,
     /// reset a password, log out and the end of a session.
     /// </summary>
     [Collection("Backend")]

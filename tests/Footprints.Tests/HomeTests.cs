@@ -11,7 +11,7 @@ using Config = Footprints.Core.Config;
 namespace Footprints.Tests
 {
     /// <summary>
-    /// Issue 8 on the device: Home, the current country, country locations, profile and research
+    /// On the device: Home, the current country, country locations, profile and research
     /// community, signed in as karim@example.org (Id 2, member of "Journeys 2024").
     /// </summary>
     [Collection("Backend")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace Footprints.Tests
 {
     /// <summary>
-    /// Issue 9: projects, their members and media, on the device against the backend replacement.
+    /// Projects, their members and media, on the device against the backend replacement.
     /// </summary>
     [Collection("Backend")]
     public class ProjectTests

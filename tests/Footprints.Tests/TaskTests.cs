@@ -11,7 +11,7 @@ using Xunit;
 namespace Footprints.Tests
 {
     /// <summary>
-    /// Issue 10: tasks, their form and media, on the device against the backend replacement.
+    /// Tasks, their form and media, on the device against the backend replacement.
     /// </summary>
     [Collection("Backend")]
     public class TaskTests
