@@ -19,7 +19,6 @@ namespace Footprints.Android.Surveys.Adapters
         Activity _context;
         EventHandler _removeHandler;
         EventHandler _editHandler;
-        Dictionary<View, QuestionChoice> _rowItems = new Dictionary<View, QuestionChoice>();
 
         /// <summary>
         /// Both handlers are invoked without a null check, so callers must supply them.
@@ -56,22 +55,22 @@ namespace Footprints.Android.Surveys.Adapters
                 view = _context.LayoutInflater.Inflate(Resource.Layout.SelectListItem, null);
                 var row = view;
 
-                // Click handlers are attached once per row and report the item the row currently shows.
+                // Click handlers are attached once per row and read the bound position from the row's Tag.
                 view.FindViewById<ImageButton>(Resource.Id.choiceRemoveButton).Click += (src, e) =>
                     {
                         var ea = new ChoiceEventArgs();
-                        ea.ChoiceId = _rowItems[row].Id;
+                        ea.ChoiceId = _items[(int)row.Tag].Id;
                         _removeHandler(src, ea);
                     };
 
                 view.FindViewById<ImageButton>(Resource.Id.choiceEditButton).Click += (src, e) =>
                     {
                         var ea = new ChoiceEventArgs();
-                        ea.ChoiceId = _rowItems[row].Id;
+                        ea.ChoiceId = _items[(int)row.Tag].Id;
                         _editHandler(src, ea);
                     };
             }
-            _rowItems[view] = item;
+            view.Tag = position;
             view.FindViewById<TextView>(Resource.Id.choiceTextView).Text = item.Text;
             return view;
         }
