@@ -1,5 +1,7 @@
 using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
 using System;
+using Footprints.ChatServer.ServerClient.Entities;
 using WebSocket4Net;
 
 namespace Footprints.Android.Messaging.Infrastructure
@@ -11,7 +13,8 @@ namespace Footprints.Android.Messaging.Infrastructure
     {
         private static readonly JsonSerializerSettings jsonSerializerSettings = new JsonSerializerSettings
         {
-            TypeNameHandling = TypeNameHandling.All
+            TypeNameHandling = TypeNameHandling.All,
+            SerializationBinder = new ChatTypesBinder()
         };
 
         public JsonNetWebSocket(string uri)
@@ -27,6 +30,19 @@ namespace Footprints.Android.Messaging.Infrastructure
         protected override string SerializeObject(object target)
         {
             return JsonConvert.SerializeObject(target, jsonSerializerSettings);
+        }
+
+        /// <summary>
+        /// Reads only the chat library's own types from the $type names of a frame.
+        /// </summary>
+        class ChatTypesBinder : DefaultSerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                if (assemblyName != typeof(Packet).Assembly.GetName().Name)
+                    throw new JsonSerializationException("Type not allowed: " + typeName);
+                return base.BindToType(assemblyName, typeName);
+            }
         }
     }
 }
