@@ -111,6 +111,7 @@ namespace Android.App
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnBackPressed() => Finish();
+        public void InvalidateOptionsMenu() { if (OptionsMenu != null) OnCreateOptionsMenu(OptionsMenu = new Menu()); }
 
         internal void PerformCreate() => OnCreate(null);
         internal void PerformStart() => OnStart();

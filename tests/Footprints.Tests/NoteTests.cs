@@ -88,6 +88,9 @@ namespace Footprints.Tests
                 device.Do("pick ImageGrid 0");
                 Assert.DoesNotContain("options:", device.Do("answer Cancel"));
                 device.Do("pick FileGrid 0");
+                Assert.Contains("opened: android.intent.action.VIEW file://" + Path.Combine(folder, "form.pdf") + " */*", device.Do("answer Open with"));
+                device.Do("back");
+                device.Do("pick FileGrid 0");
                 Assert.Contains("FileGrid: GridView (0 rows)", device.Do("answer Delete"));
                 // The note form's Save keeps what the attachments screen changed.
                 device.Do("menu up");

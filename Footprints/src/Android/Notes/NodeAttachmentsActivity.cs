@@ -392,13 +392,13 @@ namespace Footprints.Android.Notes
                 var fileItem = ViewModel.Note.Files.FirstOrDefault(c => c.Id == fileId);
                 var intent = new Intent();
                 intent.SetAction(Intent.ActionView);
-                // The type goes in as an extra rather than through SetDataAndType, so the intent
-                // carries only a data URI and no MIME type.
+                // The intent carries the any-type MIME type with its URI, so that apps which view a
+                // type can resolve it.
                 intent.PutExtra ("CONTENT_TYPE", "*/*");
                 if (fileItem.IsLocal) {
-                    intent.SetData (global::Android.Net.Uri.Parse("file://" + fileItem.Path));
+                    intent.SetDataAndType (global::Android.Net.Uri.Parse("file://" + fileItem.Path), "*/*");
                 } else {
-                    intent.SetData (global::Android.Net.Uri.Parse(fileItem.Path));
+                    intent.SetDataAndType (global::Android.Net.Uri.Parse(fileItem.Path), "*/*");
                 }
                 if (IntentUtils.IntentCanBeHandled(this, intent)) {
                     StartActivity(intent);

@@ -91,7 +91,7 @@ namespace Footprints.Android.Notes
             WireValidations();
             
             // The loading indicator is shown before validation. The invalid branch hides it here;
-            // the valid branch leaves it up until OnNoteSaved reports true.
+            // the valid branch leaves it up until OnNoteSaved reports the save's result.
             Save.Click += async (src, ev) =>
             {
                 _dialog?.ShowLoading(GetString(Resource.String.validation_saving_message));
@@ -116,6 +116,8 @@ namespace Footprints.Android.Notes
             {
                 await ViewModel.LoadAsync(null);
             }
+            // The menu may have been built before the load finished; it is built again with the note.
+            InvalidateOptionsMenu();
 
             // wire up after save command
             ViewModel.OnNoteSaved
@@ -127,6 +129,10 @@ namespace Footprints.Android.Notes
                     // Shown for 1000, the same duration used by the attachment toasts below.
                     _dialog?.ShowSuccess("Note Saved", 1000);
                 });
+            // A failed save takes the indicator down too, so the form can be used again.
+            ViewModel.OnNoteSaved
+                .Where(x => !x)
+                .Subscribe(x => _dialog?.HideLoading());
 
             // wire up delete note event
             ViewModel.OnNoteDeleted
@@ -167,8 +173,8 @@ namespace Footprints.Android.Notes
         }
 
         /// <summary>
-        /// Reads ViewModel.Note, so it assumes Note is already set when the menu is created.
-        /// OnCreate assigns it only after awaiting LoadAsync.
+        /// Can run before OnCreate's awaited LoadAsync has set Note; the attachments item is then
+        /// hidden until OnCreate builds the menu again after the load.
         /// </summary>
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
@@ -176,7 +182,8 @@ namespace Footprints.Android.Notes
             this.MenuInflater.Inflate(Resource.Menu.notesFormMenu, menu);
 
             // attachments will be shown if note info has attachments (in case note was loaded)
-            if(!ViewModel.Note.Images.Any() &&
+            if(ViewModel.Note == null ||
+                !ViewModel.Note.Images.Any() &&
                 !ViewModel.Note.Videos.Any() &&
                 !ViewModel.Note.Audios.Any() &&
                 !ViewModel.Note.Files.Any())
@@ -357,9 +364,15 @@ namespace Footprints.Android.Notes
                     var image = new NoteImage()
                     {
                         Id = Guid.NewGuid(),
-                        Path = FileUtils.GetFilePath(this, data.Data),
+                        Path = data.Data == null ? System.IO.Path.Combine(FileUtils.GetPicturesFolder(this).Path, "media_" + Guid.NewGuid() + ".jpg") : FileUtils.GetFilePath(this, data.Data),
                         IsLocal = true
                     };
+                    // A camera capture started without an output Uri returns only a small bitmap
+                    // under the "data" extra, which is stored as the image's file.
+                    if (data.Data == null)
+                    {
+                        FileUtils.ExportBitmapAsJpeg((global::Android.Graphics.Bitmap)data.Extras.Get("data"), image.Path, 100);
+                    }
 
                     // The attachment is created now, but it is added to the note only if a
                     // non-blank title is entered. Cancelling the dialog discards it.
@@ -595,11 +608,14 @@ namespace Footprints.Android.Notes
 
             config.SetCancel(GetString(Resource.String.cancel));
 
-            // Unlike the camera options, this does not call ResolveActivity and does not check any
-            // permission before starting the recorder.
+            // Like the camera options, the recorder is started only when some app handles it; unlike
+            // them, no permission is checked first.
             var recordAudioOption = new ActionSheetOption(GetString(Resource.String.notes_add_audio_record), () => {
                 Intent audioRecorder = new Intent(MediaStore.Audio.Media.RecordSoundAction);
-                StartActivityForResult(audioRecorder, PICK_AUDIO_CODE);
+                if (audioRecorder.ResolveActivity(PackageManager) != null)
+                {
+                    StartActivityForResult(audioRecorder, PICK_AUDIO_CODE);
+                }
             });
             config.Options.Add(recordAudioOption);
 

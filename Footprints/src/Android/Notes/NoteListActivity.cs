@@ -94,7 +94,9 @@ namespace Footprints.Android.Notes
             // rows, because List_ItemClick indexes it by position.
             _summaries = ViewModel.Notes.CreateDerivedCollection(x => x).ToList();
             List.Adapter = new NoteListAdapter(this, _summaries);
-            // Subscribed here and removed in OnPause, so each resume adds exactly one handler.
+            // Subscribed here and removed in OnPause; removed first as well, since a pause during
+            // the load above runs before this line, so the list keeps exactly one handler.
+            List.ItemClick -= List_ItemClick;
             List.ItemClick += List_ItemClick;
         }
 

@@ -87,6 +87,8 @@ namespace Footprints.Android.Members.Fragments
                     // The adapter and _members are replaced together so click positions always
                     // index the list being shown.
                     List.Adapter = new MemberListAdapter(this.Activity, _members);
+                    // Removed first, as a pause during the fetch has already run OnPause.
+                    List.ItemClick -= this.List_ItemClick;
                     List.ItemClick += this.List_ItemClick;
                 }
                 finally
@@ -101,6 +103,7 @@ namespace Footprints.Android.Members.Fragments
             }
             else
             {
+                List.ItemClick -= this.List_ItemClick;
                 List.ItemClick += this.List_ItemClick;
             }
         }
