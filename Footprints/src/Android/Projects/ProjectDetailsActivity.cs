@@ -399,7 +399,7 @@ namespace Footprints.Android.Projects
 			{
 				// Builds the media record now; name, tags, file and bytes are filled in only once
 				// the dialog is confirmed with a title.
-				var image = new ProjectMedia { Id = Guid.NewGuid(), Path = FileUtils.GetFilePath(this, data.Data), ProjectId = ViewModel.Project.Id, Type = MediaType.Image, TypeId = (int)MediaType.Image};
+				var image = new ProjectMedia { Id = Guid.NewGuid(), Path = data.Data == null ? null : FileUtils.GetFilePath(this, data.Data), ProjectId = ViewModel.Project.Id, Type = MediaType.Image, TypeId = (int)MediaType.Image};
 
 				Dialog dlg = this.SetupDialog(GetString(Resource.String.project_media_description_title), 
 				                              GetString(Resource.String.upload_image_label), async (title, description, tags, dialog) =>
@@ -412,7 +412,10 @@ namespace Footprints.Android.Projects
 						image.Description = description;
 						image.Tag = tags;
 
-						var bitmap = global::Android.Graphics.BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(data.Data));
+						// A camera capture started without an output Uri returns only a small bitmap
+						// under the "data" extra; a picked image comes back as a Uri.
+						var bitmap = data.Data == null ? (global::Android.Graphics.Bitmap)data.Extras.Get("data")
+							: global::Android.Graphics.BitmapFactory.DecodeStream(ContentResolver.OpenInputStream(data.Data));
 
 						// The picture is shrunk to about 320 by 200 before it is stored, which
 						// keeps the queued payload small.
