@@ -434,6 +434,10 @@ namespace Footprints.Tests
 
                 Assert.Contains("Question: EditText \"Describe your household.\"", device.Do("tap Next"));
                 Assert.Contains("Question: EditText \"What is your first name?\"", device.Do("tap Previous"));
+                // After a save has refreshed the form, a sub-question opens one form.
+                device.Do("tap Save");
+                device.Do("pick SubQuestionList 0");
+                Assert.Contains("== QuestionListActivity", device.Do("back"));
             }
         }
 

@@ -734,6 +734,8 @@ namespace Footprints.Android.Surveys
 			SubQuestionList.Adapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, ViewModel.Question.SubQuestions.Select(x => x.Content).ToArray());
 			float cellHeight = this.Resources.GetDimension(Resource.Dimension.btn_simple_cell_height);
 			ListViewUtils.SetListViewHeightBasedOnChildren(SubQuestionList, (int)cellHeight);
+			// Called again on each refresh, so the handler is removed before it is added, to keep one.
+			SubQuestionList.ItemClick -= SubQuestionList_ItemClick;
 			SubQuestionList.ItemClick += SubQuestionList_ItemClick;
 		}
 
