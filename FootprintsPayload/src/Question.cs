@@ -101,11 +101,11 @@ namespace Footprints.Payload
                 foreach (var sQ in other.SubQuestions)
                 {
                     var h = new Question();
-                    h.Update(sQ);
                     // Depth is taken from this question's Level at the moment of conversion, so a
-                    // top-level question (Level 0) gives its children Level 1; Level must be set
-                    // before Update is called.
+                    // top-level question (Level 0) gives its children Level 1; Level is set
+                    // before Update, which hands it on to the child's own sub-questions.
                     h.Level = this.Level + 1;
+                    h.Update(sQ);
                     subq.Add(h);
                 }
             }

@@ -96,24 +96,26 @@ namespace Footprints.Payload
                     // section.
                     if (dbSection.Name != "default")
                         sections.Add(dbSection);
-                    if (section.Questions != null)
+                }
+                // The questions are taken from every section, one already held included, since
+                // Questions is replaced below.
+                if (section.Questions != null)
+                {
+                    foreach (var q in GetSortedQuestions(section.Questions))
                     {
-                        foreach (var q in GetSortedQuestions(section.Questions))
-                        {
-                            var question = new Footprints.Payload.Question();
-                            question.Update(q);
+                        var question = new Footprints.Payload.Question();
+                        question.Update(q);
 
-                            // A SectionId set by question.Update takes precedence. The enclosing
-                            // section's Id is only a fallback.
-                            if (!question.SectionId.HasValue && section.Name != "default")
-                                question.SectionId = section.Id;
-                            
-                            // Numbering runs across all sections in SortField order and starts at
-                            // 1. Two sections of three questions each give 1–6, and the second
-                            // section starts at 4.
-                            question.QuestionNumber = questionSN++;
-                            questions.Add(question);
-                        }
+                        // A SectionId set by question.Update takes precedence. The enclosing
+                        // section's Id is only a fallback.
+                        if (!question.SectionId.HasValue && section.Name != "default")
+                            question.SectionId = section.Id;
+                        
+                        // Numbering runs across all sections in SortField order and starts at
+                        // 1. Two sections of three questions each give 1–6, and the second
+                        // section starts at 4.
+                        question.QuestionNumber = questionSN++;
+                        questions.Add(question);
                     }
                 }
                 dbSection.Update(section);

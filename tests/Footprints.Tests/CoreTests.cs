@@ -11,6 +11,7 @@ using Footprints.Core.Offline;
 using Footprints.Core.Projects;
 using Footprints.Core.Services;
 using Footprints.Core.Surveys;
+using Footprints.Core.Surveys.ViewModels;
 using Footprints.Payload;
 using Footprints.Payload.REST;
 using Newtonsoft.Json;
@@ -201,6 +202,57 @@ namespace Footprints.Tests
             Assert.Same(q2, manager.Next(q1, new Answer { ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = Guid.NewGuid() } } }));
             Assert.Same(q3, manager.Next(q1, new Answer { ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = yes } } }));
             Assert.Equal(new[] { q3.Id }, manager.GetConditionPathQuestions(q1, new Answer { ChoiceValues = new[] { new ChoiceAnswer { ChoiceId = yes } } }));
+        }
+
+        [Fact]
+        public void Survey_manager_numbers_sub_questions_ten_levels_deep()
+        {
+            var parent = new Question("Level 0", new Guid[0], (int)QuestionTypeEnum.ShortText);
+            var manager = new SurveyManager(new Survey("Deep") { Questions = new[] { parent } });
+            for (int level = 1; level <= 10; level++)
+                parent = manager.AddSubQuestion(parent, new Question("Level " + level, new Guid[0], (int)QuestionTypeEnum.ShortText)).SubQuestions.Single();
+            Assert.Equal("1.1.1.1.1.1.1.1.1.1.1", parent.NumberForDisplay);
+        }
+
+        [Fact]
+        public void Survey_from_the_server_keeps_the_questions_of_a_held_section_and_their_depth()
+        {
+            var grandchild = new ShortTextQuestion { Id = Guid.NewGuid(), TypeId = 1, SN = "1.1.1", Text = "Grandchild" };
+            var child = new ShortTextQuestion { Id = Guid.NewGuid(), TypeId = 1, SN = "1.1", Text = "Child", SubQuestions = new Footprints.Payload.REST.Question[] { grandchild } };
+            var root = new ShortTextQuestion { Id = Guid.NewGuid(), TypeId = 1, SN = "1", Text = "Root", SubQuestions = new Footprints.Payload.REST.Question[] { child } };
+            var rest = new Footprints.Payload.REST.Survey { Id = Guid.NewGuid(), Name = "Held", Sections = new List<Footprints.Payload.REST.Section> { new Footprints.Payload.REST.Section { Id = Guid.NewGuid(), Name = "Part", SortField = 1, Questions = new List<Footprints.Payload.REST.Question> { root } } } };
+            var survey = new Survey();
+            survey.Update(rest);
+            survey.Update(rest);
+            Assert.Equal(2, Assert.Single(survey.Questions).SubQuestions.Single().SubQuestions.Single().Level);
+        }
+
+        [Fact]
+        public async Task Question_form_keeps_bank_headlines_and_links_a_conditional_question_once()
+        {
+            var surveys = new SurveyRegistry(BlobCache.LocalMachine, Config("surveys", TimeSpan.FromDays(1)), 1);
+            var bank = new QuestionBankRegistry(BlobCache.LocalMachine, Config("bank", TimeSpan.FromDays(1)), 1);
+            var works = new QuestionConditionalNavigation { Name = "Works", BooleanValue = true };
+            var parent = new Question("Do you work?", new Guid[0], (int)QuestionTypeEnum.YesNo) { ConditionalNavigations = new[] { works } };
+            var version = (await surveys.SaveNewVersionAsync(new Survey("Form") { Questions = new[] { parent } })).Value;
+            var segment = new Question("Journey", new Guid[0], (int)Footprints.Core.Surveys.QuestionType.Segment) { Headlines = new[] { new Footprints.Payload.QuestionHeadline { Id = Guid.NewGuid(), Text = "First leg" } } };
+            await bank.SaveNewOrUpdateAsync(segment);
+
+            var imported = new QuestionFormViewModel(surveys, bank, await EmptyQueue());
+            imported.Form.SurveyVersionId = version.VersionId;
+            Assert.True(await imported.LoadQuestionFromQuestionBankAsync(segment.Id));
+            Assert.True((await imported.SaveAsync(null)).IsTrue);
+
+            var conditional = new QuestionFormViewModel(surveys, bank, await EmptyQueue()) { ParentQuestionId = parent.Id, ConditionId = works.Id };
+            conditional.Form.SurveyVersionId = version.VersionId;
+            conditional.Form.Content = "Where do you work?";
+            conditional.Form.QuestionTypeId = (int)QuestionTypeEnum.ShortText;
+            await conditional.SaveAsync(null);
+            await conditional.SaveAsync(null);
+
+            var stored = new SurveyManager((await surveys.GetVersionAsync(version.VersionId)).Item.Survey);
+            Assert.Equal("First leg", stored.Single(q => q.Content == "Journey").Headlines.Single().Text);
+            Assert.Single(stored.Find(parent.Id).ConditionalNavigations.Single().Navigation);
         }
     }
 }

@@ -766,8 +766,10 @@ namespace Footprints.Core.Surveys
                 // Nested numbers are the parent's number with the 1-based position appended as
                 // digits, starting from the first child. For example, parent 3 gives 31, 32, and
                 // so on. Child 10 of parent 3 is 40, so these numbers stop being unique once a
-                // list passes nine items. Deep nesting can also overflow int.Parse.
-                qNumber = int.Parse (prefix.ToString() + c.ToString ());
+                // list passes nine items; they only order siblings, which they still do. Past
+                // int's range, nine or so levels deep, the digits do not parse and the children
+                // are numbered from 0, still in order.
+                int.TryParse (prefix.ToString() + c.ToString (), out qNumber);
             }
             foreach(var q in questionList)
             {

@@ -208,9 +208,8 @@ namespace Footprints.Core.Surveys.ViewModels
                 }
                 if (questionBankQuestion.QuestionTypeId == (int)QuestionType.Segment)
                 {
-                    // Headlines are written to Question, not to Form, so Question must already be
-                    // loaded for a Segment bank question.
-                    Question.Headlines = questionBankQuestion.Headlines;
+                    // Headlines go on the form, so they reach a new question as well as a loaded one.
+                    Form.Headlines = questionBankQuestion.Headlines;
                 }
 
                 //Add action to PendingActions
@@ -282,6 +281,8 @@ namespace Footprints.Core.Surveys.ViewModels
             // An empty Form.SubQuestions never overwrites sub-questions the question already has.
             if (Form.SubQuestions.Any())
                 question.SubQuestions = Form.SubQuestions;
+            if (Form.Headlines != null)
+                question.Headlines = Form.Headlines;
 
             return question;
         }
@@ -301,7 +302,7 @@ namespace Footprints.Core.Surveys.ViewModels
 
         /// <summary>
         /// There are three cases. With a parent and a condition, the question is added or updated
-        /// and its id is appended to that condition's navigation on the parent. With a parent and
+        /// and its id is appended once to that condition's navigation on the parent. With a parent and
         /// no condition, it becomes a sub-question. With no parent, it is a root question. The
         /// result is written to the registry without saving.
         /// </summary>
@@ -341,9 +342,10 @@ namespace Footprints.Core.Surveys.ViewModels
                             var navigation = parentQuestion.ConditionalNavigations.FirstOrDefault(c => c.Id == ConditionId);
                             if (navigation != null)
                             {
-                                // Navigation.Add does not check for duplicates here. Saving the
-                                // same conditional question twice appends its id twice.
-                                navigation.Navigation.Add(question.Id);
+                                // A question saved again is already in the navigation and is
+                                // not appended twice.
+                                if (!navigation.Navigation.Contains(question.Id))
+                                    navigation.Navigation.Add(question.Id);
 
                                 //Update Parent
                                 sm.Update(parentQuestion);

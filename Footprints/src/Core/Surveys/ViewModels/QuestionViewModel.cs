@@ -84,6 +84,11 @@ namespace Footprints.Core.Surveys.ViewModels
         /// </summary>
         internal IEnumerable<Question> SubQuestions { get; set; }
 
+        /// <summary>
+        /// Null unless a bank question brought headlines; GetQuestion copies them only when set.
+        /// </summary>
+        internal IEnumerable<QuestionHeadline> Headlines { get; set; }
+
         public QuestionViewModel()
         {
             this.QuestionCategoryIds = new ReactiveList<Guid>();
