@@ -364,13 +364,14 @@ namespace Footprints.Android.Notes
                     var image = new NoteImage()
                     {
                         Id = Guid.NewGuid(),
-                        Path = data.Data == null ? System.IO.Path.Combine(FileUtils.GetPicturesFolder(this).Path, "media_" + Guid.NewGuid() + ".jpg") : FileUtils.GetFilePath(this, data.Data),
+                        Path = data.Data == null ? null : FileUtils.GetFilePath(this, data.Data),
                         IsLocal = true
                     };
                     // A camera capture started without an output Uri returns only a small bitmap
                     // under the "data" extra, which is stored as the image's file.
                     if (data.Data == null)
                     {
+                        image.Path = System.IO.Path.Combine(FileUtils.GetPicturesFolder(this).Path, "media_" + image.Id + ".jpg");
                         FileUtils.ExportBitmapAsJpeg((global::Android.Graphics.Bitmap)data.Extras.Get("data"), image.Path, 100);
                     }
 
